@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEditor;
+
+
+public class ListUnusedAudioFiles
+{
+    
+}

@@ -1,0 +1,11 @@
+using GameLogic;
+using UnityEngine;
+
+/// <summary>
+/// Marks a scene object for the tutorial, with an AI flag and an objective type.
+/// </summary>
+public class TutorialAI : MonoBehaviour
+{
+    public bool ai;
+    public Tutorial.AIObjective.Type objective;
+}

@@ -1,0 +1,17 @@
+using GameLogic.WebService.Model;
+
+namespace GameLogic
+{
+    public enum MatchType
+    {
+        /// <summary>
+        /// Custom is fixed at 0; the rest follow in order, and End is a count sentinel.
+        /// </summary>
+        Custom = 0,
+        Ranked,
+        Unranked,
+        Tutorial,
+        Local,
+        End
+    }
+}

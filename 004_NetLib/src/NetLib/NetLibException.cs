@@ -1,0 +1,16 @@
+using System;
+
+namespace NetLib
+{
+    /// <summary>
+    /// An exception that carries a numeric code alongside its message.
+    /// </summary>
+    public class NetLibException : Exception
+    {
+        public NetLibException(int code, string message) : base(message)
+        {
+            this.Code = code;
+        }
+        public int Code { get; private set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace NetLib
+{
+    /// <summary>
+    /// Minimal entry type with a parameterless constructor, as SequenceBuffer requires.
+    /// </summary>
+    public class TestSequenceBufferEntry
+    {
+        public int sequence;
+    }
+}
