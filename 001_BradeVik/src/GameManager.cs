@@ -1689,29 +1689,4 @@ public class GameManager : MonoBehaviour
             }
         }
     }
-
-    private class SpectateManagerStub : GameLogic.Interfaces.ISpectateManager
-    {
-        public void CheckToRecord(GameLogic.GameServer gameServer, int playerCount) { }
-        public void UploadRecording(string recordingId, string recordingName, GameLogic.Stats.Tracker tracker) { }
-        public void Stop() { }
-    }
-
-    private class RankedDataReporterStub : GameLogic.Interfaces.IRankedDataReporter
-    {
-        public void Upload(GameLogic.Ranking.Data.MatchResults matchResults) { }
-        public void Stop() { }
-    }
-
-    private class PlayerStatsUpdaterStub : GameLogic.Interfaces.IPlayerStatsUpdater
-    {
-		public void UpdateStats(GameLogic.GameServer gameServer, GameLogic.Stats.Tracker tracker) {}
-		public void Stop() {}
-    }
-
-    private class ErrorReporterStub : GameLogic.Interfaces.IErrorReporter
-    {
-        public void ReportError(Exception e) { }
-        public void Stop() { }
-    }
 }
