@@ -97,9 +97,9 @@ namespace GameLogic
 				}
 				catch
 				{
-					// If the constructor itself throws, server is still null here, so Stop is only
-					// reached when Start failed on an object that was already built.
-					server.Stop();
+					// If the constructor itself throws, server is still null here: Stop only
+					// a server that was built, and go on to the next port.
+					server?.Stop();
 					server = null;
 				}
 
