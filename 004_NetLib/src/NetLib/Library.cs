@@ -1,3 +1,5 @@
+using System;
+using GameLogic.Interfaces;
 using NetCode.IO;
 
 namespace NetLib
@@ -10,6 +12,37 @@ namespace NetLib
              get { return isInitialized_; }
         }
         
+        /// <summary>
+        /// Sets the logger (the console when null) and starts netcode, reliable and next in that
+        /// order; false if one of them fails.
+        /// </summary>
+        public static unsafe bool Init(ILogger logger, string customerPublicKey, string customerPrivateKey)
+        {
+            Logger.logger = logger ?? new ConsoleLogger();
+            if (isInitialized_)
+                return true;
+
+            NetCode.IO.Native.netcode_set_printf_function(netcodePrintFDelegate);
+            if (NetCode.IO.Native.netcode_init() != NetCode.IO.Native.NETCODE_OK)
+                return false;
+
+            Reliable.IO.Native.reliable_set_printf_function(reliablePrintFDelegate);
+            if (Reliable.IO.Native.reliable_init() != Reliable.IO.Native.RELIABLE_OK)
+                return false;
+
+            NetworkNext.Native.next_lb_log_function(networkNextPrintFDelegate);
+            var config = new NetworkNext.Native.next_config();
+            for (int i = 0; customerPublicKey != null && i < customerPublicKey.Length && i < 255; i++)
+                config.customer_public_key[i] = (byte)customerPublicKey[i];
+            for (int i = 0; customerPrivateKey != null && i < customerPrivateKey.Length && i < 255; i++)
+                config.customer_private_key[i] = (byte)customerPrivateKey[i];
+            if (NetworkNext.Native.next_init(IntPtr.Zero, ref config) != NetworkNext.Native.NEXT_OK)
+                return false;
+
+            isInitialized_ = true;
+            return true;
+        }
+
         public static void DeInit()
         {
             if (isInitialized_)

@@ -7,6 +7,15 @@ namespace NetLib
     /// </summary>
     public class NetLibException : Exception
     {
+        public enum ErrorCode
+        {
+            InternalError = 1,
+        }
+
+        public NetLibException(ErrorCode code, string message) : this((int)code, message)
+        {
+        }
+
         public NetLibException(int code, string message) : base(message)
         {
             this.Code = code;

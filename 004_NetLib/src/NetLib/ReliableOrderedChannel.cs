@@ -192,6 +192,41 @@ namespace NetLib
             return messageReceiveEntry.message;
         }
 
+        /// <summary>
+        /// Fills packetData with the next block fragment due, or else with the small messages due,
+        /// and records them under packetSequence so its ack can release them. Returns the bits used.
+        /// </summary>
+        public unsafe int GetPacketData(ChannelPacketData packetData, int availableBits, ushort packetSequence)
+        {
+            if (!HasMessageToSend())
+                return 0;
+
+            if (SendingBlockMessage())
+            {
+                if (channelConfig.blockFragmentSize * 8 > availableBits)
+                    return 0;
+
+                Fragment fragment = GetFragmentToSend(out ushort messageId, out ushort fragmentId, out ushort fragmentBytes, out ushort numFragments, out bool moreFragmentsToSend);
+                if (!fragment.IsValid)
+                    return 0;
+
+                int fragmentBits = GetFragmentPacketData(packetData, messageId, fragmentId, fragment, fragmentBytes, numFragments);
+                packetData.block.hasMoreFragmentsToSend = moreFragmentsToSend;
+                AddFragmentPacketEntry(messageId, fragmentId, packetSequence);
+                return fragmentBits;
+            }
+
+            int numMessageIds = 0;
+            ushort* messageIds = stackalloc ushort[channelConfig.maxMessageQueue];
+            int messageBits = GetMessagesToSend(messageIds, ref numMessageIds, availableBits);
+            if (numMessageIds == 0)
+                return 0;
+
+            GetMessagePacketData(packetData, messageIds, numMessageIds);
+            AddMessagesToSendQueue(messageIds, numMessageIds, packetSequence);
+            return messageBits;
+        }
+
         public void ProcessPacketData(ChannelPacketData packetData)
         {
             if (packetData.blockMessage)

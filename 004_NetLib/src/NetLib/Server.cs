@@ -160,7 +160,7 @@ namespace NetLib {
                 if (netcodeServer.ClientConnected(i)) {
                     // The transport reports the slot connected before local state does; this gap
                     // is how a new connection is noticed.
-                    if (client.state == ServerClient.State.Disconnected) {
+                    if (client.state == ServerClient.State.NotConnected) {
                         ClientConnected(i);
                         networkEvent.type = NetworkEvent.Type.Connect;
                         networkEvent.clientIndex = i;
@@ -358,7 +358,6 @@ namespace NetLib {
         }
 
         void ClientDisconnected(int clientIndex) {
-            // Slots become NotConnected here while GetEvent tests for Disconnected.
             clients[clientIndex].state = ServerClient.State.NotConnected;
             clients[clientIndex].address = IntPtr.Zero;
             connections[clientIndex].Reset();

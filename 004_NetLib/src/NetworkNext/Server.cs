@@ -21,6 +21,19 @@ public class Server {
             
     Listener listener;
 
+    /// <summary>
+    /// Throws when the native server cannot be created, e.g. when the bind address is taken.
+    /// </summary>
+    public unsafe Server(string serverAddress, string bindAddress, NetLib.ServerConfig serverConfig, Listener listener) {
+        this.listener = listener;
+        gcHandle = GCHandle.Alloc(this);
+        server_ = Native.next_server_create((IntPtr) gcHandle, serverAddress, bindAddress, GetDataCenter(serverConfig.availabilityZone), NextPacketReceived);
+        if (server_ == null) {
+            gcHandle.Free();
+            throw new NetLib.NetLibException(NetLib.NetLibException.ErrorCode.InternalError, "Could not create server on " + bindAddress);
+        }
+    }
+
     public unsafe void Update() {
         Native.next_server_update(server_);
     }

@@ -22,6 +22,24 @@ namespace Reliable.IO {
         GCHandle gcHandle;
         
         Listener listener;
+
+        /// <summary>
+        /// Packets above FRAGMENT_ABOVE bytes are split, with enough fragments for maxPacketSize.
+        /// </summary>
+        public unsafe Endpoint(int index, int maxPacketSize, int sentPacketBufferSize, double time, Listener listener) {
+            this.listener = listener;
+            gcHandle = GCHandle.Alloc(this);
+            Native.reliable_default_config(ref config);
+            config.context = GCHandle.ToIntPtr(gcHandle);
+            config.index = index;
+            config.max_packet_size = maxPacketSize;
+            config.fragment_above = NetLib.Constants.FRAGMENT_ABOVE;
+            config.max_fragments = (maxPacketSize + config.fragment_size - 1) / config.fragment_size;
+            config.sent_packets_buffer_size = sentPacketBufferSize;
+            config.transmit_packet_function = ReliableTransmitPacket;
+            config.process_packet_function = ReliableProcessPacket;
+            reliableEndpoint = Native.reliable_endpoint_create(ref config, time);
+        }
         
         public unsafe void Update(double time) {
             Native.reliable_endpoint_update(reliableEndpoint, time);
