@@ -506,7 +506,7 @@ public class GameManager : MonoBehaviour
                 {
                     Action onComplete = null;
 
-                    if ( currentClient.gameLogic.IsRankedMatch() && lastError == NetLib.NetChannelError.ConnectionTimedOut && currentClient.gameLogic.gameState.gameMode == GameState.GameMode.Playing)
+                    if ( currentClient.gameLogic.IsRankedMatch() && lastError == NetLib.NetChannelError.Timeout && currentClient.gameLogic.gameState.gameMode == GameState.GameMode.Playing)
                     {
                         lastMatchType = MatchType.Skirmish;
 

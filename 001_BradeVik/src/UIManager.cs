@@ -218,7 +218,7 @@ public class UIManager : MonoBehaviour
         // _hasError is set first and cleared only when neither a network nor a client error was
         // pending. An unhandled client error still leaves it true.
         _hasError = true;
-        if(lastError != NetChannelError.Ok)
+        if(lastError != NetChannelError.None)
         {
             IntroScene(UI_Overlay.OverlayTypes.None);
             switch(lastError)
@@ -226,19 +226,19 @@ public class UIManager : MonoBehaviour
                 case NetChannelError.ServerFull:
                     ShowError(null, "Server is full. You can try spectating instead.");
                     break;
-                case NetChannelError.CannotConnect:
+                case NetChannelError.General:
                     ShowError(null, "There was a problem connecting. Try again later.");
                     break;
-                case NetChannelError.KickedByServer:
+                case NetChannelError.Dropped:
                     ShowError(null, "The party leader dropped you from the game server.");
                     break;
-                case NetChannelError.TimedOut:
+                case NetChannelError.Timeout:
                     ShowError(null, "You have been disconnected due to inactivity.");
                     break;
-                case NetChannelError.DisconnectFailed:
+                case NetChannelError.StatsUpdate:
                     ShowError(null, "Error updating all players stats.");
                     break;
-                case NetChannelError.ServerDown:
+                case NetChannelError.LostConnection:
                     // After a lost ranked game the player is offered a reconnect, not a plain
                     // alert.
                     if(gameManager.lastMatchType == MatchType.Ranked)
@@ -250,11 +250,11 @@ public class UIManager : MonoBehaviour
                         ShowError(null, "You have lost your connection to the game server.");
                     }
                     break;
-                case NetChannelError.VersionMismatch:
+                case NetChannelError.InvalidClientVersion:
                     // A version mismatch reuses the matchmaker's update-required message.
                     OnJoinedRoomFailure(MatchmakerClient.Error.InvalidClientVersion);
                     break;
-                case NetChannelError.CheatingDetected:
+                case NetChannelError.Cheating:
                     ShowError(null, "Dropped from game server. Cheating detected.");
                     break;
                 default:

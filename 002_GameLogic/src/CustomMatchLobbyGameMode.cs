@@ -30,7 +30,7 @@ namespace GameLogic {
 			) {
 				// Only matchmaker matches get a timeout. When it expires before skin select
 				// starts, the whole server shuts down rather than waiting on an idle lobby.
-				game.platform.ShutdownWithReason(NetLib.NetChannelError.LoadSkinsTimeout);
+				game.platform.ShutdownWithReason(NetLib.NetChannelError.Timeout);
 				return;
 			}
 
@@ -438,7 +438,7 @@ namespace GameLogic {
                                     if (ultimatePlayer != null)
                                     {
                                         var connectedActorNr = ultimatePlayer.actorNr;
-                                        game.platform.DisconnectActorWithError(connectedActorNr, NetLib.NetChannelError.DisconnectedPartyLeader);
+                                        game.platform.DisconnectActorWithError(connectedActorNr, NetLib.NetChannelError.Dropped);
                                     }
                                 }
                                 else if (player.state > 0)

@@ -404,7 +404,7 @@ namespace GameLogic
 				// Casual game
 				if (!game.AssignPlayers(actor.actorNr, actor.inputIDs, actor.nickname, GetActorTeam(actor, reservedPlayers)))
 				{
-					SendErrorCode(actor, NetLib.NetChannelError.GameFull);
+					SendErrorCode(actor, NetLib.NetChannelError.ServerFull);
 					return;
 				}
 			}
@@ -414,7 +414,7 @@ namespace GameLogic
 				if (!game.AssignReservedPlayers(actor.actorNr, reservedPlayers, actor.nickname))
 				{
 					gameLog.Debug("Could not assign players to team");
-					SendErrorCode(actor, NetLib.NetChannelError.RejectedConnection);
+					SendErrorCode(actor, NetLib.NetChannelError.General);
 					return;
 				}
 			}
@@ -518,7 +518,7 @@ namespace GameLogic
 				else
 				{
 					gameLog.Debug("Client connected while game is not accepting connections!");
-					SendErrorCode(actor, NetLib.NetChannelError.RejectedConnection);
+					SendErrorCode(actor, NetLib.NetChannelError.General);
 				}
 
 				// Runs on both branches and sends whatever bytes the last serialization left in
@@ -547,7 +547,7 @@ namespace GameLogic
 		{
 			gameLog.Debug("Processing handshake...");
 
-			NetLib.NetChannelError errorCode = NetLib.NetChannelError.Success;
+			NetLib.NetChannelError errorCode = NetLib.NetChannelError.None;
 
 			// Get info from handshake and send object to ValidateHandshake for validation
 			ConnectionHandshake handshake;
@@ -556,7 +556,7 @@ namespace GameLogic
 			string handshakeJson = JsonConvert.SerializeObject(handshake);
 			gameLog.Debug(handshakeJson);
 
-			if (errorCode == NetLib.NetChannelError.Success)
+			if (errorCode == NetLib.NetChannelError.None)
 			{
 				if (gameLiftManager != null)
 					gameLiftManager.ProcessHandshake(this, actor, handshake);
@@ -623,7 +623,7 @@ namespace GameLogic
 
 		private NetLib.NetChannelError ValidateHandshake(Actor actor, byte[] data, out ConnectionHandshake handshake)
 		{
-			NetLib.NetChannelError errorCode = NetLib.NetChannelError.Success;
+			NetLib.NetChannelError errorCode = NetLib.NetChannelError.None;
 
 			bitStreamReader.SetContent(data, 0);
 
@@ -639,7 +639,7 @@ namespace GameLogic
 				{
 					gameLog.Debug("----- PLAYER COUNT TOO HIGH " + numPlayers);
 					handshake = null;
-					errorCode = NetLib.NetChannelError.RejectedConnection;
+					errorCode = NetLib.NetChannelError.General;
 				}
 				else
 				{
@@ -659,14 +659,14 @@ namespace GameLogic
 					// The version is checked after the actor fields are filled in, so a mismatched
 					// client still carries its nickname and input ids when the error is sent.
 					if (handshake.version.stringValue != Utility.Version.GetVersion(gamePlatform))
-						errorCode = NetLib.NetChannelError.VersionMismatch;
+						errorCode = NetLib.NetChannelError.InvalidClientVersion;
 				}
 			}
 			else
 			{
 				gameLog.Debug("Failed to deserialize connection handshake");
 				handshake = null;
-				errorCode = NetLib.NetChannelError.RejectedConnection;
+				errorCode = NetLib.NetChannelError.General;
 			}
 
 			return errorCode;
@@ -774,7 +774,7 @@ namespace GameLogic
 					case NetLib.NetworkEvent.Type.Connect:
 						ClientConnected(e.clientIndex);
 						break;
-					case NetLib.NetworkEvent.Type.Data:
+					case NetLib.NetworkEvent.Type.Receive:
 						ClientReceivedData(e.clientIndex, e.message.data, e.message.channel);
 						break;
 					case NetLib.NetworkEvent.Type.Disconnect:
@@ -873,7 +873,7 @@ namespace GameLogic
 				case ServerEvent.Type.RemoveActorWithError:
 				{
 					var actor = (Actor)@event.data;
-					SendErrorCode(actor, NetLib.NetChannelError.RejectedConnection);
+					SendErrorCode(actor, NetLib.NetChannelError.General);
 					break;
 				}
 
@@ -932,7 +932,7 @@ namespace GameLogic
 					}
 					else
 					{
-						ShutdownWithReason(NetLib.NetChannelError.RankingError);
+						ShutdownWithReason(NetLib.NetChannelError.StatsUpdate);
 					}
 
 					break;

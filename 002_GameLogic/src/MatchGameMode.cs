@@ -143,7 +143,7 @@ namespace GameLogic
                             // We don't want "disconnected" to show up at the game results screen for a player who was abandoned by their partner.
                             // So mark the player as having disconnected due to an event we initiated on the server.
                             game.logger.Debug("Disconnecting inactive player " + player.nickname);
-                            game.platform.DisconnectActorWithError(player.actorNr, NetLib.NetChannelError.DisconnectDueToClosePlayerCommunicationTimeout);
+                            game.platform.DisconnectActorWithError(player.actorNr, NetLib.NetChannelError.Timeout);
                             // Restarting the timer stops the same player from being disconnected
                             // again on every following tick.
                             player.lastActiveInputCommandServerTime = game.gameState.serverTime;
@@ -171,7 +171,7 @@ namespace GameLogic
                         // We don't want "disconnected" to show up at the game results screen for a player who was abandoned by their partner.
                         // So mark the player as having disconnected due to an event we initiated on the server.
                         game.logger.Debug("Disconnecting inactive player(no input commands this game): " + player.nickname);
-                        game.platform.DisconnectActorWithError(player.actorNr, NetLib.NetChannelError.DisconnectDueToClosePlayerCommunicationTimeout);
+                        game.platform.DisconnectActorWithError(player.actorNr, NetLib.NetChannelError.Timeout);
                         player.lastActiveInputCommandServerTime = game.gameState.serverTime;
                     }
                 }

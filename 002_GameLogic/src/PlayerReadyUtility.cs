@@ -131,7 +131,7 @@ namespace GameLogic
                 if (game.gameState.GetActor(actorNr) != null && !PlayerReadyUtility.IsActorReady(game, actorNr))
                 {
                     game.logger.Debug("Disconnecting actor " + actorNr + " for not reading up within timeout period.");
-                    game.platform.DisconnectActorWithError(actorNr, NetLib.NetChannelError.PlayerReadyUpTimeout);
+                    game.platform.DisconnectActorWithError(actorNr, NetLib.NetChannelError.Timeout);
                 }
             }
         }

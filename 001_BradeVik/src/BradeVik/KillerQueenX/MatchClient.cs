@@ -748,7 +748,7 @@ namespace BradeVik.KillerQueenX
     
         public NetLib.NetChannelError PeekLastError()
         {
-            return NetLib.NetChannelError.NoError;
+            return NetLib.NetChannelError.None;
         }
     
         public NetLib.NetChannelError GetLastError()

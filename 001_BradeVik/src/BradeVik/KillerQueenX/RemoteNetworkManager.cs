@@ -10,7 +10,7 @@ using BradeVik.KillerQueenX.Utility;
 using NetCode.IO;
 using NetLib;
 using UnityEngine;
-using Tab = NetLib.Constants.Tab;
+using Tab = NetLib.NetChannel;
 
 namespace BradeVik.KillerQueenX
 {
@@ -267,7 +267,7 @@ namespace BradeVik.KillerQueenX
                 networkContext.state != NetworkContext.State.ServerDisconnecting)
             {
                 if (lastError == NetChannelError.None)
-                    lastError = NetChannelError.Disconnection;
+                    lastError = NetChannelError.LostConnection;
             }
             
             Initialize();
@@ -413,11 +413,11 @@ namespace BradeVik.KillerQueenX
             {
                 switch (networkEvent.type)
                 {
-                    case NetworkEvent.Type.Connected:
+                    case NetworkEvent.Type.Connect:
                         ClientConnected();
                         break;
 
-                    case NetworkEvent.Type.Data:
+                    case NetworkEvent.Type.Receive:
                         Message message = networkEvent.message;
                         byte[] dataCopy = message.data;
                         // Bit length is rounded down to whole bytes, e.g. 83 bits gives 10 bytes.
@@ -425,14 +425,14 @@ namespace BradeVik.KillerQueenX
                         ReceivedPacket((byte) message.channel, dataCopy, byteLength);
                         break;
 
-                    case NetworkEvent.Type.Disconnected:
+                    case NetworkEvent.Type.Disconnect:
                         ClientDisconnected();
                         break;
                 }
 
                 // Stops draining once the client has disconnected. The current event is then left
                 // unfreed.
-                if (client.state == Client.State.Disconnected)
+                if (client.state == Client.State.NotConnected)
                     break;
 
                 client.FreeEvent(networkEvent);
