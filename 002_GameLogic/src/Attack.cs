@@ -18,7 +18,9 @@ namespace GameLogic
 			KFP3,
 			Lance,
             Laser,
-			BerryThrow
+			BerryThrow,
+			GroundSuck,
+			Pound
 		}
 
 		/// <summary>

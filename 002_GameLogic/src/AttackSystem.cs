@@ -6,8 +6,6 @@ using GameLogic.Utility;
 using GameLogic.ServerCommands;
 using Newtonsoft.Json;
 using GameLogic.Interfaces;
-using GameLogic.Extension;
-using GameLogic.Serialization;
 
 namespace GameLogic
 {
@@ -179,7 +177,7 @@ namespace GameLogic
                     case Attack.Type.Sword:
                     case Attack.Type.MorningStar:
                     case Attack.Type.GroundSuck:
-                    case Attack.Type.Throw:
+                    case Attack.Type.BerryThrow:
                     case Attack.Type.Pound:
                     case Attack.Type.KFP3:
                     {
@@ -529,7 +527,7 @@ namespace GameLogic
                         // or the secondary action is held.
                         if(attack.canCancel)
                         {
-                            if(Game.gameConfiguration.dashControls == DashControlMode.ActionAndMovement && entity.isQueen)
+                            if(Game.gameConfiguration.dashControls == GameConfigurationSerializer.DashControlDashForwardDownDive && entity.isQueen)
                             {
                                 cancelAttack = !currentInputCommand.down && !currentInputCommand.secondaryAction;
                             }

@@ -295,7 +295,7 @@ namespace GameLogic
 
                 // Named radius but holds pi; stepRadians equal to pi means snapping picks only 0
                 // or pi, that is right or left.
-                float radius = Mathf.PI;
+                float radius = (float)System.Math.PI;
                 float stepRadians = radius;
 
                 float dashRadians;
@@ -307,7 +307,7 @@ namespace GameLogic
                 // Unify dash behaviors for analog vs. digital controls
                 else if (inDeadzone)
                 {
-                    if (Game.gameConfiguration.dashControls == GameConfigurationSerializer.DashControls.AutomaticForwardOrUp)
+                    if (Game.gameConfiguration.dashControls == GameConfigurationSerializer.DashControlBothDirectionsTriggerDive)
                     {
                         dashRadians = 1.5f * radius; // Up equivalent to Queen dive dash
                     }
@@ -655,7 +655,7 @@ namespace GameLogic
             }
             else
             {
-                if (Game.gameConfiguration.dashControls == GameConfigurationSerializer.DashControls.ManualCancelDirectional)
+                if (Game.gameConfiguration.dashControls == GameConfigurationSerializer.DashControlDashForwardDownDive)
                 {
                     // In manual-cancel mode, holding down also keeps the dash alive.
                     wantsToCancel = !currentInputCommand.secondaryAction && !currentInputCommand.down && entity.attack.canCancel;

@@ -57,6 +57,7 @@ namespace GameLogic
 
         public const float serverVersion = 0.1f;
         public const int buildNumber = 1;
+        public const int teamSlotCount = GameState.MaxPlayersPerTeam;
 
         public static ILogger staticLogger = null;
         public static Utility.SplunkLogger splunkLogger = null;
@@ -664,7 +665,7 @@ namespace GameLogic
             entity.entityType = Entity.EntityType.AttackVolume;
             // The collision layer depends on the parent's team. Anything not Red gets the Blue
             // layer.
-            entity.interactionLayer = parent.teamColor == Team.Red ? Entity.InteractionLayer.RedPlayerAttackVolume : Entity.InteractionLayer.BluePlayerAttackVolume;
+            entity.interactionLayer = parent.teamColor == Team.Red ? Entity.InteractionLayer.GoldHurtBox : Entity.InteractionLayer.BlueHurtBox;
             entity.isPlayerControlled = true;
             entity.ignoresParentCollisions = true;
             entity.collides = false; // attack volumes are by default setup as inactive
@@ -690,7 +691,7 @@ namespace GameLogic
             entity.ignoresParentCollisions = true;
             entity.isTraceableChild = true;
             entity.noSerialize = true;
-            entity.interactionLayer = owner.teamColor == Team.Red ? Entity.InteractionLayer.RedPlayerHitBox : Entity.InteractionLayer.BluePlayerHitBox;
+            entity.interactionLayer = owner.teamColor == Team.Red ? Entity.InteractionLayer.GoldHitBox : Entity.InteractionLayer.BlueHitBox;
 
             Simulation.SetEntityDim(this, entity, hitBoxDim);
             Simulation.ChangeLocalPosition(this, owner, entity, hitBoxColliderOffset);
@@ -917,7 +918,7 @@ namespace GameLogic
             depositEntity.canDeflect = false;
             depositEntity.mass = 0.001f;
             depositEntity.teamColor = teamColor;
-            depositEntity.interactionLayer = teamColor == Team.Red ? Entity.InteractionLayer.RedBerryDeposit : Entity.InteractionLayer.BlueBerryDeposit;
+            depositEntity.interactionLayer = teamColor == Team.Red ? Entity.InteractionLayer.GoldBerryDeposit : Entity.InteractionLayer.BlueBerryDeposit;
             gameState.teams[teamColor.Index()].AddBerryDepositID(depositEntity.id);
             return depositEntity;
         }
@@ -1008,7 +1009,7 @@ namespace GameLogic
         {
             Entity entity = AddEntity();
             entity.entityType = Entity.EntityType.LaserShot;
-            entity.interactionLayer = shooter.teamColor == Team.Red ? Entity.InteractionLayer.LaserShotRed : Entity.InteractionLayer.LaserShotBlue;
+            entity.interactionLayer = shooter.teamColor == Team.Red ? Entity.InteractionLayer.GoldLaserShot : Entity.InteractionLayer.BlueLaserShot;
             entity.collides = true;
             entity.canDie = true;
             entity.colliderVolume.type = Entity.ColliderVolumeType.Box;
@@ -1219,7 +1220,7 @@ namespace GameLogic
                 return;
 
                 case ServerCommand.Type.ClientLoaded:
-                PlayerReadyUtility.ActorReady(this, actor.actorNr);
+                PlayerReadyUtility.ActorReady(this, actor.actorNr, true);
                 return;
 
                 case ServerCommand.Type.StartTutorial:
@@ -2075,7 +2076,7 @@ namespace GameLogic
 
                 // assign blue player name to all players
                 AssignReservedPlayers(actorNr, new List<ReservedPlayer>{reservedPlayer}, actorPlayer.nickname);
-                PlayerReadyUtility.PlayerReady(this, actorNr, reservedPlayer.inputId);
+                PlayerReadyUtility.PlayerReady(this, actorNr, reservedPlayer.inputId, true);
                 
                 SpawnPlayer(actorNr, reservedPlayer.inputId, skipSpawn: true, makeInvincible: true);
             }
@@ -2770,7 +2771,7 @@ namespace GameLogic
 
                             foreach (ReservedPlayer p in players)
                             {
-                                if (p.preferredRole != PreferredRole.Runner)
+                                if (p.preferredRole != PreferredRole.Worker)
                                 {
                                     incomingQueen = true;
                                 }
@@ -2839,7 +2840,7 @@ namespace GameLogic
             }
 
             // create game state player
-            Player gamePlayer = gameState.AddPlayer(actorNr, reservedPlayer.inputId, reservedPlayer.team);
+            Player gamePlayer = gameState.AddPlayer(actorNr, reservedPlayer.inputId, reservedPlayer.team, false, false);
             AssignNickname(gamePlayer, nickname);
             gamePlayer.playerId = reservedPlayer.playerId;
             gamePlayer.inParty = reservedPlayer.inParty;
@@ -3718,8 +3719,8 @@ namespace GameLogic
                         {
                             Entity entity = SpawnAIPlayer(team.color);
                             // AI agents are looked up by the spawned entity's inputID.
-                            HeuristicAgent.Agent agent = (HeuristicAgent.Agent)aiManager.aiAgents[entity.inputID];
-                            agent.queenConditions = new HeuristicAgent.QueenConditions(loc.aiObjective, aiManager.random);
+                            AI.HeuristicAgent.Agent agent = (AI.HeuristicAgent.Agent)aiManager.aiAgents[entity.inputID];
+                            agent.queenConditions = new AI.HeuristicAgent.QueenConditions(loc.aiObjective, aiManager.random);
                             if (loc.aiObjective == AIObjective.Type.Stationary)
                             {
                                 agent.idle = true;
@@ -3735,9 +3736,9 @@ namespace GameLogic
                         if (loc.ai)
                         {
                             Entity entity = SpawnAIPlayer(team.color);
-                            HeuristicAgent.Agent agent = (HeuristicAgent.Agent)aiManager.aiAgents[entity.inputID];
-                            agent.runnerConditions = new HeuristicAgent.RunnerConditions(loc.aiObjective, aiManager.random);
-                            agent.warriorConditions = new HeuristicAgent.WarriorConditions(loc.aiObjective, aiManager.random);
+                            AI.HeuristicAgent.Agent agent = (AI.HeuristicAgent.Agent)aiManager.aiAgents[entity.inputID];
+                            agent.runnerConditions = new AI.HeuristicAgent.RunnerConditions(loc.aiObjective, aiManager.random);
+                            agent.warriorConditions = new AI.HeuristicAgent.WarriorConditions(loc.aiObjective, aiManager.random);
                             if (loc.aiObjective == AIObjective.Type.Stationary)
                             {
                                 agent.idle = true;

@@ -7,6 +7,7 @@ using System.Threading;
 using Newtonsoft.Json;
 
 using GameLogic.Utility;
+using GameLogic.Math;
 
 namespace GameLogic
 {
@@ -805,7 +806,7 @@ namespace GameLogic
 				const int extraMs = 0;
 				td = targetFixedTime - frameTime;
 				ms = ((int)(td * 1000.0)) - extraMs;
-				ms = Math.Max(ms, 0);
+				ms = System.Math.Max(ms, 0);
 			}
 			else
 			{
@@ -918,7 +919,7 @@ namespace GameLogic
 				case ServerEvent.Type.UpdatePlayerStats:
 				{
 					var response = (WebService.Model.UpdatePlayerStats.Response)@event.data;
-					if (response.status == WebService.Model.UpdatePlayerStats.Response.Status.Success)
+					if (response.status == WebService.Model.UpdatePlayerStats.Response.Status.SUCCESS)
 					{
 						gameLog.Debug("Update ranked stats success");
 

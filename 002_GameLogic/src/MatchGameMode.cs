@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using GameLogic.Animation;
-using GameLogic.Brains;
 using GameLogic.Utility;
 using InteractionLayer = GameLogic.Entity.InteractionLayer;
 using EntityType = GameLogic.Entity.EntityType;
@@ -313,13 +312,13 @@ namespace GameLogic
             if (triggerNearWin)
             {
                 game.gameState.nearWinCondition = true;
-                var clientCommand = new ClientCommands.ClientCommand(-1, ClientCommands.ClientCommand.Type.NearWinCondition);
+                var clientCommand = new ClientCommands.ClientCommand(-1, ClientCommands.ClientCommand.Type.NearWinCondition, null);
                 game.gameState.AddClientCommand(clientCommand);
             }
         }
 
         /// <summary>
-        /// Custom 1v1 and 2v2 matches make sure each team has a queen, giving one to a player when
+        /// Custom matches make sure each team has a queen, giving one to a player when
         /// none is assigned.
         /// </summary>
         private static void InitializeTeam(Game game, Team team)
@@ -331,7 +330,7 @@ namespace GameLogic
             team.lastAlertTime = 0.0;
 
             MatchType matchType = game.gameState.matchType;
-            if (matchType == MatchType.Custom1v1 || matchType == MatchType.Custom2v2)
+            if (matchType == MatchType.Custom)
             {
                 if (game.gameState.QueenCountOnTeam(team.color) == 0)
                 {
@@ -718,8 +717,8 @@ namespace GameLogic
                 if (cancel)
                 {
                     berryDeposit.interactionLayer = berryDeposit.teamColor == Team.Red
-                        ? InteractionLayer.BerryDepositRed
-                        : InteractionLayer.BerryDepositBlue;
+                        ? InteractionLayer.GoldBerryDeposit
+                        : InteractionLayer.BlueBerryDeposit;
                 }
                 else
                 {
@@ -742,8 +741,8 @@ namespace GameLogic
                             if (interactionType == Entity.BerryDepositInteractionType.Exit)
                             {
                                 berryDeposit.interactionLayer = berryDeposit.teamColor == Team.Red
-                                    ? InteractionLayer.BerryDepositRed
-                                    : InteractionLayer.BerryDepositBlue;
+                                    ? InteractionLayer.GoldBerryDeposit
+                                    : InteractionLayer.BlueBerryDeposit;
 
                                 Math.Vector2 impulse = Game.gameConfiguration.runner.exitBerryImpulse;
                                 if (runner.teamColor == Team.Red)

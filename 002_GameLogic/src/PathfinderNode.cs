@@ -28,7 +28,7 @@ public class PathfinderNode
 		get { return graphNode.pos; }
 	}
 
-	public PathfinderNode(GameLogic.zzzAIOld.GraphNode graphNode, GameLogic.zzzAIOld.GraphNode endNode, float currentCost)
+	public PathfinderNode(GameLogic.zzzAIOld.GraphNode graphNode, GameLogic.zzzAIOld.GraphNode endNode, float currentCost = 0f)
 	{
 		this.graphNode = graphNode;
 		this.endNode = endNode;

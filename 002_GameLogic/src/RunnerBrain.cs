@@ -1,7 +1,7 @@
 using GameLogic.Math;
 using GameLogic.ServerCommands;
 using GameLogic.Utility;
-using GameLogic.Utility.SimulationUtility;
+using static GameLogic.Utility.SimulationUtility;
 
 namespace GameLogic
 {
@@ -90,7 +90,7 @@ namespace GameLogic
             else
             {
                 // Busy, being eaten or depositing a berry skips all input and movement this tick.
-                if ( entity.isOccupied || entity.isBeingEatenBySnail || entity.berryDepositInteractionType != Entity.BerryInteractionType.None )
+                if ( entity.isOccupied || entity.isBeingEatenBySnail || entity.berryDepositInteractionType != Entity.BerryDepositInteractionType.None )
                     return;
 
                 // if switched directions
@@ -108,7 +108,7 @@ namespace GameLogic
                 BrainHelpers.HandleDash( game, entity, inputFrame, ref tempSpec );
 
                 // update horizontal
-                float horizontalSpeed = BrainHelpers.GetHorizontalSpeed( entity, horizontalAcceleration, horizontalAcceleration );
+                float horizontalSpeed = BrainHelpers.GetHorizontalSpeed( entity, horizontalAcceleration, horizontalAcceleration, horizontalAcceleration );
                 BrainHelpers.HandleHorizontalMovement( game, entity, currentInputCommand, horizontalSpeed, ref tempSpec );
 
                 // do not wall slide if jumped

@@ -73,7 +73,7 @@ namespace GameLogic
                 BrainHelpers.HandleFlight( game, entity, currentInputCommand, lastInputCommand, ref tempSpec, false, flapAnimationFrames, ref flightParams );
 
                 // update horizontal
-                float horizontalSpeed = BrainHelpers.GetHorizontalSpeed( entity, groundSpeed, airSpeed );
+                float horizontalSpeed = BrainHelpers.GetHorizontalSpeed( entity, groundSpeed, airSpeed, airSpeed );
                 BrainHelpers.HandleHorizontalMovement( game, entity, currentInputCommand, horizontalSpeed, ref tempSpec );
             }
 

@@ -1,4 +1,3 @@
-using GameLogic.EventCallbacks;
 using GameLogic.Math;
 using GameLogic.ServerCommands;
 using GameLogic.Utility;
@@ -450,7 +449,7 @@ namespace GameLogic.AI {
                     return 1;
                 }
             }
-            if (goal == GoalType.Level) {
+            if (goal == GoalType.GetBerry) {
                 if (entity.isHoldingBerry) {
                     return 1;
                 }

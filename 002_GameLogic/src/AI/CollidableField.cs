@@ -40,7 +40,7 @@ namespace GameLogic.AI
         public int linkCount;
 
         public GraphNode() { }
-        public GraphNode(Vector2 location, uint entityID, bool edgeNode) {
+        public GraphNode(Vector2 location, uint entityID = uint.MaxValue, bool edgeNode = false) {
             this.Set(location, entityID, edgeNode);
         }
         public void Set(Vector2 location, uint entityID, bool edgeNode) {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using GameLogic.Math;
-using Logging;
 
 namespace GameLogic.AI
 {
@@ -242,6 +241,24 @@ namespace GameLogic.AI
         }
         public bool IsEmpty() {
             return count == 0;
+        }
+        public T Pop() {
+            T result = array[0];
+            T value = array[--count];
+            int i = 0;
+            while(Left(i) < count) {
+                int child = Left(i);
+                if(Right(i) < count && array[Right(i)].CompareTo(array[child]) < 0) {
+                    child = Right(i);
+                }
+                if(value.CompareTo(array[child]) <= 0) {
+                    break;
+                }
+                array[i] = array[child];
+                i = child;
+            }
+            array[i] = value;
+            return result;
         }
 
         public int Parent(int idx) {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using GameLogic.Math;
-using Logging;
 
 namespace GameLogic.AI
 {
@@ -333,7 +332,7 @@ namespace GameLogic.AI
 
                         // A neutral gate is usable by either team, so it is listed for both. A
                         // team-owned gate is listed only for its owner.
-                        if (e.teamColor == Team.Color.Free)
+                        if (e.teamColor == Team.Color.None)
                         {
                             if (attackTransform)
                             {

@@ -3827,7 +3827,7 @@ namespace GameLogic.Utility
                                 (int*)&tmpField, 
                                 force);
                 
-                            to.dim.x = tmpField;
+                            to.colliderVolume.dim.x = tmpField;
                         }
 
                         {
@@ -3842,7 +3842,7 @@ namespace GameLogic.Utility
                                 (int*)&tmpField, 
                                 force);
                 
-                            to.dim.y = tmpField;
+                            to.colliderVolume.dim.y = tmpField;
                         }
 
                         {

@@ -24,7 +24,7 @@ namespace GameLogic.Utility
 
             bs.SerializeByte( ref numCommands, 8 );
 
-            numCommands = Math.Min( numCommands, MaxServerCommandsToSerialize);
+            numCommands = System.Math.Min( numCommands, MaxServerCommandsToSerialize);
 
             for ( int i = 0; i < numCommands; ++i )
             {
@@ -72,7 +72,7 @@ namespace GameLogic.Utility
                         var spectateCmd = (SpectateCommand)command.command;
                         int spectateType = (int)spectateCmd.type;
                         bs.SerializeInt(ref spectateType, 32);
-                        if (spectateCmd.type == SpectateCommand.Type.PlayRecording)
+                        if (spectateCmd.type == SpectateCommand.Type.StartRecording)
                         {
                             var recordingBytes = System.Text.Encoding.ASCII.GetBytes(spectateCmd.recordingPath);
                             int length = recordingBytes.Length;
@@ -167,7 +167,7 @@ namespace GameLogic.Utility
                         int spectateType = 0;
                         bs.SerializeInt(ref spectateType, 32);
                         spectateCmd.type = (SpectateCommand.Type) spectateType;
-                        if (spectateCmd.type == SpectateCommand.Type.PlayRecording)
+                        if (spectateCmd.type == SpectateCommand.Type.StartRecording)
                         {
                             int length = 0;
                             bs.SerializeInt32(ref length, 32);

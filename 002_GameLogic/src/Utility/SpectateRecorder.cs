@@ -19,7 +19,7 @@ namespace GameLogic.Utility
         /// <summary>
         /// A separate history used only when playback decodes snapshots.
         /// </summary>
-        GameHistory gameHistory = new GameHistory(actorCount: 1);
+        GameHistory gameHistory = new GameHistory(maxHistory: 1);
         GameStateSerializer gameStateSerializer = new GameStateSerializer();
         /// <summary>
         /// The previous snapshot tick, used as the delta base, so records must be read back in the
@@ -73,7 +73,7 @@ namespace GameLogic.Utility
                     RecordingActorNr,
                     game.gameState,
                     playerActor,
-                    rttTicksAdvance: false);
+                    full: false);
                 // Read after the snapshot, in the same order Record writes them.
                 ClientCommandSerializer.Serialize(bitStreamReader, clientCommands);
                 success = true;
@@ -112,7 +112,7 @@ namespace GameLogic.Utility
                 gameHistory,
                 RecordingActorNr,
                 lastSimTick,
-                rttTicksAdvance: false,
+                full: false,
                 out _);
 
             // Updated only after the snapshot is written, so the next snapshot is encoded against

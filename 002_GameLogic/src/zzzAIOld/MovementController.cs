@@ -40,7 +40,7 @@ namespace GameLogic.zzzAIOld {
 			}
 
 			// If in special case state, override AI.
-			if ((state == State.RideSnail || state == State.BlockSnail) && blackboard.CurrentSnailState(entity) != SnailState.TouchingEither) {
+			if ((state == State.RideSnail || state == State.BlockSnail) && blackboard.CurrentSnailState(entity) != SnailState.Path) {
 				HandleSnailOverride(game, dT, entity);
 				return;
 			}

@@ -646,9 +646,9 @@ namespace GameLogic.AI.HeuristicAgent
                         }
                     }
 
-                    if (targetEntity.entityType == Entity.EntityType.Gate ||
+                    if (targetEntity.entityType == Entity.EntityType.TransformGate ||
                             targetEntity.entityType == Entity.EntityType.Berry ||
-                            targetEntity.entityType == Entity.EntityType.Drone ||
+                            targetEntity.entityType == Entity.EntityType.Runner ||
                             targetEntity.entityType == Entity.EntityType.Warrior ||
                             targetEntity.entityType == Entity.EntityType.Runner)
                     {
