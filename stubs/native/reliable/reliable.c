@@ -3,10 +3,10 @@
  * (Reliable/IO/Endpoint.cs, NetLib Server and Client). An endpoint numbers the packets it sends
  * with 16-bit sequences that wrap, puts the newest received sequence and a 32-bit mask of the ones
  * before it into every packet header, and reports which of its own packets the peer acknowledged
- * (reliable_endpoint_get_acks) together with a smoothed round trip time. Packets larger than
- * fragment_above are split into fragment_size pieces and reassembled on the other side, up to
- * max_packet_size. It does not resend anything: that is left to the caller, as in NetLib.
- * Loss and bandwidth estimates and the allocator fields of the config are not kept. */
+ * (reliable_endpoint_get_acks) together with a smoothed round trip time. Payloads larger than
+ * fragment_above are split into fragment_size pieces (each with the packet's header) and
+ * reassembled on the other side, up to max_packet_size in max_fragments pieces. It does not
+ * resend anything: that is left to the caller, as in NetLib. Loss and bandwidth estimates and the allocator fields of the config are not kept. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -14,8 +14,8 @@
 
 #define EXPORT __attribute__((visibility("default")))
 #define RELIABLE_OK 1
-#define HEADER_BYTES 9          /* prefix, sequence, ack, ack bits */
-#define FRAGMENT_HEADER_BYTES 5 /* prefix, sequence, fragment id, fragment count */
+#define HEADER_BYTES 9           /* prefix, sequence, ack, ack bits */
+#define FRAGMENT_HEADER_BYTES 11 /* the same, then fragment id and fragment count */
 #define PREFIX_FRAGMENT 1
 
 struct reliable_config {
@@ -51,7 +51,7 @@ typedef struct reliable_endpoint_t {
     int sent_size, received_size, reassembly_size;
     uint16_t *acks;
     int num_acks;
-    uint8_t *packet, *fragment;
+    uint8_t *packet; /* outgoing datagram */
 } reliable_endpoint_t;
 
 static int log_level = 0;
@@ -124,7 +124,7 @@ EXPORT void reliable_endpoint_destroy(reliable_endpoint_t *ep)
     if (ep->reassembly)
         for (int i = 0; i < ep->reassembly_size; i++) free(ep->reassembly[i].data);
     free(ep->sent); free(ep->received); free(ep->reassembly);
-    free(ep->acks); free(ep->packet); free(ep->fragment);
+    free(ep->acks); free(ep->packet);
     free(ep);
 }
 
@@ -143,9 +143,8 @@ EXPORT reliable_endpoint_t *reliable_endpoint_create(const struct reliable_confi
     ep->received = calloc(ep->received_size, sizeof(received_t));
     ep->reassembly = calloc(ep->reassembly_size, sizeof(reassembly_t));
     ep->acks = calloc(config->ack_buffer_size > 0 ? config->ack_buffer_size : 1, sizeof(uint16_t));
-    ep->packet = malloc(HEADER_BYTES + config->max_packet_size);
-    ep->fragment = malloc(FRAGMENT_HEADER_BYTES + config->fragment_size);
-    if (!ep->sent || !ep->received || !ep->reassembly || !ep->acks || !ep->packet || !ep->fragment) {
+    ep->packet = malloc(FRAGMENT_HEADER_BYTES + (config->max_packet_size > config->fragment_size ? config->max_packet_size : config->fragment_size));
+    if (!ep->sent || !ep->received || !ep->reassembly || !ep->acks || !ep->packet) {
         reliable_endpoint_destroy(ep);
         return NULL;
     }
@@ -212,18 +211,15 @@ static void process_acks(reliable_endpoint_t *ep, uint16_t ack, uint32_t ack_bit
     }
 }
 
-/* A whole packet: header followed by the payload. */
-static void process_packet(reliable_endpoint_t *ep, uint8_t *data, int bytes)
+/* header: prefix, sequence, ack, ack bits; the payload is whole (reassembled if it was split). */
+static void process_packet(reliable_endpoint_t *ep, const uint8_t *header, uint8_t *payload, int bytes)
 {
-    if (bytes < HEADER_BYTES || bytes - HEADER_BYTES > ep->config.max_packet_size) return;
-    uint16_t seq = rd16(data + 1);
-    if (received_stale(ep, seq) || received_exists(ep, seq)) return;
-    uint16_t ack = rd16(data + 3);
-    uint32_t ack_bits = rd32(data + 5);
+    uint16_t seq = rd16(header + 1);
+    if (bytes > ep->config.max_packet_size || received_stale(ep, seq) || received_exists(ep, seq)) return;
     if (ep->config.process_packet_function &&
-        ep->config.process_packet_function(ep->config.context, ep->config.index, seq, data + HEADER_BYTES, bytes - HEADER_BYTES)) {
+        ep->config.process_packet_function(ep->config.context, ep->config.index, seq, payload, bytes)) {
         received_insert(ep, seq);
-        process_acks(ep, ack, ack_bits);
+        process_acks(ep, rd16(header + 3), rd32(header + 5));
     }
 }
 
@@ -231,7 +227,7 @@ static void process_fragment(reliable_endpoint_t *ep, uint8_t *data, int bytes)
 {
     if (bytes <= FRAGMENT_HEADER_BYTES) return;
     uint16_t seq = rd16(data + 1);
-    int id = data[3], num = data[4], size = bytes - FRAGMENT_HEADER_BYTES, fs = ep->config.fragment_size;
+    int id = data[HEADER_BYTES], num = data[HEADER_BYTES + 1], size = bytes - FRAGMENT_HEADER_BYTES, fs = ep->config.fragment_size;
     if (num < 2 || num > ep->config.max_fragments || id >= num || size > fs || (id < num - 1 && size != fs)) return;
     if (received_stale(ep, seq) || received_exists(ep, seq)) return;
     reassembly_t *e = &ep->reassembly[seq & (ep->reassembly_size - 1)];
@@ -252,24 +248,21 @@ static void process_fragment(reliable_endpoint_t *ep, uint8_t *data, int bytes)
     int total = (num - 1) * fs + e->last_bytes;
     e->data = NULL;
     e->valid = 0;
-    process_packet(ep, packet, total);
+    process_packet(ep, data, packet, total);
     free(packet);
 }
 
-static void receive(reliable_endpoint_t *ep, uint8_t *data, int bytes)
+EXPORT void reliable_endpoint_receive_packet(reliable_endpoint_t *ep, uint8_t *data, int bytes)
 {
     if (!ep || !data || bytes < 1) return;
     if (data[0] & PREFIX_FRAGMENT) process_fragment(ep, data, bytes);
-    else process_packet(ep, data, bytes);
+    else if (bytes >= HEADER_BYTES) process_packet(ep, data, data + HEADER_BYTES, bytes - HEADER_BYTES);
 }
-
-EXPORT void reliable_endpoint_receive_packet(reliable_endpoint_t *ep, uint8_t *data, int bytes) { receive(ep, data, bytes); }
 
 EXPORT void reliable_endpoint_send_packet(reliable_endpoint_t *ep, uint8_t *data, int bytes)
 {
     if (!ep || !data || bytes < 0) return;
-    int total = HEADER_BYTES + bytes, fs = ep->config.fragment_size;
-    int num = (total + fs - 1) / fs;
+    int fs = ep->config.fragment_size, num = (bytes + fs - 1) / fs;
     if (bytes > ep->config.max_packet_size || (bytes > ep->config.fragment_above && num > ep->config.max_fragments)) {
         log_error("reliable: packet too large to send\n");
         return;
@@ -286,20 +279,18 @@ EXPORT void reliable_endpoint_send_packet(reliable_endpoint_t *ep, uint8_t *data
     wr16(p + 1, seq);
     wr16(p + 3, ack);
     wr32(p + 5, ack_bits);
-    memcpy(p + HEADER_BYTES, data, bytes);
     if (!ep->config.transmit_packet_function) return;
     if (bytes <= ep->config.fragment_above || num < 2) {
-        ep->config.transmit_packet_function(ep->config.context, ep->config.index, seq, p, total);
+        memcpy(p + HEADER_BYTES, data, bytes);
+        ep->config.transmit_packet_function(ep->config.context, ep->config.index, seq, p, HEADER_BYTES + bytes);
         return;
     }
+    p[0] = PREFIX_FRAGMENT;
     for (int id = 0; id < num; id++) {
-        int size = id < num - 1 ? fs : total - id * fs;
-        uint8_t *f = ep->fragment;
-        f[0] = PREFIX_FRAGMENT;
-        wr16(f + 1, seq);
-        f[3] = (uint8_t)id;
-        f[4] = (uint8_t)num;
-        memcpy(f + FRAGMENT_HEADER_BYTES, p + id * fs, size);
-        ep->config.transmit_packet_function(ep->config.context, ep->config.index, seq, f, FRAGMENT_HEADER_BYTES + size);
+        int size = id < num - 1 ? fs : bytes - id * fs;
+        p[HEADER_BYTES] = (uint8_t)id;
+        p[HEADER_BYTES + 1] = (uint8_t)num;
+        memcpy(p + FRAGMENT_HEADER_BYTES, data + id * fs, size);
+        ep->config.transmit_packet_function(ep->config.context, ep->config.index, seq, p, FRAGMENT_HEADER_BYTES + size);
     }
 }
