@@ -8,10 +8,9 @@ namespace NetLib
     public partial class TestSuite
     {
         /// <summary>
-        /// memcmp is taken from the Windows C runtime, so CompareBytes only works where msvcrt.dll
-        /// can be loaded.
+        /// memcmp is taken from the C runtime, so CompareBytes only works where libc can be loaded.
         /// </summary>
-        [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("libc", CallingConvention = CallingConvention.Cdecl)]
         private static extern int memcmp(byte[] b1, byte[] b2, long count);
         
         private int testsTotal;

@@ -6,7 +6,8 @@
  * (reliable_endpoint_get_acks) together with a smoothed round trip time. Payloads larger than
  * fragment_above are split into fragment_size pieces (each with the packet's header) and
  * reassembled on the other side, up to max_packet_size in max_fragments pieces. It does not
- * resend anything: that is left to the caller, as in NetLib. Loss and bandwidth estimates and the allocator fields of the config are not kept. */
+ * resend anything: that is left to the caller, as in NetLib. Loss and bandwidth estimates and
+ * the allocator fields of the config are not kept. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
