@@ -14,8 +14,7 @@ namespace GameLogic
 
         public static void ServerThink(Game game, Entity entity, float dT)
         {
-            // explode: true makes the shot detonate on impact instead of stopping.
-            Simulation.MoveEntity(game: game, entity: entity, dT: dT, explode:true, spec: moveSpec, logger: game.simulationMemory);
+            Simulation.MoveEntity(game: game, entity: entity, dT: dT, simulateChildren: true, spec: moveSpec, memory: game.simulationMemory);
         }
     }
 }
