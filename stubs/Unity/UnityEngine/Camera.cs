@@ -27,6 +27,19 @@ namespace UnityEngine
         public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * Screen.width, position.y * Screen.height, position.z);
 
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
+
+        internal Vector3 ScreenToWorldPoint(Vector2 position)
+            => transform.TransformPoint(new Vector3((position.x / Screen.width - 0.5f) * 2f * orthographicSize * aspect, (position.y / Screen.height - 0.5f) * 2f * orthographicSize, 0f));
+    }
+
+    public static class RectTransformUtility
+    {
+        // Where a screen point falls in a rectangle's own space (cam: null for an overlay canvas).
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = rect.InverseTransformPoint(cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(screenPoint));
+            return true;
+        }
     }
 
     public struct Resolution

@@ -116,9 +116,8 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal string stateName;
-        public int fullPathHash => Animator.StringToHash(stateName ?? "");
-        public bool IsName(string name) => name == stateName;
+        public int fullPathHash { get; internal set; }
+        public bool IsName(string name) => Animator.StringToHash(name) == fullPathHash;
     }
 
     public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
@@ -127,6 +126,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         string state;
+        int stateHash;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
@@ -140,11 +140,23 @@ namespace UnityEngine
             return (int)h;
         }
 
-        public void Play(string stateName) => state = stateName;
-        public void Play(string stateName, int layer) => state = stateName;
-        public void Play(string stateName, int layer, float normalizedTime) => state = stateName;
+        public void Play(string stateName) => Play(stateName, -1, 0f);
+        public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
+
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            state = stateName;
+            stateHash = StringToHash(stateName);
+        }
+
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+            if (stateNameHash != stateHash) state = null;
+            stateHash = stateNameHash;
+        }
+
         public bool IsInTransition(int layer) => false;
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { stateName = state };
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { fullPathHash = stateHash };
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layer)
             => state == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = new AnimationClip { name = state } } };

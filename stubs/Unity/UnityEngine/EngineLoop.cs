@@ -24,6 +24,9 @@ namespace UnityEngine
         static bool inEndOfFrame;
         static float fixedTime;
 
+        // Set by Application.Quit: the host stops stepping.
+        public static bool quitRequested { get; internal set; }
+
         // Holds (down = true) or releases a key; Input sees the change from the next Step on.
         public static void SetKey(KeyCode key, bool down) => Input.Set(key, down);
 
@@ -61,6 +64,12 @@ namespace UnityEngine
         }
 
         static IEnumerable<MonoBehaviour> Behaviours() => GameObject.all.ToArray().SelectMany(g => g.components.OfType<MonoBehaviour>().ToArray());
+
+        internal static void SendAll(string message)
+        {
+            foreach (MonoBehaviour b in Behaviours())
+                if (b.awoken) b.Call(message);
+        }
 
         static void Run(string message)
         {
