@@ -1,5 +1,3 @@
-using BattleRoyale;
-using BattleRoyale.Interfaces;
 
 namespace GameLogic
 {

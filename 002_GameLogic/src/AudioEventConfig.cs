@@ -1,4 +1,3 @@
-using BattleRoyale.Interfaces;
 using GameLogic.Interfaces;
 using GameLogic.Utility;
 using Newtonsoft.Json;

@@ -132,7 +132,7 @@ namespace GameLogic
                     // ticks forward to it. Example: interval 300, start 1000, tick 2500 gives
                     // 1500/300 = 5, minus 2 = index 3. Max with 2 keeps the unsigned subtraction
                     // from wrapping below zero.
-                    UInt32 index = Math.Max((uint)(tick - loadedRecording.recordingHeader.startTick) / (uint)loadedRecording.recordingHeader.snapshotRecordInterval, 2) - 2;
+                    UInt32 index = System.Math.Max((uint)(tick - loadedRecording.recordingHeader.startTick) / (uint)loadedRecording.recordingHeader.snapshotRecordInterval, 2) - 2;
                     if(index < loadedRecording.snapshotMetadata.Length)
                     {
                         snapshotIndex = index;

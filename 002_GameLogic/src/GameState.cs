@@ -83,7 +83,7 @@ namespace GameLogic
         /// <summary>
         /// This is the bit count needed to serialize any WinCondition value up to End.
         /// </summary>
-        public static int maxBitsForWinCondition = Extensions.Extensions.FindMostSignificantBit((int)WinCondition.End).index + 1;
+        public static int maxBitsForWinCondition = Extensions.FindMostSignificantBit((int)WinCondition.End).index + 1;
 
         public enum EndGameSnapshot
         {

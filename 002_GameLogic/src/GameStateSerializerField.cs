@@ -45,8 +45,29 @@ public class GameStateSerializerField : Attribute
 		this.bitSizeEnum = bitSizeEnum;
 		this.tag = tag;
 		this.networkField = networkField;
-		// The delta encoding is always set to Normal here, whatever argument was passed.
-		this.deltaEncodingType = GameStateSerializer.DeltaEncodingType.Normal;
+		this.bitSize = bitSize;
+		this.deltaEncodingType = deltaEncodingType;
+	}
+
+	/// <summary>
+	/// Which snapshot audience the field belongs to.
+	/// </summary>
+	public GameStateSerializerFieldTag fieldTag;
+	/// <summary>
+	/// Serialization group of the field within its audience.
+	/// </summary>
+	public int order;
+	/// <summary>
+	/// The field may be left out of a snapshot.
+	/// </summary>
+	public bool optional;
+
+	public GameStateSerializerField(GameStateSerializerFieldTag tag, int order = 0, bool optional = false, GameStateSerializer.DeltaEncodingType deltaEncodingType = GameStateSerializer.DeltaEncodingType.Normal)
+	{
+		this.fieldTag = tag;
+		this.order = order;
+		this.optional = optional;
+		this.deltaEncodingType = deltaEncodingType;
 	}
 
 	/// <summary>
@@ -58,4 +79,16 @@ public class GameStateSerializerField : Attribute
 		this.tag = tag;
 		this.networkField = true;
 	}
+}
+
+/// <summary>
+/// The snapshot audience of a serialized field: every receiver, the controlling player, other
+/// players, or the accurate physics state.
+/// </summary>
+public enum GameStateSerializerFieldTag
+{
+	Common,
+	Controlled,
+	Remote,
+	AccuratePhysics,
 }

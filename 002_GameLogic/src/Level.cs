@@ -2,14 +2,9 @@ using System.Linq;
 using System;
 
 using GameLogic.Math;
-using GameLogic.Json;
 using System.Collections.Generic;
-using GameLogic.Network;
 using GameLogic.Utility;
-using GameLogic.WebService.PlayerState;
 
-using Console    = GameLogic.Utility.Console;
-using GameLogic.Exceptions;
 using Newtonsoft.Json;
 
 namespace GameLogic

@@ -2,15 +2,11 @@ using System;
 using System.Linq;
 
 using GameLogic.ClientCommands;
-using GameLogic.ClientEvents;
 using GameLogic.ServerCommands;
-using GameLogic.ServerEvents;
 using GameLogic.Utility;
 using GameLogic.Utility.Extensions;
 using GameLogic.Math;
 
-using Console = GameLogic.Utility.Console;
-using MakeRunnable = GameLogic.Utility.Runnable.Command;
 using System.Collections.Generic;
 
 namespace GameLogic

@@ -287,7 +287,7 @@ namespace GameLogic
                     doCountdown = true;
                 }
                 // Remaining whole seconds rounded up: 2.3 s left shows as 3.
-                game.gameState.startGameCountdown = (int)Math.Ceiling(game.gameState.resetDuration - game.gameState.resetDelay);
+                game.gameState.startGameCountdown = (int)System.Math.Ceiling(game.gameState.resetDuration - game.gameState.resetDelay);
             }
             else
             {

@@ -223,7 +223,7 @@ namespace GameLogic
             /// <summary>
             /// Floors rather than rounds, e.g. 1499.9 gives 1499.
             /// </summary>
-            public int roundedRating { get { return (int)Math.Floor(rating); } }
+            public int roundedRating { get { return (int)System.Math.Floor(rating); } }
 
             public RankingData() {}
 

@@ -1,6 +1,6 @@
 using Glicko2;
 using GameLogic.Interfaces;
-using GameLogic.WebService.Model.UpdatePlayerStats;
+using static GameLogic.WebService.Model.UpdatePlayerStats;
 using System.Collections.Generic;
 using System.Linq;
 

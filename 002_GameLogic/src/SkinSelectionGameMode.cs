@@ -162,7 +162,7 @@ namespace GameLogic
         public static bool UpdateCountdown(Game game)
         {
             bool startGame = false;
-            game.gameState.startGameCountdown = (int)Math.Ceiling(game.gameState.serverTimeToStartGame - game.gameState.serverTime);
+            game.gameState.startGameCountdown = (int)System.Math.Ceiling(game.gameState.serverTimeToStartGame - game.gameState.serverTime);
             if (game.gameState.serverTimeToStartGame <= game.gameState.serverTime)
             {
                 startGame = true;

@@ -5,7 +5,6 @@ using System.Linq;
 using GameLogic.Interfaces;
 using GameLogic.Math;
 using GameLogic.Utility;
-using GameLogic.Utility.Json;
 
 namespace GameLogic
 {

@@ -407,7 +407,7 @@ namespace GameLogic
         {
             bool startGame = false;
             // Whole seconds left rounded up; it goes to zero or below once the deadline passes.
-            game.gameState.startGameCountdown = (int)Math.Ceiling(game.gameState.serverTimeToStartGame - game.gameState.serverTime);
+            game.gameState.startGameCountdown = (int)System.Math.Ceiling(game.gameState.serverTimeToStartGame - game.gameState.serverTime);
             if (game.gameState.serverTimeToStartGame <= game.gameState.serverTime)
             {
                 startGame = true;

@@ -3,7 +3,6 @@ using System.Text;
 
 using GameLogic.Math;
 
-using Console = GameLogic.Utility.Console;
 using GameLogic.Utility;
 
 namespace GameLogic

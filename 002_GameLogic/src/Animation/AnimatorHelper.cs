@@ -173,7 +173,7 @@ namespace GameLogic.Animation
         {
             // The 0.1 threshold keeps tiny horizontal drift on the ground from counting as
             // running.
-            return entity.isGrounded && Math.Abs(entity.dP.x) > 0.1;
+            return entity.isGrounded && System.Math.Abs(entity.dP.x) > 0.1;
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace GameLogic.Animation
             // This maps speed linearly from the minimum multiplier up to 1 at max velocity. With
             // min 0.4 and half speed, 0.5 * 0.6 + 0.4 = 0.7. Above max velocity the result exceeds
             // 1, and a zero max velocity divides by zero.
-            return (float)(Math.Abs(entity.dP.x / playerMaxVelocityH) * (1 - minMovementMultiplier)) + minMovementMultiplier;
+            return (float)(System.Math.Abs(entity.dP.x / playerMaxVelocityH) * (1 - minMovementMultiplier)) + minMovementMultiplier;
         }
     }
 }

@@ -138,7 +138,7 @@ namespace GameLogic.Animation
         {
             // Counts only horizontal speed, so any nonzero x movement plays move and vertical
             // motion is ignored.
-            return Math.Abs(entity.dP.x) > 0;
+            return System.Math.Abs(entity.dP.x) > 0;
         }
     }
 }

@@ -1,5 +1,4 @@
 using GameLogic.ServerCommands;
-using static GameLogic.Animation.Animator;
 
 namespace GameLogic.Animation
 {

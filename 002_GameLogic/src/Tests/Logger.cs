@@ -1,7 +1,6 @@
 using GameLogic.Utility;
 using GameLogic.Interfaces;
 using Newtonsoft.Json;
-using GameLogic.Views;
 using GameLogic.ServerCommands;
 
 namespace GameLogic.Tests
