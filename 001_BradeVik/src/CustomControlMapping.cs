@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Rewired;
-using Rewired.Data.Mapping;
 using Rewired.UI.ControlMapper;
-using Rewired.Utils;
 
 public class CustomControlMapping : MonoBehaviour
 {

@@ -1,5 +1,6 @@
 using GameLogic;
 using Rewired;
+using Player = Rewired.Player;
 using Rewired.Integration.UnityUI;
 using Rewired.UI.ControlMapper;
 using BradeVik.KillerQueenX.Utility;

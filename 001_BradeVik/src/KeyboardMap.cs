@@ -33,7 +33,7 @@ public class KeyboardMap : LayoutMap
 
     private void AssignActionsFromCategory(int categoryID, Player player)
     {
-        IList<ControllerMap> allControllerMaps = player.controllers.maps.GetMaps(ControllerType.Keyboard, 0);
+        IList<Rewired.ControllerMap> allControllerMaps = player.controllers.maps.GetMaps(ControllerType.Keyboard, 0);
 
         int counter = 0;
         for (int i = 0; i < allControllerMaps.Count; i++)

@@ -1,11 +1,9 @@
 using GameLogic;
 using GameLogic.ServerCommands;
 using GameLogic.WebService.Model;
-using I2.Loc;
 using BradeVik.KillerQueenX;
 using BradeVik.KillerQueenX.Extensions;
 using Newtonsoft.Json;
-using RedBlueGames.Tools.TextTyper;
 using Rewired;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Rewired;
+using Player = Rewired.Player;
 using GameLogic.WebService.Model;
 using TMPro;
 using BradeVik.Core;

@@ -11,7 +11,6 @@ using GameLogic;
 using GameSparks.Api.Requests;
 using MatchManager;
 using Rewired;
-using Rewired.ComponentControls.Effects;
 using TMPro;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;

@@ -12,6 +12,7 @@ using BradeVik.KillerQueenX.Utility;
 using BradeVik.KillerQueenX.Utility.Logger;
 using Newtonsoft.Json;
 using Rewired;
+using Player = Rewired.Player;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 using DG.Tweening;
 using TMPro;
-using TMPro.SpriteAssetUtilities;
 using System.Linq;
 using BradeVik.KillerQueenX;
 using Rewired.Integration.UnityUI;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using GameLogic;
 using JetBrains.Annotations;
 using Rewired;
+using Player = Rewired.Player;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
