@@ -83,16 +83,18 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        readonly Dictionary<int, object> values = new Dictionary<int, object>();
         public Shader shader { get; set; }
 
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; values = new Dictionary<string, object>(source.values); }
+        public Material(Material source) { shader = source.shader; values = new Dictionary<int, object>(source.values); }
 
-        public Color color { get => values.TryGetValue("_Color", out object c) ? (Color)c : Color.white; set => values["_Color"] = value; }
-        public void SetFloat(string name, float value) => values[name] = value;
-        public void SetVector(string name, Vector4 value) => values[name] = value;
-        public void SetColor(string name, Color value) => values[name] = value;
+        public Color color { get => values.TryGetValue(Shader.PropertyToID("_Color"), out object c) ? (Color)c : Color.white; set => SetColor("_Color", value); }
+        public void SetFloat(int id, float value) => values[id] = value;
+        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
+        public void SetVector(int id, Vector4 value) => values[id] = value;
+        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
+        public void SetColor(string name, Color value) => values[Shader.PropertyToID(name)] = value;
     }
 
     public sealed class MaterialPropertyBlock

@@ -12,6 +12,7 @@ namespace UnityEngine
         public Material material { get; set; } = new Material((Shader)null);
         public Material[] materials { get => new[] { material }; set => material = value.Length > 0 ? value[0] : null; }
         public int sortingLayerID { get; set; }
+        public string sortingLayerName { get => SortingLayer.IDToName(sortingLayerID); set => sortingLayerID = SortingLayer.NameToID(value); }
         public int sortingOrder { get; set; }
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
@@ -63,6 +64,11 @@ namespace UnityEngine
                 if (i < 0) names.Add(name);
                 return i < 0 ? names.Count - 1 : i;
             }
+        }
+
+        internal static string IDToName(int id)
+        {
+            lock (names) return id >= 0 && id < names.Count ? names[id] : null;
         }
     }
 
@@ -217,7 +223,8 @@ namespace UnityEngine
         public struct MinMaxGradient
         {
             public Gradient gradient;
-            public Color color;
+            public Color color, colorMin, colorMax;
+            public MinMaxGradient(Color min, Color max) : this() { colorMin = min; colorMax = max; }
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient { gradient = gradient };
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient { color = color };
         }
