@@ -326,7 +326,7 @@ namespace GameLogic
 
         public bool IsLobbyMatch()
         {
-            return matchType == MatchType.Ranked || matchType == MatchType.Local;
+            return matchType == MatchType.Local;
         }
 
         public bool EachTeamHasOneQueen()
