@@ -453,13 +453,14 @@ namespace GameLogic
         }
 
         /// <summary>
-        /// Sets the position, wrapping it through any screen edge it has crossed, and repartitions
-        /// the entity.
+        /// Sets the position, wrapping it through any screen edge it has crossed. The world grid
+        /// (and the entity's inWarp) catch up before the next trace.
         /// </summary>
         static void SetPosition(Game game, Entity entity, Vector2 pos, List<WarpTraversal> crossed)
         {
             WarpTraversal last;
-            game.world.ChangeEntityPosition(game, entity, WrapPoint(game, pos, crossed, out last));
+            entity.pos = WrapPoint(game, pos, crossed, out last);
+            game.world.MarkEntityDirty(entity);
         }
     }
 }

@@ -206,8 +206,9 @@ namespace GameLogic
             runner.serverTimeToTransform = game.gameState.serverTime;
             runner.dP = Vector2.zero;
             gate.isActivating = true;
+            // Only the actor is recorded: with the runner's inputID as well, GetEntityByActorNr
+            // could find the gate instead of the runner.
             gate.actorNr = runner.actorNr;
-            gate.inputID = runner.inputID;
             gate.isPlayerControlled = true;
         }
 
