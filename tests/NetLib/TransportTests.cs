@@ -102,9 +102,13 @@ namespace Tests.NetLib
             Assert.Equal(NetworkEvent.Type.Connect, serverEvents.Single().type);
             Assert.Equal(NetworkEvent.Type.Connect, clientEvents.Single().type);
 
-            // Small messages around a block of several fragments (each packet carries one).
+            // Small messages, more in one tick than a packet holds (maxPacketSize), then a block of
+            // several fragments (each packet carries one) and a last small message.
             byte[] block = Bytes(config.channelConfigs[Reliable].blockFragmentSize * 6 + 100, 3);
-            var sent = new List<byte[]> { Bytes(40, 1), Bytes(60, 2), block, Bytes(20, 4) };
+            var sent = new List<byte[]> { Bytes(40, 1) };
+            sent.AddRange(Enumerable.Range(0, config.maxPacketSize / 700 + 10).Select(i => Bytes(700, i)));
+            sent.Add(block);
+            sent.Add(Bytes(20, 4));
             foreach (var m in sent)
             {
                 client.SendMessage(Reliable, m, m.Length * 8);

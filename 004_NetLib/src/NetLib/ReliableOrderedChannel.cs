@@ -536,14 +536,13 @@ namespace NetLib
                 if (availableBits < message.bitLength)
                     continue;
 
-                // Room is checked with 16 extra bits for each message, but only the message bits
-                // are added to usedBits.
-                int messageBits = message.bitLength + 16;
+                // Each message is written with its 16-bit id and 32-bit length.
+                int messageBits = message.bitLength + Constants.ConservativeMessageHeaderBits;
 
                 if (usedBits + messageBits > availableBits)
                     continue;
 
-                usedBits += message.bitLength;
+                usedBits += messageBits;
                 messageIds[numMessageIds++] = message.messageId;
                 entry.timeLastSent = time;
             }

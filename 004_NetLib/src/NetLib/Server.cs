@@ -280,9 +280,8 @@ namespace NetLib {
         }
         
         void SendPackets() {
-            // Packet size is in bytes and the message generator works in bits, so a 1200-byte
-            // limit gives 9600 bits.
-            var maxPacketBits = serverConfig.maxPacketSize * 8;
+            // GeneratePacket takes the packet size in bytes and works out the bits itself.
+            var maxPacketBytes = serverConfig.maxPacketSize;
             for (int clientIndex = 0; clientIndex < serverConfig.maxClientCount; ++clientIndex)
             {
                 if (IsClientConnected(clientIndex))
@@ -292,7 +291,7 @@ namespace NetLib {
                     // The sequence is read before generating so the connection can record which
                     // messages ride in this packet for ack matching.
                     ushort packetSequence = endpoint.NextPacketSequence();
-                    bool hasMore = connections[clientIndex].GeneratePacket(sendDataStream, maxPacketBits, packetSequence);
+                    bool hasMore = connections[clientIndex].GeneratePacket(sendDataStream, maxPacketBytes, packetSequence);
                     if (sendDataStream.numBytes > 0)
                         endpoints[clientIndex].SendPacket(sendDataStream.data, sendDataStream.numBytes);
 
@@ -302,7 +301,7 @@ namespace NetLib {
                     {
                         sendDataStream.Clear();
                         packetSequence = endpoint.NextPacketSequence();
-                        hasMore = connections[clientIndex].GeneratePacket(sendDataStream, maxPacketBits, packetSequence);
+                        hasMore = connections[clientIndex].GeneratePacket(sendDataStream, maxPacketBytes, packetSequence);
                         if (sendDataStream.numBytes > 0)
                             endpoints[clientIndex].SendPacket(sendDataStream.data, sendDataStream.numBytes);
                     }
