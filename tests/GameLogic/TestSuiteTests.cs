@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace Tests.GameLogic
@@ -15,16 +16,14 @@ namespace Tests.GameLogic
     {
         /// <summary>
         /// The project's own suite reads its data from "Assets", the client project's folder, so it
-        /// runs from 001_BradeVik. A failed check ends the process, which fails this test.
+        /// runs from 001_BradeVik (found from this file's path). A failed check ends the process,
+        /// which fails this test.
         /// </summary>
         [Fact]
         public void ProjectSuitePassesOnTheShippedData()
         {
-            string dir = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "001_BradeVik", "Assets")))
-                dir = Path.GetDirectoryName(dir);
             string saved = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Path.Combine(dir, "001_BradeVik");
+            Environment.CurrentDirectory = ClientFolder();
             try
             {
                 new global::GameLogic.Tests.TestSuite().Run();
@@ -33,6 +32,11 @@ namespace Tests.GameLogic
             {
                 Environment.CurrentDirectory = saved;
             }
+        }
+
+        static string ClientFolder([CallerFilePath] string path = "")
+        {
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", "001_BradeVik"));
         }
     }
 }
