@@ -131,6 +131,36 @@ namespace Tests.NetLib
             Assert.Equal(Client.State.NotConnected, client.state);
         }
 
+        [Fact]
+        public unsafe void LoopbackClientExchangesMessagesAndTheServerServesANewOneAfterDisconnectingIt()
+        {
+            server.Start(true);
+            void ConnectLoopback()
+            {
+                server.ConnectLoopbackClient((context, index, data, bytes, sequence) => client.ProcessLoopbackPacket(data, bytes, sequence));
+                client.ConnectLoopback((context, index, data, bytes, sequence) => server.ProcessLoopbackPacket(data, bytes, sequence));
+                Pump(() => server.IsClientConnected(0) && client.isConnected);
+            }
+            ConnectLoopback();
+            var sent = new List<byte[]> { Bytes(10, 1), Bytes(config.channelConfigs[Reliable].blockFragmentSize * 2, 2) };
+            foreach (var m in sent)
+            {
+                client.SendMessage(Reliable, m, m.Length * 8);
+                server.SendMessage(0, Reliable, m, m.Length * 8);
+            }
+            Pump(() => Received(serverEvents).Count == sent.Count && Received(clientEvents).Count == sent.Count);
+            Assert.Equal(sent, Received(serverEvents));
+            Assert.Equal(sent, Received(clientEvents));
+
+            // Loopback sends no disconnect packets: each side is told by its own caller.
+            server.DisconnectClient(0);
+            client.Disconnect();
+            Pump(() => clientEvents.Last().type == NetworkEvent.Type.Disconnect);
+            Assert.False(server.IsClientConnected(0));
+            ConnectLoopback();
+            Assert.True(server.IsClientConnected(0) && client.isConnected);
+        }
+
         [Theory]
         [InlineData(true, Constants.CONNECT_TOKEN_EXPIRY)] // signed with another key
         [InlineData(false, 0)]                             // expired

@@ -252,10 +252,6 @@ namespace NetLib {
             else
                 netcodeServer.DisconnectLoopbackClient();
             
-            // Any disconnect turns loopback mode off, so later sends try the accelerated-routing
-            // path.
-            loopback = false;
-            
             // Clears local state at once, so GetEvent reports no Disconnect event for this slot.
             ClientDisconnected(clientIndex);
         }
