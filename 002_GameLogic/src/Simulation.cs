@@ -400,7 +400,9 @@ namespace GameLogic
                 }
                 if (child.collides && child.isTraceableChild)
                 {
-                    CollectPassiveCollisions(game, child, destination + child.localPos - child.pos, memory.passiveCollisionResponses, memory);
+                    // The copy of the new spot nearest the child, in case one of them wrapped.
+                    Vector2 target = TranslatePointClosestTo(game, destination + child.localPos, child.pos);
+                    CollectPassiveCollisions(game, child, target - child.pos, memory.passiveCollisionResponses, memory);
                 }
             }
         }
