@@ -4,7 +4,7 @@ using UnityEngine;
 [RequireComponent(typeof(BoxCollider2D))]
 public class FoliageWaverPlayerMovement : MonoBehaviour {
     [Header("Wave Properties")]
-    [MinMaxSlider(0,1)]
+    [MinMaxRange(0,1)]
     public Vector2 waveDissipation = new Vector2(0.54f, 0.57f);
     public float windMultiplier = 1f;
     public float dashForce = 1.2f;
