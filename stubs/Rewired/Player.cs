@@ -52,6 +52,9 @@ namespace Rewired
             return states.Values.Any(s => s.value > 0f);
         }
 
+        // No controller here has a rumble motor, so a vibration asked for is not felt.
+        public void SetVibration(int motorIndex, float motorLevel, float duration) { }
+
         // Whether a controller of the given type is what drives the action now.
         public bool IsCurrentInputSource(int actionId, ControllerType controllerType) =>
             controllers.maps.Bindings(true).Any(m => m.actionId == actionId && m.controllerMap.controllerType == controllerType && Input.GetKey(m.keyCode));
