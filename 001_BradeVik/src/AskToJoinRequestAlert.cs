@@ -1,4 +1,4 @@
-using BradeVik.KillerQueenX.Utility.DiscordUtility;
+using static BradeVik.KillerQueenX.Utility.DiscordUtility;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

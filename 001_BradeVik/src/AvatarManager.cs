@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using GameLogic;
+using BradeVik.KillerQueenX;
 
 public class AvatarManager {
     public const int MaxDefaultAvatarImages = 22;
@@ -18,7 +19,7 @@ public class AvatarManager {
     /// <summary>
     /// Keyed only by the image's GameObject instance ID; the profile does not affect the result.
     /// </summary>
-    public bool AvatarFetchInProgress (Profile profile, GameObject gameObject) {
+    public bool AvatarFetchInProgress (GameLogic.Profile profile, GameObject gameObject) {
         return gameObjectRequests.Contains (gameObject.GetInstanceID ());
     }
 
@@ -36,7 +37,7 @@ public class AvatarManager {
         return false;
     }
 
-    bool CanShowProfilePic(Profile profile) {
+    bool CanShowProfilePic(GameLogic.Profile profile) {
         return true;
     }
 
@@ -44,7 +45,7 @@ public class AvatarManager {
     /// Returns false when the profile is null or a fetch for this image is still pending; otherwise
     /// an update of the image has begun.
     /// </summary>
-    public bool GetAvatar (Profile profile, int defaultImageIndex, int inputID, Image image, bool useFirstPlayerAvatar, Action callback = null) {
+    public bool GetAvatar (GameLogic.Profile profile, int defaultImageIndex, int inputID, Image image, bool useFirstPlayerAvatar, Action callback = null) {
         bool success = false;
 
         if (LDNActive() == true) {
@@ -91,7 +92,7 @@ public class AvatarManager {
         return success;
     }
 
-    void LoadDefaultAvatar (Profile profile, Image image, Action callback) {
+    void LoadDefaultAvatar (GameLogic.Profile profile, Image image, Action callback) {
         Sprite sprite = LoadDefaultAvatar (profile.defaultAvatar);
 
         SafeUpdateImage (image, sprite);
@@ -101,7 +102,7 @@ public class AvatarManager {
         }
     }
 
-    void GetAvatar (Profile profile, Image image, Action callback = null) {
+    void GetAvatar (GameLogic.Profile profile, Image image, Action callback = null) {
         if (profile.avatarUrl == null) {
             LoadDefaultAvatar (profile, image, callback);
             return;

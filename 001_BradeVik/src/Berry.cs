@@ -1,5 +1,5 @@
 using BradeVik.KillerQueenX.Extensions;
-using MatchManager;
+using static MatchManager;
 using UnityEngine;
 
 

@@ -220,8 +220,8 @@ public class CameraController : MonoBehaviour
     private void UpdateHex(float t)
     {
         Vector3 center = Vector3.Lerp(endGameAnimation.hexStartPos, endGameAnimation.hexEndPos, t);
-        // GameLogic.Mathf.Lerp takes t as its middle argument, not the last.
-        float radius = GameLogic.Mathf.Lerp( endGameAnimation.hexStartRadius, t, endGameAnimation.hexEndRadius);
+        // GameLogic.Math.Mathf.Lerp takes t as its middle argument, not the last.
+        float radius = GameLogic.Math.Mathf.Lerp( endGameAnimation.hexStartRadius, t, endGameAnimation.hexEndRadius);
 
         hexClip.SetPositionAndRadius(center, radius);
     }
@@ -249,7 +249,7 @@ public class CameraController : MonoBehaviour
 
     private void CloseHexUpdate(float t)
     {
-        float radius = GameLogic.Mathf.Lerp(endGameAnimation.hexEndRadius, t, 0);
+        float radius = GameLogic.Math.Mathf.Lerp(endGameAnimation.hexEndRadius, t, 0);
 
         hexClip.SetPositionAndRadius(endGameAnimation.hexEndPos, radius);
     }
@@ -287,7 +287,7 @@ public class CameraController : MonoBehaviour
     {
         // Radius goes from 0 to 50 over one second, assumed large enough to uncover the whole
         // world.
-        float radius = GameLogic.Mathf.Lerp(0, t, 50);
+        float radius = GameLogic.Math.Mathf.Lerp(0, t, 50);
         Vector3 hexCenter = new Vector3(0, 0, endGameAnimation.hexEndPos.z);
 
         hexClip.SetPositionAndRadius(hexCenter, radius);

@@ -264,7 +264,7 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
                         nextTeamIdx += xDir;
                         // Clamped at the ends, so left on Red or right on Blue gives back the same
                         // team and the method returns without sending anything.
-                        nextTeamIdx = GameLogic.Mathf.Clamp(0, nextTeamIdx, teamColors.Length - 1);
+                        nextTeamIdx = GameLogic.Math.Mathf.Clamp(0, nextTeamIdx, teamColors.Length - 1);
                         nextTeam = teamColors[nextTeamIdx];
 
                         if (nextTeam == customMatchPlayer.team)
@@ -345,7 +345,7 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
                     }
 
                     nextTeamIdx += xDir;
-                    nextTeamIdx = GameLogic.Mathf.Clamp(0, nextTeamIdx, teamColors.Length - 1);
+                    nextTeamIdx = GameLogic.Math.Mathf.Clamp(0, nextTeamIdx, teamColors.Length - 1);
                     nextTeam = teamColors[nextTeamIdx];
 
                     if (nextTeam == player.team)

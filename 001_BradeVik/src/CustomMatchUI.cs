@@ -2,18 +2,15 @@ using System.Collections;
 using System.Collections.Generic;
 using GameLogic;
 using GameLogic.ServerCommands;
-using GameLogic.Timer;
 using GameLogic.Utility;
 using BradeVik.KillerQueenX;
-using BradeVik.KillerQueenX.Platform.GameSparks;
-using BradeVik.KillerQueenX.Utility.Logger;
+using static BradeVik.KillerQueenX.Utility.Logger;
 using Rewired;
 using Rewired.Integration.UnityUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Input = Rewired.ReInput;
-using Spectator = BradeVik.KillerQueenX.Spectator;
 using Team = GameLogic.Team;
 
 public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
@@ -865,8 +862,8 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
         }
     }
 
-    void OnFriendPartyStatusChanged(Profile profile) {
-        if (profile.status == Profile.Status.InParty) {
+    void OnFriendPartyStatusChanged(GameLogic.Profile profile) {
+        if (profile.status == GameLogic.Profile.Status.InParty) {
             PendingInvite invite = GetPendingInvite(profile.combinedId);
             if (invite != null) {
                 foreach (var member in partyManager.GetActiveParty().GetPartyMembersByUserId(profile.playerId)) {
@@ -883,7 +880,7 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
                 invite.SetTimeout(10);
                 invite.state = PendingInvite.State.WaitingToAddOtherControllers;
             }
-        } else if (profile.status == Profile.Status.NotInParty) {
+        } else if (profile.status == GameLogic.Profile.Status.NotInParty) {
             var customMatch = gameManager.currentClient.gameLogic.customMatchLobbyState;
             if (customMatch != null) {
                 var playerState = customMatch.GetPlayer(profile.combinedId);
@@ -910,7 +907,7 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
         }
     }
     
-    public void Invite(Profile profile) {
+    public void Invite(GameLogic.Profile profile) {
         // A second invite to the same friend is ignored while the first is still pending, so no
         // duplicate reserved slot is requested.
         if (GetPendingInvite(profile.combinedId) == null) {
@@ -924,13 +921,13 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
         }
     }
 
-    public void RemoveFromParty(Profile profile) {
-        profile.status = Profile.Status.NotInParty;
+    public void RemoveFromParty(GameLogic.Profile profile) {
+        profile.status = GameLogic.Profile.Status.NotInParty;
         profile.partyCount = 0;
         partyManager.DropPlayer(profile.playerId);
     }
 
-    public void ViewProfile(Profile profile) {
+    public void ViewProfile(GameLogic.Profile profile) {
         
     }
 }

@@ -13,6 +13,7 @@ using static MiteVik.DevCon;
 
 using GameLogic;
 using GameLogic.ServerCommands;
+using MatchType = GameLogic.MatchType;
 using BradeVik.KillerQueenX;
 
 

@@ -1,6 +1,7 @@
 using GameLogic;
 using GameLogic.Math;
 using GameLogic.Utility;
+using BradeVik.KillerQueenX;
 using BradeVik.KillerQueenX.Extensions;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using GameLogic;
-using GameLogic.Match;
 
 public class FamilyPortrait : MonoBehaviour, ISnapshot {
     [SerializeField]

@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using DG.Tweening;
 using GameLogic;
-using GameLogic.Player.Input;
 using GameSparks.Core;
 using BradeVik.KillerQueenX;
 using BradeVik.KillerQueenX.Utility;

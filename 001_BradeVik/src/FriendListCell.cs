@@ -16,7 +16,7 @@ public class FriendListCell : MonoBehaviour {
     public Image playerCount2;
     public Image leagueImage;
     public Image hexBorder;
-    public Profile profile;
+    public GameLogic.Profile profile;
     public string challengeId;
     
     [SerializeField] private Sprite[] playerCountSprites;
@@ -62,7 +62,7 @@ public class FriendListCell : MonoBehaviour {
         playerCount2.sprite = playerCountSprites[count - 4];
     }
 
-    public void UpdateForFriend(Profile profile) {
+    public void UpdateForFriend(GameLogic.Profile profile) {
         this.profile = profile;
         // Checks the destroyed-object case and skips inactive rows, which are refreshed again when
         // they are reused.
@@ -95,19 +95,19 @@ public class FriendListCell : MonoBehaviour {
             case FriendsList.TabType.Friends when online:
             case FriendsList.TabType.AddFriend when online:
                 switch (profile.status) {
-                    case Profile.Status.Lobby:
+                    case GameLogic.Profile.Status.Lobby:
                         status.text = "In Lobby";
                         break;
-                    case Profile.Status.Invited:
+                    case GameLogic.Profile.Status.Invited:
                         status.text = "Invite Sent";
                         break;
-                    case Profile.Status.InMatch:
+                    case GameLogic.Profile.Status.InMatch:
                         status.text = "In Match";
                         break;
-                    case Profile.Status.InParty:
+                    case GameLogic.Profile.Status.InParty:
                         status.text = "In Party";
                         break;
-                    case Profile.Status.CustomWaitLobby:
+                    case GameLogic.Profile.Status.CustomWaitLobby:
                         status.text = "Custom Match Lobby";
                         break;
                 }
@@ -132,17 +132,17 @@ public class FriendListCell : MonoBehaviour {
                 break;
             case FriendsList.TabType.Friends when online:
                 switch(profile.status) {
-                    case Profile.Status.Lobby:
+                    case GameLogic.Profile.Status.Lobby:
                         break;
-                    case Profile.Status.InMatch:
-                    case Profile.Status.CustomWaitLobby:
+                    case GameLogic.Profile.Status.InMatch:
+                    case GameLogic.Profile.Status.CustomWaitLobby:
                         status.color = new Color(243/255f, 201/255f, 241/255f, 1);
                         break;
-                    case Profile.Status.Invited:
+                    case GameLogic.Profile.Status.Invited:
                         status.color = new Color(52/255f, 232/255f, 1, 1);
                         hexBorder.color = new Color(52/255f, 232/255f, 1, 1);
                         break;
-                    case Profile.Status.InParty:
+                    case GameLogic.Profile.Status.InParty:
                         hexBorder.color = new Color(52 / 255f, 232 / 255f, 1, 1);
                         break;
                 }
@@ -154,7 +154,7 @@ public class FriendListCell : MonoBehaviour {
         }
     }
     
-    private bool online => profile.status != Profile.Status.Offline;
+    private bool online => profile.status != GameLogic.Profile.Status.Offline;
 
     private void SetName()
     {

@@ -436,7 +436,7 @@ public class FriendsList : UIView
             }
             else
             {
-                if (inputManager.GetButtonDown(inputPlayer, PlayerAction.MenuStart) && EventSystem.current.currentSelectedGameObject == searchField.gameObject)
+                if (inputManager.GetButtonDown(inputPlayer, RewiredConsts.Action.UISUBMIT) && EventSystem.current.currentSelectedGameObject == searchField.gameObject)
                 {
                     Search();
                 }
@@ -446,7 +446,7 @@ public class FriendsList : UIView
             {
                 var index = -1;
                 var direction = 1;
-                if (inputManager.GetButtonDown(inputPlayer, PlayerAction.MenuNavLeft))
+                if (inputManager.GetButtonDown(inputPlayer, RewiredConsts.Action.UINAVIGATIONBACK))
                 {
                     // MenuNavLeft raises the tab index and MenuNavRight lowers it. The range check
                     // below drops any step past Friends (0) or Invitations (2), so the tabs never
@@ -454,7 +454,7 @@ public class FriendsList : UIView
                     index = (int)activeTab + direction;
                 }
 
-                if (inputManager.GetButtonDown(inputPlayer, PlayerAction.MenuNavRight))
+                if (inputManager.GetButtonDown(inputPlayer, RewiredConsts.Action.UINAVIGATIONFORWARD))
                 {
                     index = (int)activeTab - direction;
                 }
@@ -494,7 +494,7 @@ public class FriendsList : UIView
         }
     }
 
-    private void OnFriendPartyStatusChanged(Profile friend)
+    private void OnFriendPartyStatusChanged(GameLogic.Profile friend)
     {
         foreach (var cell in myFriendCells)
         {
@@ -1154,7 +1154,7 @@ public class FriendsList : UIView
         pendingInvitesFirstSelect.Select();
     }
 
-    public void SendFriendInvitation(Profile profile)
+    public void SendFriendInvitation(GameLogic.Profile profile)
     {
         new LogEventRequest().SetEventKey("addLiquidFriend")
             .SetEventAttribute("playerToAdd", profile.playerId).Send(success =>
@@ -1274,7 +1274,7 @@ public class FriendsList : UIView
     /// On success the loading screen stays up until the refreshed list arrives through
     /// ListProfiles.
     /// </summary>
-    public void RemoveFriend(Profile profile)
+    public void RemoveFriend(GameLogic.Profile profile)
     {
         ToggleLoadingScreen(true);
 
@@ -1300,7 +1300,7 @@ public class FriendsList : UIView
             partyManager = GameManager.GMInstance.partyManager;
         }
 
-        public void Invite(Profile profile)
+        public void Invite(GameLogic.Profile profile)
         {
             partyManager.InviteFriendToParty(profile);
             SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.friendInvite));
@@ -1310,15 +1310,15 @@ public class FriendsList : UIView
         /// The local profile is marked offline with no party before the drop, so the UI shows the
         /// change at once.
         /// </summary>
-        public void RemoveFromParty(Profile profile)
+        public void RemoveFromParty(GameLogic.Profile profile)
         {
-            profile.status = Profile.Status.Offline;
+            profile.status = GameLogic.Profile.Status.Offline;
             profile.partyCount = 0;
             partyManager.DropPlayer(profile.playerId);
             SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.friendLeft));
         }
 
-        public void ViewProfile(Profile profile)
+        public void ViewProfile(GameLogic.Profile profile)
         {
             UIManager.Instance.ShowProfile(profile);
         }
@@ -1326,10 +1326,10 @@ public class FriendsList : UIView
 
     public interface IFriendsListController
     {
-        void Invite(Profile profile);
+        void Invite(GameLogic.Profile profile);
 
-        void RemoveFromParty(Profile friend);
+        void RemoveFromParty(GameLogic.Profile friend);
 
-        void ViewProfile(Profile profile);
+        void ViewProfile(GameLogic.Profile profile);
     }
 }

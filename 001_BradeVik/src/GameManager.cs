@@ -12,10 +12,11 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using BradeVik.KillerQueenX.TestData;
+using static BradeVik.KillerQueenX.TestData;
 using GameLogic;
 using GameLogic.Ranking.Data;
 using System.Runtime.InteropServices;
+using MatchType = GameLogic.MatchType;
 
 public class GameManager : MonoBehaviour
 {
@@ -91,7 +92,7 @@ public class GameManager : MonoBehaviour
             _networkManager = value;
             if (value != null)
             {
-                Profile account = platformClient.GetAccount();
+                GameLogic.Profile account = platformClient.GetAccount();
                 if (account != null)
                 {
                     _networkManager.SetNickname(account.displayName);
@@ -1001,12 +1002,12 @@ public class GameManager : MonoBehaviour
         }
         if (GameLogic.Level.GameModeId == levelId)
         {
-            platformClient.SetStatus(Profile.Status.Ranked);
+            platformClient.SetStatus(GameLogic.Profile.Status.Ranked);
         }
         var level = GameLogic.Level.GetLevelById(levelId);
         if(level != null && level.tiledLevel)
         {
-            platformClient.SetStatus(Profile.Status.Play);
+            platformClient.SetStatus(GameLogic.Profile.Status.Play);
         }
 
         if (bInformPlatformLoading && this.levelId != GameLogic.Level.LoadingId)
@@ -1164,11 +1165,11 @@ public class GameManager : MonoBehaviour
     {
         if (platformClient.authStatus == AuthStatus.Authed)
         {
-            var status = Profile.Status.Online;
+            var status = GameLogic.Profile.Status.Online;
             Party party = partyManager.GetActiveParty();
             if (party != null && party.isRemoteParty)
             {
-                status = Profile.Status.Local;
+                status = GameLogic.Profile.Status.Local;
             }
 
             platformClient.SetStatus(status);
@@ -1242,7 +1243,7 @@ public class GameManager : MonoBehaviour
         if (inMatch)
         {
             ClearNextLevelSprites();
-            platformClient.SetStatus(Profile.Status.Play);
+            platformClient.SetStatus(GameLogic.Profile.Status.Play);
         }
         else
         {
@@ -1608,7 +1609,7 @@ public class GameManager : MonoBehaviour
         PostMatchMockData mockData = Resources.Load<PostMatchMockData>("PostMatchMockData");
         GameLogic.Stats.Tracker tracker = new GameLogic.Stats.Tracker();
 
-        tracker.profiles = new List<Profile>();
+        tracker.profiles = new List<GameLogic.Profile>();
         TestAccount account = null;
         int actorNr = 0;
         for (int i = 0; i < mockData.players.Length; ++i)
@@ -1636,7 +1637,7 @@ public class GameManager : MonoBehaviour
             // Add to stat tracker.
             tracker.playerMatchStats.Add(playerStats);
             // Add profile as well.
-            Profile profile = new Profile();
+            GameLogic.Profile profile = new GameLogic.Profile();
             profile.rankedRankingData = new GameLogic.Profile.RankingData();
             profile.rankedRankingData.rating = stats.rankedRanking;
             profile.rankingAdjustment = stats.rankingAdjustment;

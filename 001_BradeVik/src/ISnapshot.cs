@@ -1,5 +1,4 @@
 using GameLogic;
-using GameLogic.IngameSnapshot;
 using UnityEngine;
 
 public interface ISnapshot

@@ -1,11 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using GameDataLib;
 using BradeVik.KillerQueenX;
-using Animation = GameLogic.Animation.Animation;
-using CharacterType = GameLogic.Animation.CharacterType;
-using MapBounds = GameLogic.MapBounds;
 
 /// <summary>
 /// Client match flow: start gates, instruction overlay and countdown, victory pause, local join and

@@ -49,7 +49,7 @@ public class NavButton : MonoBehaviour
         subText.SetText(_item.subText);
     }
 
-    public void SetRankedTimeout(Profile profile)
+    public void SetRankedTimeout(GameLogic.Profile profile)
     {
         rankedTimeout.profile = profile;
         rankedTimeout.gameObject.SetActive(true);

@@ -40,7 +40,7 @@ public class NotificationManager
 
         public string title;
         public string body;
-        public Profile profile;
+        public GameLogic.Profile profile;
     }
 
     public NotificationManager(AvatarCache avatarCache)
@@ -73,7 +73,7 @@ public class NotificationManager
         }
     }
 
-    public void ShowNotification(string title, string body, Notification.Type notificationType = Notification.Type.General, Profile profile = null)
+    public void ShowNotification(string title, string body, Notification.Type notificationType = Notification.Type.General, GameLogic.Profile profile = null)
     {
         GameManager gm = GameManager.GMInstance;
         

@@ -1,10 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using GameDataLib;
-using Animation = GameLogic.Animation.Animation;
-using CharacterType = GameLogic.Animation.CharacterType;
-using MapBounds = GameLogic.MapBounds;
 
 /// <summary>
 /// Mode that does nothing but report the game controller scheme, for when no match behaviour is

@@ -1,5 +1,4 @@
 using BradeVik.KillerQueenX;
-using BradeVik.KillerQueenX.UIUtility;
 using Rewired;
 using System.Collections.Generic;
 using TMPro;
@@ -349,7 +348,7 @@ public class Options : MonoBehaviour
             {
                 // Cancel closes only when no dropdown is expanded, since it should collapse the
                 // list first.
-                if (inputManager.GetButtonDown(player, (int) GameActions.UI_Menu_Cancel) && !resolutionDropdown.IsExpanded && !playerNameDropdown.IsExpanded)
+                if (inputManager.GetButtonDown(player, (int) RewiredConsts.Action.UICANCEL) && !resolutionDropdown.IsExpanded && !playerNameDropdown.IsExpanded)
                 {
                     SaveAndClose();
                 }
@@ -357,12 +356,12 @@ public class Options : MonoBehaviour
                 int newTabIndex = -1;
                 // When Voice is disabled, skip Audio
                 int delta = GameManager.GMInstance.cvars.voiceEnabled ? 1 : 2;
-                if (inputManager.GetButtonDown(player, (int) GameActions.UI_TabRight))
+                if (inputManager.GetButtonDown(player, (int) RewiredConsts.Action.UINAVIGATIONFORWARD))
                 {
                     newTabIndex = (int) activeTab + delta;
                 }
 
-                if (inputManager.GetButtonDown(player, (int) GameActions.UI_TabLeft))
+                if (inputManager.GetButtonDown(player, (int) RewiredConsts.Action.UINAVIGATIONBACK))
                 {
                     newTabIndex = (int) activeTab - delta;
                 }

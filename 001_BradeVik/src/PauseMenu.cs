@@ -342,7 +342,7 @@ public class PauseMenu : MonoBehaviour
         while (canvasGroup.alpha != end)
         {
             float fadeAlpha = canvasGroup.alpha + (step * (Time.unscaledDeltaTime / duration));
-            fadeAlpha = GameLogic.Mathf.Clamp(fadeAlpha, 0, 1);
+            fadeAlpha = GameLogic.Math.Mathf.Clamp(0, fadeAlpha, 1);
             canvasGroup.alpha = fadeAlpha;
             yield return null;
         }

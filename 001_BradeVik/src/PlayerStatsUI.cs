@@ -8,7 +8,7 @@ using BradeVik.KillerQueenX;
 using TMPro;
 using GameLogic;
 using GameLogic.Stats;
-using GameLogic.Entity;
+using static GameLogic.Entity;
 using BradeVik.KillerQueenX.Utility;
 using ColorUtility = BradeVik.KillerQueenX.ColorUtility;
 
@@ -117,7 +117,7 @@ public class PlayerStatsUI : MonoBehaviour
     public bool dropped = false;
     public int rankingAdjustment = 0;
 
-    private void CommonInit(GameState gameState, PlayerMatchStats stats, Profile profile, Team winningTeam)
+    private void CommonInit(GameState gameState, PlayerMatchStats stats, GameLogic.Profile profile, Team winningTeam)
     {
         actorNr = stats.actorNr;
         // Actor number 0 marks a bot. YieldToDroppedEnumerator relies on the same value to decide
@@ -171,7 +171,7 @@ public class PlayerStatsUI : MonoBehaviour
         UpdatePlacementValues(profile);
     }
 
-    public void Init(GameState gameState, PlayerMatchStats stats, Profile profile, Team winningTeam, bool isRanked)
+    public void Init(GameState gameState, PlayerMatchStats stats, GameLogic.Profile profile, Team winningTeam, bool isRanked)
     {
         CommonInit(gameState, stats, profile, winningTeam);
 
@@ -200,7 +200,7 @@ public class PlayerStatsUI : MonoBehaviour
         }
     }
 
-    public void Init(GameState gameState, PlayerMatchStats stats, Profile profile, Team winningTeam)
+    public void Init(GameState gameState, PlayerMatchStats stats, GameLogic.Profile profile, Team winningTeam)
     {
         CommonInit(gameState, stats, profile, winningTeam);
 
@@ -247,7 +247,7 @@ public class PlayerStatsUI : MonoBehaviour
         return;
     }
 
-    private void UpdatePlacementValues(Profile profile)
+    private void UpdatePlacementValues(GameLogic.Profile profile)
     {
         if (profile == null)
         {
@@ -350,7 +350,7 @@ public class PlayerStatsUI : MonoBehaviour
         }
 
         var externalId = player.externalPlayerId;
-        Profile profile = GameManager.GMInstance.profileCache.GetProfileFromCache(externalId);
+        GameLogic.Profile profile = GameManager.GMInstance.profileCache.GetProfileFromCache(externalId);
         if (profile == null)
         {
             leagueSprite.gameObject.SetActive(false);

@@ -3,6 +3,7 @@ using BradeVik.KillerQueenX.Extensions;
 using GameLogic;
 using System.Collections.Generic;
 using System.Collections;
+using Animation = GameLogic.Animation;
 
 public class PlayerVisuals : MonoBehaviour
 {
@@ -53,7 +54,7 @@ public class PlayerVisuals : MonoBehaviour
 
     NameTag nameTag;
     string playerExternalId;
-    Profile profile;
+    GameLogic.Profile profile;
 
     bool displayingOutline;
     public Entity.EntityType entityType;

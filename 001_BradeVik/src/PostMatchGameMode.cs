@@ -1,11 +1,9 @@
 using DG.Tweening;
 using GameLogic;
-using GameLogic.Commands;
 using GameLogic.ServerCommands;
 using GameLogic.Stats;
 using BradeVik.KillerQueenX;
 using BradeVik.KillerQueenX.Extensions;
-using BradeVik.KillerQueenX.UI;
 using Rewired;
 using System.Collections.Generic;
 using System.Linq;
@@ -320,7 +318,7 @@ public class PostMatchGameMode : IMatchGameMode
           {
             PlayerMatchStats statData = postMatchStats.playerMatchStats[i];
 
-            Profile profile = postMatchStats.profiles.Find(x => statData.externalPlayerId == x.playerId);
+            GameLogic.Profile profile = postMatchStats.profiles.Find(x => statData.externalPlayerId == x.playerId);
             PlayerStatsUI playerStatsUI =
             AddPlayerStats(newGameState, statData, profile, postMatchStats.redTeamScore > postMatchStats.blueTeamScore ? newGameState.redTeam : newGameState.blueTeam, postMatchStats.matchType == MatchType.QuickPlay);
 
@@ -339,7 +337,7 @@ public class PostMatchGameMode : IMatchGameMode
               {
                 PlayerMatchStats statData = postMatchStats.playerMatchStats[i];
 
-                Profile profile = postMatchStats.profiles.Find(x => statData.externalPlayerId == x.playerId);
+                GameLogic.Profile profile = postMatchStats.profiles.Find(x => statData.externalPlayerId == x.playerId);
                 PlayerStatsUI playerStatsUI =
                 AddPlayerTeamStats(newGameState, statData, profile, postMatchStats.redTeamScore > postMatchStats.blueTeamScore ? newGameState.redTeam : newGameState.blueTeam);
                 rankUpPlayerStatsUI.Add(playerStatsUI);

@@ -182,7 +182,7 @@ public class Profile : UIView
 
         if (profile.currentLeague != League.Type.NONE)
         {
-            this.rankCurrentNameImage.sprite = Utility.LeagueSpriteUtility.GetSmallSpriteForLeague(profile.currentLeague);
+            this.rankCurrentNameImage.sprite = BradeVik.KillerQueenX.Utility.LeagueSpriteUtility.GetSmallSpriteForLeague(profile.currentLeague);
             this.rankCurrentNameImage.gameObject.SetActive(this.rankCurrentNameImage.sprite != null);
 
             this.rankCurrentStatsImage.sprite = this.rankCurrentNameImage.sprite;

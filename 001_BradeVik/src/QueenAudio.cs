@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameLogic.Commands;
 using GameLogic;
 using BradeVik.KillerQueenX;
 using BradeVik.KillerQueenX.Extensions;

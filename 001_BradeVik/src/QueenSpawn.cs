@@ -1,6 +1,5 @@
 using GameLogic;
 using GameLogic.Animation;
-using GameLogic.Commands;
 using GameLogic.ServerCommands;
 using UnityEngine;
 

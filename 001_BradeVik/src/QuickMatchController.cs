@@ -1,6 +1,5 @@
 using GameLogic;
 using GameLogic.WebService;
-using GameLogic.WebService.Controller.Match;
 using GameLogic.WebService.Model;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using GameLogic;
-using GameLogic.WebService.Controller.Match;
 using GameLogic.WebService.Model;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,7 +12,7 @@ public class RankedTimeout : MonoBehaviour
     DropShadowText rankedTimeoutTimeRemaining;
     [SerializeField]
     DropShadowText rankedTimeoutMinutes;
-    public Profile profile;
+    public GameLogic.Profile profile;
     private UIMenuManager uiMenuManager;
 
     public void Init(UIMenuManager uiMenuManager)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BradeVik.Core;
 /// <summary>
 /// Lets a held cancel button leave quick matchmaking.
 /// </summary>

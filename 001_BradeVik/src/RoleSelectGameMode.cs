@@ -11,7 +11,6 @@ using UnityEngine.UI;
 using Hashtable = System.Collections.Hashtable;
 
 using PreferredRole = GameLogic.WebService.Model.PreferredRole;
-using Round = GameLogic.Round;
 
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;

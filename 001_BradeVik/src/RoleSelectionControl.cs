@@ -4,7 +4,6 @@ using Rewired;
 using Player = Rewired.Player;
 using GameLogic.WebService.Model;
 using TMPro;
-using BradeVik.Core;
 
 /// <summary>
 /// One player's row of three role buttons. This is not a MonoBehaviour, so its owner must call

@@ -44,7 +44,7 @@ public static class ServerAnimator
                     {
                         // Capped just under 1 so a looping clip does not wrap to its first frame
                         // at the end; 30 of 60 time units gives 0.5.
-                        normalizedTime = GameLogic.Mathf.Clamp(0f, (float)data.animationCurrentTime / config.duration, .9999999f);
+                        normalizedTime = GameLogic.Math.Mathf.Clamp(0f, (float)data.animationCurrentTime / config.duration, .9999999f);
                     }
                     animator.Play(data.animationState, 0, normalizedTime);
                 }

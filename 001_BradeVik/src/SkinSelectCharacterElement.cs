@@ -124,7 +124,7 @@ public class SkinSelectCharacterElement : MonoBehaviour {
         isLobbyMatch = gameState.IsLobbyMatch();
 
         MatchClient mc = GameManager.GMInstance.currentClient;
-        PlayerData myPlayerData = gameState.GetPlayer(mc.actorNr);
+        GameLogic.Player myPlayerData = gameState.GetPlayer(mc.actorNr);
 
         // hidePlayerName stays false when there is no client state. Normal and StreamerMode
         // matches always show names.
@@ -185,7 +185,7 @@ public class SkinSelectCharacterElement : MonoBehaviour {
     /// </summary>
     private void LoadProfileAvatar()
     {
-        Profile playerProfile = gameManager.profileCache.GetProfileFromCache(player.externalPlayerId);
+        GameLogic.Profile playerProfile = gameManager.profileCache.GetProfileFromCache(player.externalPlayerId);
         CheckHasImage();
         avatarManager.GetAvatar(playerProfile, player.playerIndex, player.inputID, playerImage, !isLobbyMatch, ()=> {
             this.avatarLoaded = true;
@@ -206,7 +206,7 @@ public class SkinSelectCharacterElement : MonoBehaviour {
         if (player.aiControlled) {
             leagueImage.sprite = botSprite;
         } else if (leagueImage.sprite == null && player.externalPlayerId != null) {
-            Profile playerProfile = GameManager.GMInstance.profileCache.GetProfileFromCache(player.externalPlayerId);
+            GameLogic.Profile playerProfile = GameManager.GMInstance.profileCache.GetProfileFromCache(player.externalPlayerId);
             if (playerProfile != null) { 
                 leagueImage.sprite = LeagueSpriteUtility.GetSmallSpriteForLeague(playerProfile.currentLeague);
                 this.leagueImage.gameObject.SetActive(leagueImage.sprite != null && !hidePlayerName);
@@ -252,9 +252,9 @@ public class SkinSelectCharacterElement : MonoBehaviour {
         if (ready && !isSelected) {
             if (!player.aiControlled && !playedReadySound) { 
                 if (player.IsQueen) {
-                    BradeVik.KillerQueenX.SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.readyQueen));
+                    SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.readyQueen));
                 } else {
-                    BradeVik.KillerQueenX.SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.readyWarrior));
+                    SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.readyWarrior));
                 }
                 playedReadySound = true;
             }
@@ -263,7 +263,7 @@ public class SkinSelectCharacterElement : MonoBehaviour {
             // Only the local player hears the unready sound, and only on a change from ready to
             // not ready.
             if (!player.aiControlled && localPlayer && !playedUnreadySound) {
-                BradeVik.KillerQueenX.SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.simpleNotifyEscape));
+                SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.simpleNotifyEscape));
                 playedUnreadySound = true;
             }
             isSelected = false;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using GameLogic;
-using GameLogic.Match;
 using Rewired;
 using UnityEngine;
 using UnityEngine.UI;

@@ -9,7 +9,7 @@ using Debug = UnityEngine.Debug;
 using GameSparks.Api;
 using GameLogic;
 using GameSparks.Api.Requests;
-using MatchManager;
+using static MatchManager;
 using Rewired;
 using TMPro;
 using UnityEngine.SceneManagement;

@@ -84,7 +84,7 @@ using UnityEngine.UI;
                 // 0.083 per frame, about 12 frames.
                 float alpha = canvasGroup.alpha + step * (Time.unscaledDeltaTime / duration);
                 // Clamping lands exactly on 0 or 1, which ends the loop.
-                alpha = GameLogic.Mathf.Clamp (alpha, 0f, 1f);
+                alpha = GameLogic.Math.Mathf.Clamp (0f, alpha, 1f);
                 canvasGroup.alpha = alpha;
                 yield return null;
             }

@@ -9,6 +9,7 @@ using BradeVik.KillerQueenX;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
+using Stats = GameLogic.Stats;
 
 /// <summary>
 /// Post-match screen: map frames for the series, team scores, ranked promotion and rank-up
@@ -191,7 +192,7 @@ public class TeamScoreUI : MonoBehaviour {
     background.enabled = true;
   }
 
-  public void Init(GameState gameState, Stats.Tracker tracker, Profile playerProfile, PostMatchGameMode gameMode) {
+  public void Init(GameState gameState, Stats.Tracker tracker, GameLogic.Profile playerProfile, PostMatchGameMode gameMode) {
     postMatchGameMode = gameMode;
     Transform left = transform.Find("Left");
 

@@ -7,5 +7,5 @@ using UnityEngine;
 public class TutorialAI : MonoBehaviour
 {
     public bool ai;
-    public Tutorial.AIObjective.Type objective;
+    public GameLogic.Tutorial.AIObjective.Type objective;
 }

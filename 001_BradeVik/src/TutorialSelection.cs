@@ -9,7 +9,7 @@ using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using BradeVik.KillerQueenX;
 using BradeVik.KillerQueenX.Utility;
-using BradeVik.KillerQueenX.Utility.Logger;
+using static BradeVik.KillerQueenX.Utility.Logger;
 using Newtonsoft.Json;
 using Rewired;
 using Player = Rewired.Player;
@@ -166,12 +166,12 @@ public class TutorialSelection : MonoBehaviour
 
 		foreach (var playerMap in inputManager.ActivePlayers())
 		{
-			cancelContainer.ToggleHeld(inputManager.GetButton(playerMap, KQXRewiredConsts.Action.Cancel));
+			cancelContainer.ToggleHeld(inputManager.GetButton(playerMap, RewiredConsts.Action.UICANCEL));
 
 			// The blocksRaycasts check stops Back from firing during intros and animations, and
 			// cancelInProgress stops a second player pressing Cancel in the same frame from
 			// running it twice.
-			if (inputManager.GetButtonDown(playerMap, KQXRewiredConsts.Action.Cancel) && !cancelInProgress && canvasGroup.blocksRaycasts)
+			if (inputManager.GetButtonDown(playerMap, RewiredConsts.Action.UICANCEL) && !cancelInProgress && canvasGroup.blocksRaycasts)
 			{
 				cancelInProgress = true;
 				Back();

@@ -17,6 +17,7 @@ using BradeVik.KillerQueenX.Utility;
 using GameLogic.WebService.Model;
 using GameLogic;
 using MiteVik;
+using Connection = GameLogic.WebService.Model.Connection;
 
 public class UIManager : MonoBehaviour
 {
@@ -48,7 +49,7 @@ public class UIManager : MonoBehaviour
     private UIMenuManager uiMenuManager;
     private List<GameObject> overlays;
     private AlertUI errorAlert;
-    private Queue<DiscordUtility.AskToJoinRequest> askToJoinQueue;
+    private System.Collections.Generic.Queue<DiscordUtility.AskToJoinRequest> askToJoinQueue;
     [SerializeField] private FriendsList friendsList;
 
     //-------------------------------------------------------------------//
@@ -121,7 +122,7 @@ public class UIManager : MonoBehaviour
         gameManager = GameManager.GMInstance;
         inputManager = gameManager.inputManager;
         overlays = new List<GameObject>();
-        askToJoinQueue = new Queue<DiscordUtility.AskToJoinRequest>();
+        askToJoinQueue = new System.Collections.Generic.Queue<DiscordUtility.AskToJoinRequest>();
     }
 
     public void Initialize()

@@ -4,9 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using BradeVik.KillerQueenX;
-using BradeVik.KillerQueenX.Assets;
 using DG.Tweening;
-using GameLogic.Enum;
 using System;
 using GameLogic;
 
@@ -28,7 +26,7 @@ public class UIMenuManager : MonoBehaviour
     [SerializeField] RankedTimeout rankedTimeoutNotice;
     private bool isSwapping;
     GameManager gameManager;
-    Profile profile;
+    GameLogic.Profile profile;
 
     void Awake()
     {
@@ -400,7 +398,7 @@ public class UIMenuManager : MonoBehaviour
     /// <summary>
     /// Setting the profile and rebuilding the current menu greys out the ranked button immediately.
     /// </summary>
-    public void ShowRankedTimeout(Profile profile)
+    public void ShowRankedTimeout(GameLogic.Profile profile)
     {
         this.profile = profile;
         SetSubMenu();

@@ -1,9 +1,6 @@
 using UnityEngine;
 using GameLogic;
-using KQMath;
 using GameLogic.Utility;
-using GameLogic.GameStateHelpers;
-using GameLogic.Json;
 
 public static class VictoryPose
 {

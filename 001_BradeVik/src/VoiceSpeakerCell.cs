@@ -58,7 +58,7 @@ public class VoiceSpeakerCell : MonoBehaviour
         // callback.
         if (!avatarFetchInProgress)
         {
-            Profile profile = profileCache.GetProfileFromCache(vivoxId);
+            GameLogic.Profile profile = profileCache.GetProfileFromCache(vivoxId);
             // No cached profile means no fetch, and the call can be retried later.
             if (profile != null)
             {

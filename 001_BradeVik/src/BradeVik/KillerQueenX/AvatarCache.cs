@@ -4,11 +4,11 @@ using System.Collections.Generic;
 using BradeVik.KillerQueenX.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;
-using Gameplay.KillerQueen.GameInput;
 using GameLogic;
 
 namespace BradeVik.KillerQueenX
 {
+    using Profile = GameLogic.Profile;
     /// <summary>
     /// Caches avatar sprites in memory, keyed by avatar URL, and tracks in-flight downloads by
     /// player id.

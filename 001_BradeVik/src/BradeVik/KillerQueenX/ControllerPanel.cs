@@ -9,6 +9,7 @@ using TMPro;
 
 namespace BradeVik.KillerQueenX
 {
+    using Profile = GameLogic.Profile;
     /// <summary>
     /// Party area of the menu that shows keyboard or gamepad hints for the main player's last
     /// active controller.

@@ -6,10 +6,11 @@ using GameSparks.Api.Requests;
 using UnityEngine;
 using System;
 using GameLogic;
-using GameLogic.Utility.Logger;
+using static GameLogic.Utility.Logger;
 
 namespace BradeVik.KillerQueenX
 {
+    using Profile = GameLogic.Profile;
     /// <summary>
     /// Reuses GameSparks device authentication with the Discord user id as the device id and
     /// "discord" as the OS, so each Discord account maps to one backend player.

@@ -1,5 +1,5 @@
 using GameLogic;
-using GameLogic.Utility.Logger;
+using static GameLogic.Utility.Logger;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -8,6 +8,7 @@ using UnityEngine.UI;
 
 namespace BradeVik.KillerQueenX
 {
+    using Profile = GameLogic.Profile;
     /// <summary>
     /// Carries the combined platform and backend friends list from one profile fetch.
     /// </summary>

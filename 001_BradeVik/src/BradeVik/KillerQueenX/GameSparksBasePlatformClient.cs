@@ -7,6 +7,7 @@ using GameLogic;
 
 namespace BradeVik.KillerQueenX
 {
+    using Profile = GameLogic.Profile;
     /// <summary>
     /// Shared GameSparks backend logic; platforms supply Init and the login flow.
     /// </summary>

@@ -15,6 +15,7 @@ using UnityEngine;
 
 namespace BradeVik.KillerQueenX
 {
+    using Profile = GameLogic.Profile;
     public class ClientState
     {
        public bool paused;

@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace BradeVik.KillerQueenX
 {
+    using Profile = GameLogic.Profile;
     // This is not a real platform, it's used for promo images and video renders.
 	public class MockClient : IPlatformClient
 	{

@@ -13,6 +13,7 @@ using GameLogic;
 using GameLogic.WebService.Model;
 
 namespace BradeVik.KillerQueenX {
+    using Profile = GameLogic.Profile;
     public class PartyManager {
         public const string RoleSelectionPrefKey = "RoleSelectionControl.PreferredRole";
         public const string StatusInMatch = "In Match";

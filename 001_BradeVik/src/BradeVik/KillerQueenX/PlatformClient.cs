@@ -1,6 +1,5 @@
 using GameLogic;
-using GameLogic.GameSparksHelper;
-using GameLogic.IngameSnapshot;
+using static GameLogic.GameSparksHelper;
 using GameLogic.WebService.Model;
 using System.Collections.Generic;
 using System.Collections;
@@ -9,6 +8,7 @@ using System;
 
 namespace BradeVik.KillerQueenX
 {
+	using Profile = GameLogic.Profile;
 	/// <summary>
 	/// NotAuthed is zero, so a default status means not signed in.
 	/// </summary>

@@ -11,6 +11,9 @@ using NetCode.IO;
 using NetLib;
 using UnityEngine;
 using Tab = NetLib.NetChannel;
+using Client = NetLib.Client;
+using Connection = GameLogic.WebService.Model.Connection;
+using Player = GameLogic.WebService.Model.Player;
 
 namespace BradeVik.KillerQueenX
 {

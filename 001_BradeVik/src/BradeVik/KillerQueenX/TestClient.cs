@@ -12,6 +12,7 @@ using UnityEngine;
 
 namespace BradeVik.KillerQueenX
 {
+	using Profile = GameLogic.Profile;
 	public class TestData
 	{
 		public class TestAccount : Profile

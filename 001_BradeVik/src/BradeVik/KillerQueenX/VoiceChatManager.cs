@@ -4,9 +4,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using GameLogic;
 using GameLogic.WebService;
-using GameLogic.WebService.Model.VoiceToken;
+using static GameLogic.WebService.Model.VoiceToken;
+using Model = GameLogic.WebService.Model;
 using JetBrains.Annotations;
-using BradeVik.KillerQueenX.Utility.Logger;
+using static BradeVik.KillerQueenX.Utility.Logger;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -346,7 +347,7 @@ public class VoiceChatManager : MonoBehaviour
                         // Push-to-talk reads only the first active player's input, so at least one
                         // active player must exist here.
                         var playerMap = inputManager.ActivePlayers()[0];
-                        if (inputManager.GetButton(playerMap, ButtonAction.ToggleChat))
+                        if (inputManager.GetButton(playerMap, RewiredConsts.Action.PUSHTOTALK))
                         {
                             SetClientMutedInput(false);
                         }
@@ -952,7 +953,7 @@ public class VoiceChatManager : MonoBehaviour
                 case LoginState.LoggedIn:
                     var inputManager = gameManager.inputManager;
                     var playerMap = inputManager.ActivePlayers()[0];
-                    var actionMappingName = inputManager.GetActionMappingName(playerMap, ButtonAction.ToggleChat);
+                    var actionMappingName = inputManager.GetActionMappingName(playerMap, RewiredConsts.Action.PUSHTOTALK);
                     if (actionMappingName == null)
                     {
                         actionMappingName = "not assigned";

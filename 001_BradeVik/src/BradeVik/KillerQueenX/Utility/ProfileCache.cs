@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace BradeVik.KillerQueenX.Utility
 {
+    using Profile = GameLogic.Profile;
     /// <summary>
     /// Caches player profiles by player id and fetches missing ones through the platform client,
     /// merging concurrent requests for the same ids so each id has at most one fetch in flight at a
