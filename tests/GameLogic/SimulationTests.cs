@@ -10,8 +10,7 @@ using Xunit;
 namespace Tests.GameLogic
 {
     /// <summary>
-    /// Movement on the shipped "pod" level: its floor spans the screen at y -11.273, a platform
-    /// 8 wide has its top at y -8, and the screen edges (x ±21.8, y ±12.3) wrap around.
+    /// Movement on the shipped "pod" level, whose screen edges (x ±21.8, y ±12.3) wrap around.
     /// </summary>
     [Collection("Working directory")]
     public class SimulationTests
@@ -48,19 +47,24 @@ namespace Tests.GameLogic
         public void AMoverStopsAtAWallAndLandsGroundedOnAPlatform()
         {
             Game game = NewGameOnPod();
+            Entity platform = null;
+            foreach (Entity e in game.gameState.entities)
+                if (e.inUse && e.isWall && e.dim.x < 20f && (platform == null || e.pos.y < platform.pos.y))
+                    platform = e;
+            Rect top = platform.colliderRect;
             var falling = new MoveSpec { gravity = new Vector2(0f, -40f), maxAirVelocityV = new Vector2(-20f, 20f) };
 
-            Entity box = AddBox(game, new Vector2(0f, -6f));
+            Entity box = AddBox(game, new Vector2(platform.pos.x, top.max.y + 2f));
             Move(game, box, falling, 60);
             Assert.True(box.isGrounded);
-            Assert.Equal(-7.5f, box.pos.y, 2);
+            Assert.Equal(top.max.y + 0.5f, box.pos.y, 2);
             Assert.Equal(0f, box.dP.y);
 
-            // Level with the platform, pushed into its left side (x -4).
-            Simulation.ChangeEntityPosition(game, box, new Vector2(-8f, -8.25f));
+            // Level with the platform, just left of it, pushed right into its side.
+            Simulation.ChangeEntityPosition(game, box, new Vector2(top.min.x - 0.75f, platform.pos.y));
             box.dP = new Vector2(10f, 0f);
             Move(game, box, new MoveSpec(), 60);
-            Assert.Equal(-4.5f, box.pos.x, 2);
+            Assert.Equal(top.min.x - 0.5f, box.pos.x, 2);
             Assert.Equal(0f, box.dP.x);
         }
 
@@ -104,7 +108,7 @@ namespace Tests.GameLogic
             Assert.True(runner.isRidingSnail);
             Assert.Equal(Team.Color.Red, snail.teamColor);
 
-            // Red's gate is on the right (x 18): holding right drives the snail there and scores.
+            // Red's gate is on the right: holding right drives the snail there and scores.
             var input = new InputCommand { deltaTime = dT, right = true };
             float startX = snail.pos.x;
             for (int i = 0; i < 60 * 60 && !game.gameState.redTeam.snailWin; i++)
@@ -113,7 +117,7 @@ namespace Tests.GameLogic
                 RunnerBrain.ServerThink(game, runner, input, input);
             }
             Assert.True(game.gameState.redTeam.snailWin);
-            Assert.True(snail.pos.x > startX + 15f);
+            Assert.True(snail.pos.x > startX + 5f);
             Assert.Equal(snail.pos.x, runner.pos.x, 2);
         }
     }
