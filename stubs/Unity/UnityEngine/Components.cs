@@ -123,6 +123,7 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public int fullPathHash { get; internal set; }
+        public float normalizedTime { get; internal set; }
         public bool IsName(string name) => Animator.StringToHash(name) == fullPathHash;
     }
 
@@ -133,6 +134,7 @@ namespace UnityEngine
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         string state;
         int stateHash;
+        float stateTime;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
@@ -153,16 +155,18 @@ namespace UnityEngine
         {
             state = stateName;
             stateHash = StringToHash(stateName);
+            stateTime = normalizedTime;
         }
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
             if (stateNameHash != stateHash) state = null;
             stateHash = stateNameHash;
+            stateTime = normalizedTime;
         }
 
         public bool IsInTransition(int layer) => false;
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { fullPathHash = stateHash };
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { fullPathHash = stateHash, normalizedTime = stateTime };
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layer)
             => state == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = new AnimationClip { name = state } } };

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's player loop. The program that hosts the client calls EngineLoop.Step once
 // per frame; a frame runs, in the engine's order: Start (scripts not yet started), FixedUpdate (at
 // Time.fixedDeltaTime steps), Update, Invoke calls, coroutines, LateUpdate, end-of-frame coroutines,
-// and the Destroy calls that are due. SetKey holds or releases a key as the player would.
+// and the Destroy calls that are due. SetKey holds or releases a key and TypeText types, as the player would.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,6 +29,9 @@ namespace UnityEngine
 
         // Holds (down = true) or releases a key; Input sees the change from the next Step on.
         public static void SetKey(KeyCode key, bool down) => Input.Set(key, down);
+
+        // Types text as the player would; Input.inputString holds it from the next Step on.
+        public static void TypeText(string text) => Input.Type(text);
 
         public static void Step(float deltaTime)
         {

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Input (keyboard state). There is no keyboard here: the host presses and
-// releases keys through EngineLoop.SetKey, and each frame Input compares them with the frame before.
+// Stand-in for the Unity engine: Input (keyboard state and typed text). There is no keyboard here: the host presses and
+// releases keys through EngineLoop.SetKey (and types through EngineLoop.TypeText), and each frame Input compares them
+// with the frame before.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,6 +9,10 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> requested = new HashSet<KeyCode>();
         static HashSet<KeyCode> current = new HashSet<KeyCode>(), previous = new HashSet<KeyCode>();
+        static readonly System.Text.StringBuilder typed = new System.Text.StringBuilder();
+
+        // The text typed in the frame before ('\b' for backspace, '\n' for return).
+        public static string inputString { get; private set; } = "";
 
         public static bool GetKey(KeyCode key) => current.Contains(key);
         public static bool GetKeyDown(KeyCode key) => current.Contains(key) && !previous.Contains(key);
@@ -20,10 +25,20 @@ namespace UnityEngine
                 else requested.Remove(key);
         }
 
+        internal static void Type(string text)
+        {
+            lock (requested) typed.Append(text);
+        }
+
         internal static void NextFrame()
         {
             previous = current;
-            lock (requested) current = new HashSet<KeyCode>(requested);
+            lock (requested)
+            {
+                current = new HashSet<KeyCode>(requested);
+                inputString = typed.ToString();
+                typed.Clear();
+            }
         }
     }
 
