@@ -4,6 +4,7 @@ using Player = Rewired.Player;
 using Rewired.Integration.UnityUI;
 using Rewired.UI.ControlMapper;
 using BradeVik.KillerQueenX.Utility;
+using Logger = BradeVik.KillerQueenX.Utility.Logger;
 using UE = UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections;

@@ -28,7 +28,7 @@ public class PauseMenuTeamMember : MonoBehaviour
     {
         nameText.SetText(player.displayNickname);
         this.vivoxId = vivoxId;
-        GameLogic.PlatformClient platformClient = GameManager.GMInstance.platformClient;
+        IPlatformClient platformClient = GameManager.GMInstance.platformClient;
         // Profile is looked up by the Vivox id; with no cached profile no avatar is requested and
         // the hex shows no-profile.
         var profile = profileCache.GetProfileFromCache(vivoxId);

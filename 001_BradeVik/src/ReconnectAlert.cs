@@ -166,7 +166,7 @@ public class ReconnectAlert : MonoBehaviour
             case State.LoggingIn:
                 // An account that is not signed in cannot reconnect, so the alert offers a login
                 // first.
-                if(GameManager.GMInstance.platformClient.authStatus == PlatformClient.AuthStatus.NotAuthed)
+                if(GameManager.GMInstance.platformClient.authStatus == BradeVik.KillerQueenX.AuthStatus.NotAuthed)
                 {
                     state = State.NotAuthed;
                 }

@@ -24,7 +24,7 @@ namespace GameLogic
         {
         }
 
-        public Stream LoadResource(string name, string prefixPath = "")
+        public virtual Stream LoadResource(string name, string prefixPath = "")
         {
             string path = Path.Combine(dataDir, "Resources", "JSON", prefixPath + name);
             return File.Exists(path) ? new MemoryStream(File.ReadAllBytes(path)) : null;

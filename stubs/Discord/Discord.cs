@@ -56,6 +56,7 @@ namespace Discord
         readonly ApplicationManager applicationManager = new ApplicationManager();
         readonly UserManager userManager = new UserManager();
         readonly RelationshipManager relationshipManager = new RelationshipManager();
+        readonly ActivityManager activityManager = new ActivityManager();
 
         public Discord(long clientId, UInt64 flags)
         {
@@ -68,6 +69,8 @@ namespace Discord
         public UserManager GetUserManager() => userManager;
 
         public RelationshipManager GetRelationshipManager() => relationshipManager;
+
+        public ActivityManager GetActivityManager() => activityManager;
 
         public void RunCallbacks()
         {

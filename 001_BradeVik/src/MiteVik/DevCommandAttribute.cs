@@ -1,5 +1,5 @@
 using System;
-using DevCon;
+using static MiteVik.DevCon;
 using System.Collections.Generic;
 
 namespace MiteVik

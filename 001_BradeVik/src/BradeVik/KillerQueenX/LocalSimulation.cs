@@ -3,6 +3,7 @@ using GameLogic;
 using GameLogic.ServerCommands;
 using GameLogic.Utility;
 using BradeVik.KillerQueenX.Utility;
+using Logger = BradeVik.KillerQueenX.Utility.Logger;
 
 namespace BradeVik.KillerQueenX 
 {

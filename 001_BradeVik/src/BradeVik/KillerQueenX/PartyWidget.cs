@@ -80,7 +80,7 @@ namespace BradeVik.KillerQueenX
             {
                 foreach (var player in inputManager.ActivePlayers())
                 {
-                    if (inputManager.GetButtonDown(player, (int)KQInput.GameActions.Esc))
+                    if (inputManager.GetButtonDown(player, (int)RewiredConsts.Action.UICANCEL))
                     {
                         DeselectPartyMember();
                     }

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using GameLogic.WebService.Model;
 using BradeVik.KillerQueenX.Utility;
+using Logger = BradeVik.KillerQueenX.Utility.Logger;
 using NetCode.IO;
 using NetLib;
 using UnityEngine;

@@ -210,23 +210,23 @@ namespace BradeVik.KillerQueenX
 
                     control.CheckTimeSinceLastInput(player.player.GetAnyButton());
 
-                    if (inputManager.GetNegativeButtonDown(player, (int)KQInput.GameActions.Hive))
+                    if (inputManager.GetNegativeButtonDown(player, (int)RewiredConsts.Action.UIHORIZONTAL))
                     {
                         control.MoveLeft();
                         partyManager.UpdateRole(partyMember.inputId, control.preferredRole, control.confirmed);
                     }
-                    else if (inputManager.GetButtonDown(player, (int)KQInput.GameActions.Hive))
+                    else if (inputManager.GetButtonDown(player, (int)RewiredConsts.Action.UIHORIZONTAL))
                     {
                         control.MoveRight();
                         partyManager.UpdateRole(partyMember.inputId, control.preferredRole, control.confirmed);
                     }
-                    else if (inputManager.GetButtonDown(player, (int)KQInput.GameActions.Enter))
+                    else if (inputManager.GetButtonDown(player, (int)RewiredConsts.Action.UISUBMIT))
                     {
                         control.ConfirmSelection(true);
                         partyManager.SetPreferredRole(control.preferredRole);
                         partyManager.UpdateRole(partyMember.inputId, control.preferredRole, true);
                     }
-                    else if (inputManager.GetButtonDown(player, (int)KQInput.GameActions.Esc))
+                    else if (inputManager.GetButtonDown(player, (int)RewiredConsts.Action.UICANCEL))
                     {
                         // Unconfirming is blocked once every control has confirmed, so a launched
                         // search cannot be undone this way.
@@ -259,11 +259,11 @@ namespace BradeVik.KillerQueenX
                         rolePreference.cancelContainer.ToggleInputType(player.player.controllers.GetLastActiveController().type);
                 }
 
-                rolePreference.cancelContainer.ToggleHeld(inputManager.GetButton(player, (int)KQInput.GameActions.Esc));
+                rolePreference.cancelContainer.ToggleHeld(inputManager.GetButton(player, (int)RewiredConsts.Action.UICANCEL));
 
                 // Holding Esc for 2 seconds cancels the quick match; the held state drives the
                 // prompt meanwhile.
-                if (inputManager.GetButtonHeld(player, (int)KQInput.GameActions.Esc, 2.0f))
+                if (inputManager.GetButtonHeld(player, (int)RewiredConsts.Action.UICANCEL, 2.0f))
                 {
                     CancelQuickMatch();
                 }
