@@ -124,7 +124,7 @@ public class SkinSelectCharacterElement : MonoBehaviour {
         isLobbyMatch = gameState.IsLobbyMatch();
 
         MatchClient mc = GameManager.GMInstance.currentClient;
-        GameLogic.Player myPlayerData = gameState.GetPlayer(mc.actorNr);
+        GameLogic.Actor myPlayerData = gameState.GetActor(mc.actorNr);
 
         // hidePlayerName stays false when there is no client state. Normal and StreamerMode
         // matches always show names.
