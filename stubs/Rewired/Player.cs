@@ -36,6 +36,10 @@ namespace Rewired
 
         public bool GetButtonDown(int actionId) => State(actionId) is var s && s.value > 0f && s.previous <= 0f;
 
+        public float GetAxis(string actionName) => GetAxis(ReInput.mapping.GetAction(actionName)?.id ?? -1);
+
+        public bool GetButtonDown(string actionName) => GetButtonDown(ReInput.mapping.GetAction(actionName)?.id ?? -1);
+
         public bool GetButtonUp(int actionId) => State(actionId) is var s && s.value <= 0f && s.previous > 0f;
 
         public bool GetButtonPrev(int actionId) => State(actionId).previous > 0f;

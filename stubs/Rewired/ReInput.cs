@@ -101,7 +101,10 @@ namespace Rewired
 
             public InputAction GetAction(int actionId) => InputData.actions.FirstOrDefault(a => a.id == actionId);
 
-            public InputAction GetAction(string actionName) => InputData.actions.FirstOrDefault(a => a.name == actionName);
+            // The constants spell an action's name in capitals with underscores for spaces ("UIVertical": UIVERTICAL).
+            public InputAction GetAction(string actionName) => InputData.actions.FirstOrDefault(a => Key(a.name) == Key(actionName));
+
+            static string Key(string name) => name.Replace(" ", "").Replace("_", "").ToUpperInvariant();
 
             public InputMapCategory GetMapCategory(int mapCategoryId) =>
                 InputData.mapCategories.TryGetValue(mapCategoryId, out string name) ? new InputMapCategory { id = mapCategoryId, name = name } : null;
