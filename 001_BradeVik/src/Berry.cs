@@ -102,7 +102,7 @@ public class Berry : MonoBehaviour
 	        {
 		        if (!didBump)
 		        {
-			        if (entity.glanceType == GameLogic.Entity.GlanceType.ByBlueDasher)
+			        if (entity.glanceType == GameLogic.Entity.GlanceType.Bump)
 			        {
 				        SoundManager.PlaySFX(bumpEvent,
 					        entity.pos.ToUnityV2().x / 22f,
@@ -114,7 +114,7 @@ public class Berry : MonoBehaviour
 		        // lasts.
 		        if (!didGlance)
 		        {
-			        if (entity.glanceType == GameLogic.Entity.GlanceType.GlanceBeforeReturning)
+			        if (entity.glanceType == GameLogic.Entity.GlanceType.Berry)
 			        {
 				        SoundManager.PlaySFX(bumpEvent,
 					        entity.pos.ToUnityV2().x / 22f,
@@ -125,7 +125,7 @@ public class Berry : MonoBehaviour
 
 	        // Recording the state at the end of the frame makes the dasher bump sound play once,
 	        // on the frame the state first appears.
-	        didBump = (GameLogic.Entity.GlanceType.ByBlueDasher == entity.glanceType);
+	        didBump = (GameLogic.Entity.GlanceType.Bump == entity.glanceType);
 
 	        firstUpdateComplete = true;
         }

@@ -129,7 +129,7 @@ public class CameraController : MonoBehaviour
 
     public void StartEndGameAnimation(GameState gameState)
     {
-        if (gameState.matchState.endGameState.endGameSnapshot != GameState.EndGameSnapshot.INVALID) {
+        if (gameState.matchState.endGameState.endGameSnapshot != GameState.EndGameSnapshot.None) {
             Debug.Log("---- SNAPSHOT: " + gameState.matchState.endGameState.endGameSnapshot);
         }
 
@@ -188,11 +188,11 @@ public class CameraController : MonoBehaviour
                 SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.victoryMilitary), 0, MatchManager.EntityRelation.None);
                 SoundManager.EndLevelSequence();
                 break;
-            case GameState.WinCondition.Economic:
+            case GameState.WinCondition.Economy:
                 SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.victoryEconomic), 0, MatchManager.EntityRelation.None);
                 SoundManager.EndLevelSequence();
                 break;
-            case GameState.WinCondition.Gauntlet:
+            case GameState.WinCondition.Snail:
                 SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.victorySnail), 0, MatchManager.EntityRelation.None);
                 SoundManager.EndLevelSequence();
                 break; 

@@ -45,7 +45,7 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
     /// Left-to-right order of the lobby columns; MovePlayerRel and MoveBotRel step through this
     /// array, so reordering it changes which team a left or right press lands on.
     /// </summary>
-    private Team.Color[] teamColors = new Team.Color[] { Team.Red, Team.Gold, Team.Blue };
+    private Team.Color[] teamColors = new Team.Color[] { Team.Red, Team.None, Team.Blue };
 
     
     /// <summary>
@@ -65,16 +65,16 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
 
         // Placeholder until the first game state arrives; ReceiveGameState replaces it when the UI
         // is initialised, so local join and leave are ignored until then.
-        matchType = MatchType.Mayhem;
+        matchType = MatchType.End;
     }
 
     /// <summary>
-    /// Only online custom matches tell the server about local controllers leaving; other match
+    /// Only local lobby matches tell the server about local controllers leaving; other match
     /// types drop the event.
     /// </summary>
     private void OnLocalPlayerLeft(int inputId)
     {
-        if (matchType == MatchType.OnlineCustom)
+        if (matchType == MatchType.Local)
         {
             var cmd = new CustomMatchLobbyControlRemoveLocalPlayer();
             cmd.inputID = inputId;
@@ -84,7 +84,7 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
 
     private void OnLocalPlayerJoined(int inputId)
     {
-        if (matchType == MatchType.OnlineCustom)
+        if (matchType == MatchType.Local)
         {
             // The party member for this input id is read without a null check, so the member must
             // already exist when the input manager raises the join.
@@ -177,7 +177,7 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
             {
                 // The first transition state moves the lobby into skin selection; every later one
                 // only refreshes the skin select screen.
-                case GameState.GameMode.TransitionTo:
+                case GameState.GameMode.SkinSelection:
                 {
                     if(state == State.Lobby)
                     {
@@ -200,11 +200,11 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
     }
 
     /// <summary>
-    /// Joining a controller mid-lobby is only polled for online custom matches.
+    /// Joining a controller mid-lobby is only polled for local lobby matches.
     /// </summary>
     public void Update(float dT)
     {
-        if(matchType == MatchType.OnlineCustom)
+        if(matchType == MatchType.Local)
         {
             gameManager.inputManager.PollPlayerJoin();
             gameManager.inputManager.UpdateMappingsIfNeeded();
@@ -228,7 +228,7 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
 
     /// <summary>
     /// Converts a directional press into a move request for a human player. Horizontal moves change
-    /// team; vertical moves step between slots and are only allowed off the gold team.
+    /// team; vertical moves step between slots and are only allowed on a team.
     /// </summary>
     void MovePlayerRel(int actorNr, int inputID, int xDir, int yDir)
     {
@@ -255,9 +255,9 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
                         int nextTeamIdx;
                         switch (nextTeam)
                         {
-                            case Team.Red: nextTeamIdx = 0; break;
-                            case Team.Gold: nextTeamIdx = 1; break;
-                            case Team.Blue: nextTeamIdx = 2; break;
+                            case Team.Color.Red: nextTeamIdx = 0; break;
+                            case Team.Color.None: nextTeamIdx = 1; break;
+                            case Team.Color.Blue: nextTeamIdx = 2; break;
                             default: return;
                         }
 
@@ -272,15 +272,15 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
                             return;
                         }
                     }
-                    else if (customMatchPlayer.team != Team.Gold)
+                    else if (customMatchPlayer.team != Team.None)
                     {
-                        var nextSlotMovement = yDir > 0 ? CustomMatchLobbyState.SlotMovement.NextLeft : CustomMatchLobbyState.SlotMovement.NextRight;
+                        var nextSlotMovement = yDir > 0 ? CustomMatchLobbyState.SlotMovement.Up : CustomMatchLobbyState.SlotMovement.Down;
                         nextSlotIndex = (int)nextSlotMovement;
 
                         // Slot 0 cannot go further left and slot 3 cannot go further right; such
                         // presses are dropped on the client instead of being sent.
-                        if ((customMatchPlayer.slotIndex == 0 && nextSlotMovement == CustomMatchLobbyState.SlotMovement.NextLeft) ||
-                            (customMatchPlayer.slotIndex == 3 && nextSlotMovement == CustomMatchLobbyState.SlotMovement.NextRight))
+                        if ((customMatchPlayer.slotIndex == 0 && nextSlotMovement == CustomMatchLobbyState.SlotMovement.Up) ||
+                            (customMatchPlayer.slotIndex == 3 && nextSlotMovement == CustomMatchLobbyState.SlotMovement.Down))
                         {
                             return;
                         }
@@ -338,9 +338,9 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
                     int nextTeamIdx;
                     switch (nextTeam)
                     {
-                        case Team.Red: nextTeamIdx = 0; break;
-                        case Team.Gold: nextTeamIdx = 1; break;
-                        case Team.Blue: nextTeamIdx = 2; break;
+                        case Team.Color.Red: nextTeamIdx = 0; break;
+                        case Team.Color.None: nextTeamIdx = 1; break;
+                        case Team.Color.Blue: nextTeamIdx = 2; break;
                         default: return;
                     }
 
@@ -353,13 +353,13 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
                         return;
                     }
                 }
-                else if (player.team != Team.Gold)
+                else if (player.team != Team.None)
                 {
-                    var nextMove = yDir > 0 ? CustomMatchLobbyState.SlotMovement.NextLeft : CustomMatchLobbyState.SlotMovement.NextRight;
+                    var nextMove = yDir > 0 ? CustomMatchLobbyState.SlotMovement.Up : CustomMatchLobbyState.SlotMovement.Down;
                     nextSlotMovement = (int)nextMove;
 
-                    if ((player.slotIndex == 0 && nextMove == CustomMatchLobbyState.SlotMovement.NextLeft) ||
-                        (player.slotIndex == 3 && nextMove == CustomMatchLobbyState.SlotMovement.NextRight))
+                    if ((player.slotIndex == 0 && nextMove == CustomMatchLobbyState.SlotMovement.Up) ||
+                        (player.slotIndex == 3 && nextMove == CustomMatchLobbyState.SlotMovement.Down))
                     {
                         return;
                     }
@@ -383,7 +383,7 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
     }
 
     /// <summary>
-    /// Returns true only if a ready command was sent; bots on the gold team cannot be readied and
+    /// Returns true only if a ready command was sent; bots with no team cannot be readied and
     /// return false.
     /// </summary>
     bool SetBotReady(int playerIndex, bool ready)
@@ -394,7 +394,7 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
         {
             var player = client.gameLogic.customMatchLobbyState.GetPlayer(playerIndex);
 
-            if (player != null && player.team != Team.Gold)
+            if (player != null && player.team != Team.None)
             {
                 if (ready)
                 {
@@ -533,9 +533,9 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
                                 {
                                     if (customMatchUI.selectedSlot != null)
                                     {
-                                        // Cancel does nothing on a gold or empty slot, or when the
+                                        // Cancel does nothing on an unassigned or empty slot, or when the
                                         // last input came from a keyboard.
-                                        if (customMatchUI.selectedSlot.team == Team.Gold
+                                        if (customMatchUI.selectedSlot.team == Team.None
                                             || customMatchUI.selectedSlot.occupantType == CustomMatchUI_Slot.OccupantTypes.None
                                             || gameManager.inputManager.GetRewiredPlayerByInputId(inputID).controllers.GetLastActiveController().type == Rewired.ControllerType.Keyboard)
                                         {

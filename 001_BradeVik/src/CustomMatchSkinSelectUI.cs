@@ -30,7 +30,7 @@ public class CustomMatchSkinSelectUI : MonoBehaviour
     {
         spotlightSelect.gameObject.SetActive(false);
         blueSkinSelection = new SkinSelectionController(MatchManager.Instance, GameLogic.Team.Color.Blue, blueTeamContainer, queenPlayerGameObject, runnerPlayerGameObject, false);
-        goldSkinSelection = new SkinSelectionController(MatchManager.Instance, GameLogic.Team.Color.Gold, goldTeamContainer, queenPlayerGameObject, runnerPlayerGameObject, true);
+        goldSkinSelection = new SkinSelectionController(MatchManager.Instance, GameLogic.Team.Color.Red, goldTeamContainer, queenPlayerGameObject, runnerPlayerGameObject, true);
     }
 
     public void UpdateState(GameManager gameManager, MatchManager matchManager, GameLogic.GameState gameState, AvatarManager avatarManager)
@@ -100,7 +100,7 @@ public class CustomMatchSkinSelectUI : MonoBehaviour
         {
             playerId = player.id;
             team = player.team;
-            isQueen  = player.type == GameLogic.Entity.EntityType.QueenPlayer;
+            isQueen  = player.type == GameLogic.Entity.EntityType.Queen;
         }
     }
     #endregion

@@ -136,12 +136,12 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
             index++;
         }
         for (int i = 0; i < goldSlots.Length; i++) {
-            goldSlots[i].Init(i, Team.Color.Gold);
+            goldSlots[i].Init(i, Team.Color.Red);
             totalSlots[index] = goldSlots[i];
             index++;
         }
         for (int i = 0; i < unselectedSlots.Length; i++) {
-            unselectedSlots[i].Init(i, Team.Color.Neutral);
+            unselectedSlots[i].Init(i, Team.Color.None);
             totalSlots[index] = unselectedSlots[i];
             index++;
         }
@@ -159,11 +159,11 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
         this.matchType = matchType;
         string text = null;
 
-        // text is always null at this point. An online match is titled with the local-match text
+        // text is always null at this point. A local match is titled with the local-match text
         // and every other type with the custom-match text; the commercial-use image is hidden in
         // both cases.
         if (text == null) {
-            if (matchType == MatchType.Online) {
+            if (matchType == MatchType.Local) {
                 text = LocalMatchTitleText;
                 commercialUseImage.gameObject.SetActive(false);
             }
@@ -174,7 +174,7 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
         }
 
         titleText.SetText(text);
-        infoheader.addControllerPrompt.ToggleVisible(matchType == MatchType.Online);
+        infoheader.addControllerPrompt.ToggleVisible(matchType == MatchType.Local);
     }
 
     private void SceneLoadComplete() {
@@ -214,8 +214,8 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
         var state = game.customMatchLobbyState;
         if (state != null) {
             UpdateSlots(game, state, Team.Color.Blue, forceUpdateSlots);
-            UpdateSlots(game, state, Team.Color.Gold, forceUpdateSlots);
-            UpdateSlots(game, state, Team.Color.Neutral, forceUpdateSlots);
+            UpdateSlots(game, state, Team.Color.Red, forceUpdateSlots);
+            UpdateSlots(game, state, Team.Color.None, forceUpdateSlots);
 
             DropPlayersFromPartyNotInMatch(state);
             
@@ -258,7 +258,7 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
                 slots = blueSlots;
                 break;
             }
-            case Team.Color.Gold: {
+            case Team.Color.Red: {
                 slots = goldSlots;
                 break;
             }
@@ -270,11 +270,11 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
         for (int i = 0; i < slots.Length; i++) {
             var player = state.GetPlayer(team, i);
             if (player != null) {
-                if (player.type == CustomMatchLobbyState.Player.Type.Human) {
+                if (player.type == CustomMatchLobbyState.Player.Type.Player) {
                     var logic = game.gameState.GetPlayer(player.internalPlayerId);
                     // Only the local client's own players in the unassigned row drive the lobby's
                     // interactable state.
-                    if (logic != null && logic.actorNr == gameManager.currentClient.actorNr && team == Team.Color.Neutral) {
+                    if (logic != null && logic.actorNr == gameManager.currentClient.actorNr && team == Team.Color.None) {
                         CheckInteractable(logic);
                     }
                     slots[i].SetState(player, logic, forceUpdateSlots);
@@ -554,7 +554,7 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
         if (_selectedSlot.occupantType == CustomMatchUI_Slot.OccupantTypes.Empty) {
             AddBot(_selectedSlot.slotVal, _selectedSlot.team);
             // A bot placed in the unassigned row becomes the bot under configuration.
-            if (_selectedSlot.team == Team.Color.Neutral) {
+            if (_selectedSlot.team == Team.Color.None) {
                 SetBotIndex(_selectedSlot.slotVal);
             }
         }
@@ -598,9 +598,9 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
     }
 
     void RemovePlayerBySlot(CustomMatchLobbyState.Player slot) {
-        // In online matches a human is removed by dropping that local input, not by a server
+        // In local matches a human is removed by dropping that local input, not by a server
         // command; bots always go through a remove-by-index command.
-        if (matchType == MatchType.Online 
+        if (matchType == MatchType.Local 
             && !slot.IsBot) {
             RemoveLocalPlayer(slot.internalPlayerId.inputID);
         } else {
@@ -863,7 +863,7 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
     }
 
     void OnFriendPartyStatusChanged(GameLogic.Profile profile) {
-        if (profile.status == GameLogic.Profile.Status.InParty) {
+        if (profile.status == GameLogic.Profile.Status.Member) {
             PendingInvite invite = GetPendingInvite(profile.combinedId);
             if (invite != null) {
                 foreach (var member in partyManager.GetActiveParty().GetPartyMembersByUserId(profile.playerId)) {
@@ -880,7 +880,7 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
                 invite.SetTimeout(10);
                 invite.state = PendingInvite.State.WaitingToAddOtherControllers;
             }
-        } else if (profile.status == GameLogic.Profile.Status.NotInParty) {
+        } else if (profile.status == GameLogic.Profile.Status.Online) {
             var customMatch = gameManager.currentClient.gameLogic.customMatchLobbyState;
             if (customMatch != null) {
                 var playerState = customMatch.GetPlayer(profile.combinedId);
@@ -922,7 +922,7 @@ public class CustomMatchUI : MonoBehaviour, FriendsList.IFriendsListController {
     }
 
     public void RemoveFromParty(GameLogic.Profile profile) {
-        profile.status = GameLogic.Profile.Status.NotInParty;
+        profile.status = GameLogic.Profile.Status.Online;
         profile.partyCount = 0;
         partyManager.DropPlayer(profile.playerId);
     }

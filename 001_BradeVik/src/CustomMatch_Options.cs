@@ -16,7 +16,7 @@ public class CustomMatch_Options : MonoBehaviour
     public void SetOptions(GameLogic.MatchType matchType, CustomMatchUI_Slot slot)
     {
         Selectable button = null;
-        bool isPrivate = matchType == GameLogic.MatchType.Private;
+        bool isPrivate = matchType == GameLogic.MatchType.Custom;
         var slotType = slot.occupantType;
 
         switch (slotType)
@@ -56,9 +56,9 @@ public class CustomMatch_Options : MonoBehaviour
 
                 if (client != null)
                 {
-                    // In PetsVsUsers every player slot, including the local one, can be removed.
+                    // In local matches every player slot, including the local one, can be removed.
                     // In other match types only other actors' slots can.
-                    if (matchType == GameLogic.MatchType.PetsVsUsers || client.actorNr != slot.player.actorNr)
+                    if (matchType == GameLogic.MatchType.Local || client.actorNr != slot.player.actorNr)
                     {
                         _inviteButton.gameObject.SetActive(true);
                         _inviteLabel.SetText("Remove Player");

@@ -66,7 +66,7 @@ public class DeathEffectGradients : MonoBehaviour
 					// Teams other than gold or blue leave the emitters at their prefab colours.
 					switch (t.color)
 					{
-						case GameLogic.Team.Color.gold:
+						case GameLogic.Team.Color.Red:
 							if (p.name == "BigEmitter")
 							{
 								m.startColor = new ParticleSystem.MinMaxGradient(gold1, gold2);
@@ -79,7 +79,7 @@ public class DeathEffectGradients : MonoBehaviour
 							}
 							break;
 
-						case GameLogic.Team.Color.blue:
+						case GameLogic.Team.Color.Blue:
 							if (p.name == "BigEmitter")
 							{
 								m.startColor = new ParticleSystem.MinMaxGradient(blue1, blue2);

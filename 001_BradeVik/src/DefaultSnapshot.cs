@@ -23,7 +23,7 @@ public class DefaultSnapshot : MonoBehaviour, ISnapshot
         // Black-team wins use the blue hex art; only a gold win uses the gold art.
         if(winningTeam.blackTeam)
             assetsprite = GameManager.GMInstance.assetSystem.LoadAsset<Sprite>("Hex_BlueTeam_MatchVictoryBase", "Assets/Sprites/UI/MatchScore/Hex_BlueTeam_MatchVictoryBase.png");
-        else if (winningTeam.color == GameLogic.Team.Color.Gold)
+        else if (winningTeam.color == GameLogic.Team.Color.Red)
             assetsprite = GameManager.GMInstance.assetSystem.LoadAsset<Sprite>("Hex_GoldTeam_MatchVictoryBase", "Assets/Sprites/UI/MatchScore/Hex_GoldTeam_MatchVictoryBase.png");
         else
             assetsprite = GameManager.GMInstance.assetSystem.LoadAsset<Sprite>("Hex_BlueTeam_MatchVictoryBase", "Assets/Sprites/UI/MatchScore/Hex_BlueTeam_MatchVictoryBase.png");

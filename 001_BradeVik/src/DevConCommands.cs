@@ -114,7 +114,7 @@ public class DevConCommands
         }
      
         GameLogic.ServerCommands.DEBUGRecordingCommand command = new DEBUGRecordingCommand();
-        command.recordingType = DEBUGRecordingCommand.Type.Playback;
+        command.recordingType = DEBUGRecordingCommand.Type.StartPlayback;
         command.recordingName = path;
         command.startTick = startTick;
         command.endTick = endTick;
@@ -139,7 +139,7 @@ public class DevConCommands
     {
         GameLogic.ServerCommands.DEBUGRecordingCommand command = new DEBUGRecordingCommand();
         command.recordSnapshotIntervals = recordIntervals;
-        command.recordingType = DEBUGRecordingCommand.Type.Record;
+        command.recordingType = DEBUGRecordingCommand.Type.StartRecording;
         GameManager.GMInstance.networkManager.SendCommand(command.Pack(), SendCommandFlags.Reliable);
     }
 
@@ -147,7 +147,7 @@ public class DevConCommands
     public static void StopRecording()
     {
         GameLogic.ServerCommands.DEBUGRecordingCommand command = new DEBUGRecordingCommand();
-        command.recordingType = DEBUGRecordingCommand.Type.Stop;
+        command.recordingType = DEBUGRecordingCommand.Type.StopRecording;
         GameManager.GMInstance.networkManager.SendCommand(command.Pack(), SendCommandFlags.Reliable);
     }
 
@@ -156,7 +156,7 @@ public class DevConCommands
     public static void StartSpectateRecord(string path)
     {
         SpectateCommand command = new SpectateCommand();
-        command.type = SpectateCommand.Type.StartRecord;
+        command.type = SpectateCommand.Type.StartRecording;
         command.recordingPath = path;
 
         GameManager.GMInstance.networkManager.SendCommand(command.Pack(), SendCommandFlags.Reliable);
@@ -166,7 +166,7 @@ public class DevConCommands
     public static void EndSpectateRecord()
     {
         SpectateCommand command = new SpectateCommand();
-        command.type = SpectateCommand.Type.EndRecord;
+        command.type = SpectateCommand.Type.StopRecording;
 
         GameManager.GMInstance.networkManager.SendCommand(command.Pack(), SendCommandFlags.Reliable);
     }
@@ -259,7 +259,7 @@ public class DevConCommands
     public static void EndMatch()
     {
         var command = new GameLogic.ServerCommands.ServerCommand();
-        command.type = GameLogic.ServerCommands.ServerCommand.Type.DEBUGEndGame;
+        command.type = GameLogic.ServerCommands.ServerCommand.Type.EndMatch;
 
         GameManager.GMInstance.networkManager.SendCommand(command, SendCommandFlags.Reliable);
     }
@@ -284,11 +284,11 @@ public class DevConCommands
             LogDevCon("You selected: " + ((Upgrade.Type)int.Parse(parameters[0])).ToString(), LogType.Log);
 
             var req = new ServerCommand();
-            req.type = ServerCommand.Type.DEBUGSwapUpgrade;
+            req.type = ServerCommand.Type.DEBUGSwapUpgrades;
 
             var command = new DEBUGSwapUpgradesCommand();
             command.upgrade = (Upgrade.Type)int.Parse(parameters[0]);
-            // The swap command travels inside a generic ServerCommand of type DEBUGSwapUpgrade.
+            // The swap command travels inside a generic ServerCommand of type DEBUGSwapUpgrades.
             req.command = command;
 
             GameManager.GMInstance.networkManager.SendCommand (req, SendCommandFlags.Reliable);
@@ -386,7 +386,7 @@ public class DevConCommands
     public static void StartRoleSelect()
     {
         var command = new GameLogic.ServerCommands.ServerCommand();
-        command.type = GameLogic.ServerCommands.ServerCommand.Type.DEBUGServerSelectRoles;
+        command.type = GameLogic.ServerCommands.ServerCommand.Type.DEBUGStartRoleSelect;
 
         GameManager.GMInstance.networkManager.SendCommand(command, SendCommandFlags.Reliable);
     }
@@ -421,7 +421,7 @@ public class DevConCommands
 
             // The local server is started before connecting, so the connect below targets the
             // running server on port 5000.
-            GameManager.GMInstance.StartLocalServer("127.0.0.1", "0.0.0.0", MatchType.PracticeMatch);
+            GameManager.GMInstance.StartLocalServer("127.0.0.1", "0.0.0.0", MatchType.Unranked);
             uiManager.DirectConnectToServer("127.0.0.1", 5000,false);
         }
     }

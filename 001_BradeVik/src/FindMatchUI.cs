@@ -198,7 +198,7 @@ public class FindMatchUI : MonoBehaviour
 
         // This runs every frame while loading, so the leader resends WaitingForConnections each
         // frame. SetState ignores repeats, so the label does not restart.
-        if (gameManager.running && gameManager.currentClient != null && gameManager.currentClient.gameLogic.gameState.gameMode == GameState.GameMode.Loading)
+        if (gameManager.running && gameManager.currentClient != null && gameManager.currentClient.gameLogic.gameState.gameMode == GameState.GameMode.WaitingForConnections)
         {
             statsContainer.SetActive(false);
             SetState(State.WaitingForConnections);

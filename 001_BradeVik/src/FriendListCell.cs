@@ -95,19 +95,19 @@ public class FriendListCell : MonoBehaviour {
             case FriendsList.TabType.Friends when online:
             case FriendsList.TabType.AddFriend when online:
                 switch (profile.status) {
-                    case GameLogic.Profile.Status.Lobby:
+                    case GameLogic.Profile.Status.Online:
                         status.text = "In Lobby";
                         break;
                     case GameLogic.Profile.Status.Invited:
                         status.text = "Invite Sent";
                         break;
-                    case GameLogic.Profile.Status.InMatch:
+                    case GameLogic.Profile.Status.InGame:
                         status.text = "In Match";
                         break;
-                    case GameLogic.Profile.Status.InParty:
+                    case GameLogic.Profile.Status.Member:
                         status.text = "In Party";
                         break;
-                    case GameLogic.Profile.Status.CustomWaitLobby:
+                    case GameLogic.Profile.Status.CustomMatchLobby:
                         status.text = "Custom Match Lobby";
                         break;
                 }
@@ -132,17 +132,17 @@ public class FriendListCell : MonoBehaviour {
                 break;
             case FriendsList.TabType.Friends when online:
                 switch(profile.status) {
-                    case GameLogic.Profile.Status.Lobby:
+                    case GameLogic.Profile.Status.Online:
                         break;
-                    case GameLogic.Profile.Status.InMatch:
-                    case GameLogic.Profile.Status.CustomWaitLobby:
+                    case GameLogic.Profile.Status.InGame:
+                    case GameLogic.Profile.Status.CustomMatchLobby:
                         status.color = new Color(243/255f, 201/255f, 241/255f, 1);
                         break;
                     case GameLogic.Profile.Status.Invited:
                         status.color = new Color(52/255f, 232/255f, 1, 1);
                         hexBorder.color = new Color(52/255f, 232/255f, 1, 1);
                         break;
-                    case GameLogic.Profile.Status.InParty:
+                    case GameLogic.Profile.Status.Member:
                         hexBorder.color = new Color(52 / 255f, 232 / 255f, 1, 1);
                         break;
                 }

@@ -183,12 +183,12 @@ public class FriendsList_Submenu : MonoBehaviour
     {
         switch (currentProfile.status)
         {
-            case GameLogic.Profile.Status.OnlineLobby:
+            case GameLogic.Profile.Status.Online:
                 inviteButton.gameObject.SetActive(true);
                 removeButton.gameObject.SetActive(false);
                 inviteButton.Select();
                 break;
-            case GameLogic.Profile.Status.MatchMaking:
+            case GameLogic.Profile.Status.Member:
                 inviteButton.gameObject.SetActive(false);
                 Party activeParty = partyManager.GetActiveParty();
                 bool isFriendInActiveParty = false;

@@ -257,7 +257,7 @@ public class GameManager : MonoBehaviour
             notificationManager = new NotificationManager(avatarCache);
             partyManager        = new PartyManager();
 
-            lastMatchType       = MatchType.Skirmish;
+            lastMatchType       = MatchType.Unranked;
 
             SetInMatch(false);
         }
@@ -374,7 +374,7 @@ public class GameManager : MonoBehaviour
 
     GameLogic.Level GetTiledLevelToLoad()
     {
-        GameLogic.Level levelToLoad = GameLogic.Level.GetLevelById(GameLogic.Level.TopDown_1ID); // first level by default
+        GameLogic.Level levelToLoad = GameLogic.Level.GetLevelById(2); // first level by default
 
         int debugLevelID = PlatformPlayerPrefs.GetInt("DEBUGLevelIDForDirectLaunch", -1);
         if(debugLevelID != -1)
@@ -507,9 +507,9 @@ public class GameManager : MonoBehaviour
                 {
                     Action onComplete = null;
 
-                    if ( currentClient.gameLogic.IsRankedMatch() && lastError == NetLib.NetChannelError.Timeout && currentClient.gameLogic.gameState.gameMode == GameState.GameMode.Playing)
+                    if ( currentClient.gameLogic.IsRankedMatch() && lastError == NetLib.NetChannelError.Timeout && currentClient.gameLogic.gameState.gameMode == GameState.GameMode.Match)
                     {
-                        lastMatchType = MatchType.Skirmish;
+                        lastMatchType = MatchType.Unranked;
 
                         // The connection timed out between loading levels - this is probably a ranked game. 
                         // Show the reconnect dialog and check to see if the game is live
@@ -698,7 +698,7 @@ public class GameManager : MonoBehaviour
                 {
                     LoadTiledScene(levelId);
                 }
-                else if (this.levelId == GameLogic.Level.SkinSelectionID || this.levelId == GameLogic.Level.GameModeId)
+                else if (this.levelId == GameLogic.Level.SkinSelectID || this.levelId == GameLogic.Level.TeamSelectionGalleryID)
                 {
                     StartCoroutine(YieldBeforeTiledLoad(levelId, 3.0f));
                 }
@@ -728,10 +728,10 @@ public class GameManager : MonoBehaviour
                             }
                             
                             break;
-                        case GameLogic.Level.LoadingId:
+                        case GameLogic.Level.LoadingID:
                             LoadLoadingScene();
                             break;
-                        case GameLogic.Level.SkinSelectionID:
+                        case GameLogic.Level.SkinSelectID:
                             if (this.levelId == GameLogic.Level.MainMenuID)
                             {
                                 this.levelId = levelId;
@@ -750,7 +750,7 @@ public class GameManager : MonoBehaviour
                                 LoadScene(levelId, level.assetName);
                             }
                             break;
-                        case GameLogic.Level.GameModeId:
+                        case GameLogic.Level.TeamSelectionGalleryID:
                             if (this.levelId == GameLogic.Level.MainMenuID)
                             {
                                 this.levelId = levelId;
@@ -806,7 +806,7 @@ public class GameManager : MonoBehaviour
 
     public void LoadLoadingScene()
     {
-        LoadScene(GameLogic.Level.LoadingId, GameManager.SceneNameLoading);
+        LoadScene(GameLogic.Level.LoadingID, GameManager.SceneNameLoading);
     }
 
     public void LoadMainMenu(IEnumerator completeBeforeLaunchEnumerator = null, Action onComplete = null)
@@ -874,13 +874,13 @@ public class GameManager : MonoBehaviour
 
         inputManager.EnableUIControlsForMainController();
 
-        LoadScene(GameLogic.Level.SpectateSceneID, GameManager.SceneNameSpectate);
+        LoadScene(GameLogic.Level.SpectateID, GameManager.SceneNameSpectate);
     }
 
     public void StartLocalServerMatch()
     {
         var ipAddress = "127.0.0.1";
-        StartLocalServer(ipAddress, ipAddress, MatchType.Loopback);
+        StartLocalServer(ipAddress, ipAddress, MatchType.Local);
         UIManager.Instance.DirectConnectToServer(ipAddress, 5000, true);
     }
 
@@ -920,7 +920,7 @@ public class GameManager : MonoBehaviour
     {
         Reset();
 
-        LoadScene(GameLogic.Level.TutorialSelectID, GameManager.SceneNameTutorial);
+        LoadScene(GameLogic.Level.TutorialSelectionID, GameManager.SceneNameTutorial);
     }
 
     public void RemoveCurrentClient()
@@ -943,7 +943,7 @@ public class GameManager : MonoBehaviour
     {
         StartLocalMatch();
 
-        GameLogic.ServerCommands.ServerCommand startCustomMatchCommand = new GameLogic.ServerCommands.ServerCommand(GameLogic.ServerCommands.ServerCommand.Type.StartCustomMatch);
+        GameLogic.ServerCommands.ServerCommand startCustomMatchCommand = new GameLogic.ServerCommands.ServerCommand(GameLogic.ServerCommands.ServerCommand.Type.DEBUGStartCustomMatch, null);
         networkManager.SendCommand(startCustomMatchCommand, SendCommandFlags.Reliable);
     }
 
@@ -964,7 +964,7 @@ public class GameManager : MonoBehaviour
 
         if (inMatch)
         {
-            if (currentClient != null && currentClient.gameLogic.gameState.matchType == MatchType.Network)
+            if (currentClient != null && currentClient.gameLogic.gameState.matchType == MatchType.Custom)
             {
                 acceptingPlayerInvites = true;
             }
@@ -994,35 +994,35 @@ public class GameManager : MonoBehaviour
 
         inputManager.FlushInput();
 
-        var mediumsToNotInformLoading = new int[] { GameLogic.Level.MainMenuID, GameLogic.Level.TutorialSelectID, GameLogic.Level.SpectateSceneID, 1002};
+        var mediumsToNotInformLoading = new int[] { GameLogic.Level.MainMenuID, GameLogic.Level.TutorialSelectionID, GameLogic.Level.SpectateID, 1002};
         bool bInformPlatformLoading = true;
         if (mediumsToNotInformLoading.Contains(levelId))
         {
             bInformPlatformLoading = false;
         }
-        if (GameLogic.Level.GameModeId == levelId)
+        if (GameLogic.Level.TeamSelectionGalleryID == levelId)
         {
-            platformClient.SetStatus(GameLogic.Profile.Status.Ranked);
+            platformClient.SetStatus(GameLogic.Profile.Status.InGame);
         }
         var level = GameLogic.Level.GetLevelById(levelId);
         if(level != null && level.tiledLevel)
         {
-            platformClient.SetStatus(GameLogic.Profile.Status.Play);
+            platformClient.SetStatus(GameLogic.Profile.Status.InGame);
         }
 
-        if (bInformPlatformLoading && this.levelId != GameLogic.Level.LoadingId)
+        if (bInformPlatformLoading && this.levelId != GameLogic.Level.LoadingID)
         {
             var currentLevel = GameLogic.Level.GetLevelById(this.levelId);
             if(currentLevel != null)
             {
-                if(levelId != GameLogic.Level.PostMatchID && levelId != GameLogic.Level.SkinSelectionID)
+                if(levelId != GameLogic.Level.PostMatchID && levelId != GameLogic.Level.SkinSelectID)
                     LoadingOverlay.loadingImageOverlay = levelId;
                 LoadingOverlay.showLoadingImageOverlay = currentLevel.tiledLevel || sceneName == GameManager.SceneNameTiledScene;
                 loadingSceneCanOutro = false;
             }
 
             // Redirect to loading scene here
-            this.levelId = GameLogic.Level.LoadingId;
+            this.levelId = GameLogic.Level.LoadingID;
 
             LoadHexScreenshot();
 
@@ -1169,7 +1169,7 @@ public class GameManager : MonoBehaviour
             Party party = partyManager.GetActiveParty();
             if (party != null && party.isRemoteParty)
             {
-                status = GameLogic.Profile.Status.Local;
+                status = GameLogic.Profile.Status.Member;
             }
 
             platformClient.SetStatus(status);
@@ -1243,7 +1243,7 @@ public class GameManager : MonoBehaviour
         if (inMatch)
         {
             ClearNextLevelSprites();
-            platformClient.SetStatus(GameLogic.Profile.Status.Play);
+            platformClient.SetStatus(GameLogic.Profile.Status.InGame);
         }
         else
         {
@@ -1395,7 +1395,7 @@ public class GameManager : MonoBehaviour
         config.endPort = 5000;
         config.matchType = myThreadParams.matchType;
         config.bindAddress = myThreadParams.bindAddress;
-        config.loopback = (myThreadParams.matchType == MatchType.Loopback);
+        config.loopback = (myThreadParams.matchType == MatchType.Local);
 
 
         config.sendLoopbackPacketCallback = SendServerLoopbackPacket;
@@ -1667,7 +1667,7 @@ public class GameManager : MonoBehaviour
         currentClient.networkManager.actorNr = actorNr;
 
         var setTrackerCommand = new GameLogic.ServerCommands.ServerCommand();
-        setTrackerCommand.type = GameLogic.ServerCommands.ServerCommand.Type.StatTracker;
+        setTrackerCommand.type = GameLogic.ServerCommands.ServerCommand.Type.DEBUGLoadPostMatchData;
         var data = tracker.Serialize();
         setTrackerCommand.command = data;
 

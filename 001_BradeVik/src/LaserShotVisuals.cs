@@ -57,9 +57,9 @@ public class LaserShotVisuals : MonoBehaviour
 			if (Game.gameConfiguration.debugParams.alwaysShowHurtBoxes)
 			{
 				hurtBoxViz.transform.localScale = entity.dim.ToUnityV2();
-				// A team colour other than Yellow or Blue keeps whatever colour the hurt box last
+				// A team colour other than gold (Red) or Blue keeps whatever colour the hurt box last
 				// had.
-				if (entity.teamColor == Team.Color.Yellow)
+				if (entity.teamColor == Team.Color.Red)
 				{
 					hurtBoxViz.color = Color.yellow;
 				}
@@ -81,9 +81,9 @@ public class LaserShotVisuals : MonoBehaviour
 		var entity = entityState.entityStateForVisuals;
 		if (entity != null)
 		{
-			// The mask width follows the parent Dart entity, while the body offset below uses the
+			// The mask width follows the parent LaserShot entity, while the body offset below uses the
 			// shot's own width.
-			Entity parent = entityState.game.gameState.GetEntityReferenceOfType(entity, Entity.EntityType.Dart);
+			Entity parent = entityState.game.gameState.GetEntityReferenceOfType(entity, Entity.EntityType.LaserShot);
 
 			// Update the mask size
 			Vector3 scale = spriteMask.transform.localScale;

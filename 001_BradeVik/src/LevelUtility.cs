@@ -55,7 +55,7 @@ public class LevelUtility {
         // blackTeam is checked first, so it wins over team.color.
         if (team.blackTeam) {
             color = Color.Purple;
-        } else if (team.color == Team.Color.Gold) {
+        } else if (team.color == Team.Color.Red) {
             color = Color.Gold;
         } else {
             color = Color.Blue;

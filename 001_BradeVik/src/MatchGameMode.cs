@@ -62,9 +62,8 @@ public class MatchGameMode : IMatchGameMode
 		}
 
 		GameManager.GMInstance.inGameplay = true;
-		// Temporary: Show next level if practicing a level or in the last match of a practice challenge
-		if (matchManager.currentClient.gameLogic.gameState.gameMode == GameLogic.GameState.GameMode.PracticeNextLevel ||
-		    matchManager.currentClient.gameLogic.gameState.gameMode == GameLogic.GameState.GameMode.ChallengeModeLastMatch)
+		// The next level screen plays first when the level starts in the NextLevel mode
+		if (matchManager.currentClient.gameLogic.gameState.gameMode == GameLogic.GameState.GameMode.NextLevel)
 		{
 
 			Debug.Log("Showing next level");
@@ -158,7 +157,7 @@ public class MatchGameMode : IMatchGameMode
 	public void ShowThreeWaysToWin(MatchManager matchManager)
 	{
 		var threeWaysToWinForeground = GameObject.Find("ThreeWaysToWinInstructions/RectangleObject");
-		var isTutorial = matchManager.currentClient.gameLogic.gameState.gameMode == GameLogic.GameState.GameMode.ChallengeModeLastMatch;
+		var isTutorial = matchManager.currentClient.gameLogic.gameState.gameMode == GameLogic.GameState.GameMode.Tutorial;
 		// The instruction panel is built only if the scene has an anchor object for it.
 		if (threeWaysToWinForeground != null)
 		{
@@ -221,8 +220,8 @@ public class MatchGameMode : IMatchGameMode
 
 	public void ReceiveGameState(GameManager gameManager, MatchManager matchManager, GameLogic.GameState previousGameState, GameLogic.GameState currentGameState)
 	{
-		// Only these two challenge modes run any of this per-state handling.
-		if (currentGameState.gameMode == GameLogic.GameState.GameMode.ChallengeModeNextMatch || currentGameState.gameMode == GameLogic.GameState.GameMode.ChallengeModeLastMatch)
+		// Only the match and tutorial modes run any of this per-state handling.
+		if (currentGameState.gameMode == GameLogic.GameState.GameMode.Match || currentGameState.gameMode == GameLogic.GameState.GameMode.Tutorial)
 		{
 
 			// On first match, it is shown before the intro, so we need to check
@@ -235,7 +234,7 @@ public class MatchGameMode : IMatchGameMode
 					nextLevelUI.GetComponent<Animator>().SetTrigger("Outro");
 					nextLevelUI.outroPlaying = true;
 
-					ShowThreeWaysToWinOverlay(currentGameState.gameMode == GameLogic.GameState.GameMode.ChallengeModeLastMatch);
+					ShowThreeWaysToWinOverlay(currentGameState.gameMode == GameLogic.GameState.GameMode.Tutorial);
 				}
 
 				else if (nextLevelUI.outroComplete)

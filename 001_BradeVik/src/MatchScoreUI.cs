@@ -190,11 +190,11 @@ public class MatchScoreUI : MonoBehaviour
 	private void LoadSnapshot()
     {
 		GameObject prefabToLoad = null;
-		// Default_Hex reuses baseSnapshot and returns without instantiating. Every other snapshot
+		// None (the plain hex) reuses baseSnapshot and returns without instantiating. Every other snapshot
 		// value needs a case, or prefabToLoad stays null at Instantiate.
 		switch (snapshot)
 		{
-			case GameState.EndGameSnapshot.Default_Hex:
+			case GameState.EndGameSnapshot.None:
 				var special_hex = GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_hex);
 				SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_hex));
 				baseSnapshot.GetComponent<Animator>().SetBool("FadeOut", false);
@@ -202,34 +202,34 @@ public class MatchScoreUI : MonoBehaviour
 				// We use the animator earlier for the base snapshot.
 				// If this is here, then we can return early.
 				return;
-			case GameState.EndGameSnapshot.That_s_Amore:
+			case GameState.EndGameSnapshot.ThatsAmore:
 				prefabToLoad = snapShotPrefabs.thatsAmore;
 				var special_amore = GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_amore);
 				SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_amore));
 				break;
-			case GameState.EndGameSnapshot.Family_reunion:
+			case GameState.EndGameSnapshot.FamilyReunion:
 			// Both reunion variants share the family portrait prefab and its sound.
-			case GameState.EndGameSnapshot.Family_reunion_any:
+			case GameState.EndGameSnapshot.FamilyPortrait:
 				prefabToLoad = snapShotPrefabs.familyPortrait;
 				var special_reunion = GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_reunion);
 				SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_reunion));
 				break;
-			case GameState.EndGameSnapshot.Hes_on_fire:
+			case GameState.EndGameSnapshot.HesOnFire:
 				prefabToLoad = snapShotPrefabs.hesOnFire;
 				var special_onFire = GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_onFire);
 				SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_onFire));
 				break;
-			case GameState.EndGameSnapshot.Non_stop_snail:
+			case GameState.EndGameSnapshot.NonStopSnail:
 				prefabToLoad = snapShotPrefabs.nonStopSnail;
 				var nonStopSnail = GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_nonStopSnail);
 				SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_nonStopSnail));
 				break;
-			case GameState.EndGameSnapshot.Hat_trick:
+			case GameState.EndGameSnapshot.HatTrick:
 				prefabToLoad = snapShotPrefabs.hatTrick;
 				var special_hatTrick = GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_hatTrick);
 				SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_hatTrick));
 				break;
-			case GameState.EndGameSnapshot.Headshot:
+			case GameState.EndGameSnapshot.HeadShot:
 				prefabToLoad = snapShotPrefabs.headShot;
 				var headShot = GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_headShot);
 				SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.roundOverSpecial_headShot));
@@ -333,7 +333,7 @@ public class MatchScoreUI : MonoBehaviour
 	{
 		switch (winCondition)
 		{
-			case GameState.WinCondition.Economic:
+			case GameState.WinCondition.Economy:
 				return "Economic Victory";
 			case GameState.WinCondition.Military:
 				return "Military Victory";

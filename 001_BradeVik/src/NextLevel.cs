@@ -51,7 +51,7 @@ public class NextLevel : MonoBehaviour
             levelOverlay.gameObject.SetActive(true);
             GameManager.GMInstance.ClearNextLevelSprites();
             var level = GameLogic.Level.GetLevelById(GameManager.GMInstance.levelId);
-			Sprite levelOverlaySprite = LevelUtility.GetColoredBackgroundImage(gameState.matchType == GameLogic.MatchType.Ranked ? LevelUtility.Color.Red : LevelUtility.Color.Blue, level, out var colorData);
+			Sprite levelOverlaySprite = LevelUtility.GetColoredBackgroundImage(gameState.matchType == GameLogic.MatchType.Ranked ? LevelUtility.Color.Gold : LevelUtility.Color.Blue, level, out var colorData);
 
 			if (levelOverlaySprite != null) {
 				levelOverlay.sprite = levelOverlaySprite;

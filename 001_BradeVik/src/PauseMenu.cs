@@ -48,7 +48,7 @@ public class PauseMenu : MonoBehaviour
     // Start is called before the first frame update
     void Awake()
     {
-        matchType = MatchType.NONE;
+        matchType = MatchType.End;
         canvasGroup = GetComponent<CanvasGroup>();
         // Starts hidden; Show activates it.
         gameObject.SetActive(false);
@@ -282,7 +282,7 @@ public class PauseMenu : MonoBehaviour
     {
         SoundManager.EndLevelSequence();
         // Ranked matches ask for confirmation through the alert instead of leaving at once.
-        if (this.matchType == MatchType.RANKED)
+        if (this.matchType == MatchType.Ranked)
         {
             rankedMatchQuitAlert.Show();
             return;

@@ -135,7 +135,7 @@ public class PlayerStatsUI : MonoBehaviour
 
         if (mc.clientState != null)
         {
-            if (gameState.matchType != MatchType.Tutorial && gameState.matchType != MatchType.Arcade)
+            if (gameState.matchType != MatchType.Tutorial && gameState.matchType != MatchType.Local)
             {
                 // In streamer mode only opponents' names are hidden; teammates' names stay
                 // visible. If clientState is null, hidePlayerName keeps its previous value.
@@ -143,7 +143,7 @@ public class PlayerStatsUI : MonoBehaviour
             }
             else
             {
-                hidePlayerName = false; // Never hide names during tutorial or arcade
+                hidePlayerName = false; // Never hide names during tutorial or local matches
             }
         }
 
@@ -518,10 +518,10 @@ public class PlayerStatsUI : MonoBehaviour
                 // the bare "CharacterSelect_Grey" name.
                 switch (entitySkin)
                 {
-                    case EntitySkin.Skin1: fileName += "_Stripe_Enlarged"; break;
-                    case EntitySkin.Skin2: fileName += "_Skulls_Enlarged"; break;
-                    case EntitySkin.Skin3: fileName += "_Bando_Enlarged"; break;
-                    case EntitySkin.Skin4: fileName += "_Checker_Enlarged"; break;
+                    case EntitySkin.Stripes: fileName += "_Stripe_Enlarged"; break;
+                    case EntitySkin.Skull: fileName += "_Skulls_Enlarged"; break;
+                    case EntitySkin.Bandolier: fileName += "_Bando_Enlarged"; break;
+                    case EntitySkin.Checkers: fileName += "_Checker_Enlarged"; break;
                 }
             }
             var spritePath = "Assets/Sprites/UI/PlayerSprites/" + fileName + ".png";

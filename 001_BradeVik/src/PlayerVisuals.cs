@@ -309,7 +309,7 @@ public class PlayerVisuals : MonoBehaviour
     void UpdateNametag(Entity entity, Player player)
     {
         bool nameTagEnabled = true;
-        if (entityState.matchClient.gameLogic.gameState.matchType != MatchType.TUTORIAL && entityState.matchClient.gameLogic.gameState.matchType != MatchType.ATTACK_DEMO)
+        if (entityState.matchClient.gameLogic.gameState.matchType != MatchType.Tutorial && entityState.matchClient.gameLogic.gameState.matchType != MatchType.Local)
         {
             if (entityState.matchClient.clientState.nameTagsPreference == Options.PlayerNameStates.StreamerMode)
             {
@@ -351,8 +351,7 @@ public class PlayerVisuals : MonoBehaviour
             float offset = 0f;
             switch (entity.entityType)
             {
-                case Entity.EntityType.GoldBee:             offset = 0.2f; break;
-                case Entity.EntityType.BlueBee:             offset = 0.2f; break;
+                case Entity.EntityType.Warrior:             offset = 0.2f; break;
                 case Entity.EntityType.Snail:               offset = -0.3f; break;
             }
 
@@ -368,7 +367,7 @@ public class PlayerVisuals : MonoBehaviour
             {
                 nameTag.SetTopColor(Color.white);
             }
-            else if (entity.teamColor == Team.Color.GoldTeam)
+            else if (entity.teamColor == Team.Color.Red)
             {
                 nameTag.SetTopColor(goldNameTag);
             }
@@ -434,11 +433,11 @@ public class PlayerVisuals : MonoBehaviour
         {
             return blackColorPalette;
         }
-        else if (team.color == Team.Color.BlueTeam)
+        else if (team.color == Team.Color.Blue)
         {
             return blueColorPalette;
         }
-        else if (team.color == Team.Color.GoldTeam)
+        else if (team.color == Team.Color.Red)
         {
             return goldColorPalette;
         }
@@ -511,7 +510,7 @@ public class PlayerVisuals : MonoBehaviour
         else
         {
             // Any team that is not black or gold falls back to the blue shift.
-            if (team.color == Team.Color.GoldTeam)
+            if (team.color == Team.Color.Red)
             {
                 trailEffect.colorShift = goldShift;
             }
@@ -716,7 +715,7 @@ public class PlayerVisuals : MonoBehaviour
         this.botHelmetSpriteRenderer.enabled = spriteRenderer.enabled;
         this.botHelmetSpriteRenderer.gameObject.SetActive(true);
 
-        ServerAnimator.Update(this.botHelmetAnimator, animationData, configMap, Animation.AnimatorType.Default, this.botHelmetSpriteRenderer, this.entityState.entityStateForVisuals.facingRight, false);
+        ServerAnimator.Update(this.botHelmetAnimator, animationData, configMap, Animation.AnimatorType.None, this.botHelmetSpriteRenderer, this.entityState.entityStateForVisuals.facingRight, false);
     }
 
     public bool NeedsBotHelmet()

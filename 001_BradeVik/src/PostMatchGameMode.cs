@@ -166,9 +166,9 @@ public class PostMatchGameMode : IMatchGameMode
         }
         else if (newpPlayer == null)
         {
-          // In QuickPlay a missing player keeps the row active and unmarked; in other match types
+          // In ranked matches a missing player keeps the row active and unmarked; in other match types
           // the row is marked dropped and becomes a backfill slot.
-          if (newGameState.matchType != MatchType.QuickPlay)
+          if (newGameState.matchType != MatchType.Ranked)
           {
             allplayersReady = false;
             activeStat.MarkDropped();
@@ -189,8 +189,8 @@ public class PostMatchGameMode : IMatchGameMode
       }
 
       // The outro starts early only when all eight seats are filled, every remaining row is ready,
-      // and the match is not QuickPlay.
-      if (allplayersReady && !teamScoreUI.outroPlaying && newGameState.playerCount == 8 && newGameState.matchType != MatchType.QuickPlay)
+      // and the match is not ranked.
+      if (allplayersReady && !teamScoreUI.outroPlaying && newGameState.playerCount == 8 && newGameState.matchType != MatchType.Ranked)
       {
         teamScoreUI.Outro();
       }
@@ -244,18 +244,18 @@ public class PostMatchGameMode : IMatchGameMode
         {
           switch (newGameState.matchType)
           {
-            case MatchType.QuickPlay:
+            case MatchType.Ranked:
               teamScoreUI.rematchOptions.gameObject.SetActive(false);
               teamScoreUI.readyOptions.gameObject.SetActive(false);
 
               break;
-            case MatchType.Quick:
+            case MatchType.Local:
             case MatchType.Custom:
               teamScoreUI.rematchOptions.gameObject.SetActive(false);
               teamScoreUI.readyOptions.gameObject.SetActive(true);
               teamScoreUI.readySelectableKeyboard.onClick.AddListener(() =>
               {
-                // Ready in Quick and Custom matches is sent as a vote with no rematch.
+                // Ready in local and custom matches is sent as a vote with no rematch.
                 SelectRematch(false);
                 teamScoreUI.ToggleReady();
               });
@@ -320,12 +320,12 @@ public class PostMatchGameMode : IMatchGameMode
 
             GameLogic.Profile profile = postMatchStats.profiles.Find(x => statData.externalPlayerId == x.playerId);
             PlayerStatsUI playerStatsUI =
-            AddPlayerStats(newGameState, statData, profile, postMatchStats.redTeamScore > postMatchStats.blueTeamScore ? newGameState.redTeam : newGameState.blueTeam, postMatchStats.matchType == MatchType.QuickPlay);
+            AddPlayerStats(newGameState, statData, profile, postMatchStats.redTeamScore > postMatchStats.blueTeamScore ? newGameState.redTeam : newGameState.blueTeam, postMatchStats.matchType == MatchType.Ranked);
 
             activePlayerStatsUI.Add(playerStatsUI);
           }
 
-          if (postMatchStats.matchType == MatchType.QuickPlay)
+          if (postMatchStats.matchType == MatchType.Ranked)
           {
             // Looks up the local account's row; if the account has no row, playerStats is null and
             // the team lookup below throws.

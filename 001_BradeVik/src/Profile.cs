@@ -180,7 +180,7 @@ public class Profile : UIView
         float totalGames = profile.rankedRecord.win + profile.rankedRecord.loss + profile.unrankedRecord.win + profile.unrankedRecord.loss;
         float totalHours = (profile.stats.runnerMinutes + profile.stats.warriorMinutes + profile.stats.queenMinutes)/60f;
 
-        if (profile.currentLeague != League.Type.NONE)
+        if (profile.currentLeague != League.Type.Placement)
         {
             this.rankCurrentNameImage.sprite = BradeVik.KillerQueenX.Utility.LeagueSpriteUtility.GetSmallSpriteForLeague(profile.currentLeague);
             this.rankCurrentNameImage.gameObject.SetActive(this.rankCurrentNameImage.sprite != null);
@@ -306,11 +306,11 @@ public class Profile : UIView
                 {
                     UpdateLeaderboardRank(true);
                     // A negative press steps one league down and a positive press one league up.
-                    // The up step is refused at UNRANKED. The result is clamped to the range of
+                    // The up step is refused at Placement. The result is clamped to the range of
                     // League.Type values before it is used to index rankToggles.
                     ToggleLeaderboardRanks(Mathf.Clamp(0, (int)currentLeagueType - 1, Enum.GetValues(typeof(League.Type)).Length));
                 }
-                else if (inputManager.GetButtonDown(playerMap, 5) && currentLeagueType != League.Type.UNRANKED)
+                else if (inputManager.GetButtonDown(playerMap, 5) && currentLeagueType != League.Type.Placement)
                 {
                     UpdateLeaderboardRank(true);
                     ToggleLeaderboardRanks(Mathf.Clamp(0, (int)currentLeagueType + 1, Enum.GetValues(typeof(League.Type)).Length));
@@ -569,10 +569,10 @@ public class Profile : UIView
                             }
 
                             currentLeaderboardType = (LeaderboardTypes)leaderboardType;
-                            // After a default league load the current league is set to UR,
+                            // After a default league load the current league is set to Placement,
                             // whatever league was requested from currentLeagueType. The next
                             // shoulder press steps from that value.
-                            currentLeagueType = League.Type.UR;
+                            currentLeagueType = League.Type.Placement;
                             SetLeaderboardNavigation();
                         },
                         (error) =>
@@ -869,7 +869,7 @@ public class Profile : UIView
                 // Right leads to the scrollbar except on a ranked league page. There the right
                 // side belongs to the rank toggles.
                 if (currentLeaderboardType != LeaderboardTypes.League ||
-                   (currentLeaderboardType == LeaderboardTypes.League && currentLeagueType == League.Type.UNRANKED))
+                   (currentLeaderboardType == LeaderboardTypes.League && currentLeagueType == League.Type.Placement))
                 {
                     scoresNav.selectOnRight = scrollbar;
                 }

@@ -76,7 +76,7 @@ public class QueenAudio : MonoBehaviour
           SoundManager.PlaySFX(dashEvent, entity.pos.ToUnityV2().x / 22f, entityRelation, this.gameObject);
         }
 
-        if (!didGlance && entity.glanceType == Entity.GlanceType.Glance)
+        if (!didGlance && entity.glanceType == Entity.GlanceType.Regular)
         {
           SoundManager.PlaySFX(glanceEvent, entity.pos.ToUnityV2().x / 22f, entityRelation);
         }
@@ -121,7 +121,7 @@ public class QueenAudio : MonoBehaviour
       didFlap = entity.isFlapping;
       didDive = entity.isDiving;
       didDash = entity.isDashing;
-      didGlance = Entity.GlanceType.Glance == entity.glanceType;
+      didGlance = Entity.GlanceType.Regular == entity.glanceType;
       didBump = Entity.GlanceType.Bump == entity.glanceType;
       didSpawn = entity.isSpawning;
       didJump = entity.didJump;

@@ -30,7 +30,7 @@ public class RoleSelectionControl
 
     public Transform[] roles;
     /// <summary>
-    /// Any index outside 0 to 2 reads as WORKER.
+    /// Any index outside 0 to 2 reads as Worker.
     /// </summary>
     public PreferredRole preferredRole
     {
@@ -39,13 +39,13 @@ public class RoleSelectionControl
             switch(currentRoleIndex)
             {
                 case WorkerIndex:
-                    return PreferredRole.WORKER;
+                    return PreferredRole.Worker;
                 case EitherIndex:
-                    return PreferredRole.EITHER;
+                    return PreferredRole.Either;
                 case QueenIndex:
-                    return PreferredRole.QUEEN;
+                    return PreferredRole.Queen;
                 default:
-                    return PreferredRole.WORKER;
+                    return PreferredRole.Worker;
             }
         }
     }

@@ -116,12 +116,12 @@ public class RunnerAudio : MonoBehaviour {
 
         // Hard and normal glances play the same sound but are tracked as separate flags, so
         // switching from one type to the other plays it again.
-        if (!didBump && entity.glanceType == GameLogic.Entity.GlanceType.HARDER)
+        if (!didBump && entity.glanceType == GameLogic.Entity.GlanceType.Bump)
         {
           SoundManager.PlaySFX(bumpEvent, entity.pos.ToUnityV2().x / 22f, entityRelation, null);
         }
 
-        if (!didBumpRegular && entity.glanceType == GameLogic.Entity.GlanceType.NORMAL)
+        if (!didBumpRegular && entity.glanceType == GameLogic.Entity.GlanceType.Regular)
         {
           SoundManager.PlaySFX(bumpEvent, entity.pos.ToUnityV2().x / 22f, entityRelation, null);
         }
@@ -149,8 +149,8 @@ public class RunnerAudio : MonoBehaviour {
       didSpawn = entity.isSpawning;
       didJump = entity.didJump;
       hasSpeed = entity.hasSpeedBoost;
-      didBump = GameLogic.Entity.GlanceType.HARDER == entity.glanceType;
-      didBumpRegular = GameLogic.Entity.GlanceType.NORMAL == entity.glanceType;
+      didBump = GameLogic.Entity.GlanceType.Bump == entity.glanceType;
+      didBumpRegular = GameLogic.Entity.GlanceType.Regular == entity.glanceType;
     }
   }
 

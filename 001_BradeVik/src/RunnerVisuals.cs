@@ -119,7 +119,7 @@ public class RunnerVisuals : AnimationBase {
         }
 
         Data berryOfferingAnimationData = this.entity.animationData[1];
-      ServerAnimator.Update(this.berryOfferingAnimator, berryOfferingAnimationData, RunnerAnimator.berryOfferingConfigMap, AnimatorType.runnerBerryOffering, this.berryOfferingSpriteRenderer, this.entity.facingRight, true);
+      ServerAnimator.Update(this.berryOfferingAnimator, berryOfferingAnimationData, RunnerAnimator.berryOfferingConfigMap, AnimatorType.BerryOffering, this.berryOfferingSpriteRenderer, this.entity.facingRight, true);
 
       if (this.playerVisuals.NeedsBotHelmet()) {
         if (this.entity.teamColor == GameLogic.Team.Red) {

@@ -90,269 +90,269 @@ public static class ServerAnimator
 
         switch (type)
         {
-            case GameLogic.Animation.AnimatorType.BaseBlueRunnerStripes:
+            case GameLogic.Animation.AnimatorType.BlueRunnerStripes:
                 path = "Assets/Animations/Runner/Blue/Stripes/BlueRunnerStripesOverrideController.overrideController";
                 name = "BlueRunnerStripesOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueRunnerCheckers:
+            case GameLogic.Animation.AnimatorType.BlueRunnerCheckers:
                 path = "Assets/Animations/Runner/Blue/Checkers/BlueRunnerCheckersOverrideController.overrideController";
                 name = "BlueRunnerCheckersOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueRunnerSkull:
+            case GameLogic.Animation.AnimatorType.BlueRunnerSkull:
                 path = "Assets/Animations/Runner/Blue/Skull/BlueRunnerSkullOverrideController.overrideController";
                 name = "BlueRunnerSkullOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueRunnerBandolier:
+            case GameLogic.Animation.AnimatorType.BlueRunnerBandolier:
                 path = "Assets/Animations/Runner/Blue/Bandolier/BlueRunnerBandolierOverrideController.overrideController";
                 name = "BlueRunnerBandolierOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackRunnerStripes:
+            case GameLogic.Animation.AnimatorType.BlackRunnerStripes:
                 name = "BlackRunnerStripesOverrideController";
                 path = "Assets/Animations/Runner/Black/Stripes/" + name + ".overrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackRunnerSkull:
+            case GameLogic.Animation.AnimatorType.BlackRunnerSkull:
                 name = "BlackRunnerSkullOverrideController";
                 path = "Assets/Animations/Runner/Black/Skull/" + name + ".overrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackRunnerBandolier:
+            case GameLogic.Animation.AnimatorType.BlackRunnerBandolier:
                 name = "BlackRunnerBandolierOverrideController";
                 path = "Assets/Animations/Runner/Black/Bandolier/" + name + ".overrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldRunnerStripes:
+            case GameLogic.Animation.AnimatorType.GoldRunnerStripes:
                 path = "Assets/Animations/Runner/Gold/Stripes/GoldRunnerStripesOverrideController.overrideController";
                 name = "GoldRunnerStripesOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldRunnerCheckers:
+            case GameLogic.Animation.AnimatorType.GoldRunnerCheckers:
                 path = "Assets/Animations/Runner/Gold/Checkers/GoldRunnerCheckersOverrideController.overrideController";
                 name = "GoldRunnerCheckersOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldRunnerSkull:
+            case GameLogic.Animation.AnimatorType.GoldRunnerSkull:
                 path = "Assets/Animations/Runner/Gold/Skull/GoldRunnerSkullOverrideController.overrideController";
                 name = "GoldRunnerSkullOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldRunnerBandolier:
+            case GameLogic.Animation.AnimatorType.GoldRunnerBandolier:
                 path = "Assets/Animations/Runner/Gold/Bandolier/GoldRunnerBandolierOverrideController.overrideController";
                 name = "GoldRunnerBandolierOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryBlueRunnerStripes:
+            case GameLogic.Animation.AnimatorType.BlueRunnerStripesBerry:
                 path = "Assets/Animations/Runner/Blue/Stripes/BlueRunnerStripesBerryOverrideController.overrideController";
                 name = "BlueRunnerStripesBerryOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryBlueRunnerCheckers:
+            case GameLogic.Animation.AnimatorType.BlueRunnerCheckersBerry:
                 path = "Assets/Animations/Runner/Blue/Checkers/BlueRunnerCheckersBerryOverrideController.overrideController";
                 name = "BlueRunnerCheckersBerryOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryBlueRunnerSkull:
+            case GameLogic.Animation.AnimatorType.BlueRunnerSkullBerry:
                 path = "Assets/Animations/Runner/Blue/Skull/BlueRunnerSkullBerryOverrideController.overrideController";
                 name = "BlueRunnerSkullBerryOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryBlueRunnerBandolier:
+            case GameLogic.Animation.AnimatorType.BlueRunnerBandolierBerry:
                 path = "Assets/Animations/Runner/Blue/Bandolier/BlueRunnerBandolierBerryOverrideController.overrideController";
                 name = "BlueRunnerBandolierBerryOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryBlackRunnerStripes:
+            case GameLogic.Animation.AnimatorType.BlackRunnerStripesBerry:
                 name = "BlackRunnerStripesBerryOverrideController";
                 path = "Assets/Animations/Runner/Black/Stripes/" + name + ".overrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryBlackRunnerSkull:
+            case GameLogic.Animation.AnimatorType.BlackRunnerSkullBerry:
                 name = "BlackRunnerSkullBerryOverrideController";
                 path = "Assets/Animations/Runner/Black/Skull/" + name + ".overrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryBlackRunnerBandolier:
+            case GameLogic.Animation.AnimatorType.BlackRunnerBandolierBerry:
                 name = "BlackRunnerBandolierBerryOverrideController";
                 path = "Assets/Animations/Runner/Black/Bandolier/" + name + ".overrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryGoldRunnerStripes:
+            case GameLogic.Animation.AnimatorType.GoldRunnerStripesBerry:
                 path = "Assets/Animations/Runner/Gold/Stripes/GoldRunnerStripesBerryOverrideController.overrideController";
                 name = "GoldRunnerStripesBerryOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryGoldRunnerCheckers:
+            case GameLogic.Animation.AnimatorType.GoldRunnerCheckersBerry:
                 path = "Assets/Animations/Runner/Gold/Checkers/GoldRunnerCheckersBerryOverrideController.overrideController";
                 name = "GoldRunnerCheckersBerryOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryGoldRunnerSkull:
+            case GameLogic.Animation.AnimatorType.GoldRunnerSkullBerry:
                 path = "Assets/Animations/Runner/Gold/Skull/GoldRunnerSkullBerryOverrideController.overrideController";
                 name = "GoldRunnerSkullBerryOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BerryGoldRunnerBandolier:
+            case GameLogic.Animation.AnimatorType.GoldRunnerBandolierBerry:
                 path = "Assets/Animations/Runner/Gold/Bandolier/GoldRunnerBandolierBerryOverrideController.overrideController";
                 name = "GoldRunnerBandolierBerryOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueBandolierSwordDive:
+            case GameLogic.Animation.AnimatorType.BlueBandolierSwordStab:
                 name = "BlueBandolierSwordDiveSlashOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueBandolierSwordSlash:
+            case GameLogic.Animation.AnimatorType.BlueBandolierSwordSlash:
                 name = "BlueBandolierSwordAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueCheckersSwordDive:
+            case GameLogic.Animation.AnimatorType.BlueCheckersSwordStab:
                 name = "BlueCheckersSwordDiveSlashOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueCheckersSwordSlash:
+            case GameLogic.Animation.AnimatorType.BlueCheckersSwordSlash:
                 name = "BlueCheckersSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueSkullSwordDive:
+            case GameLogic.Animation.AnimatorType.BlueSkullSwordStab:
                 name = "BlueSkullSwordDiveSlashOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueSkullSwordSlash:
+            case GameLogic.Animation.AnimatorType.BlueSkullSwordSlash:
                 name = "BlueSkullSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueStripesSwordDive:
+            case GameLogic.Animation.AnimatorType.BlueStripesSwordStab:
                 name = "BlueStripesSwordDiveSlashOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueStripesSwordSlash:
+            case GameLogic.Animation.AnimatorType.BlueStripesSwordSlash:
                 name = "BlueStripesSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueBandolierMeteorMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.BlueBandolierMorningStar:
                 name = "BlueBandolierMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueCheckersMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.BlueCheckersMorningStar:
                 name = "BlueCheckersMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueSkullMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.BlueSkullMorningStar:
                 name = "BlueSkullMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueStripesMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.BlueStripesMorningStar:
                 name = "BlueStripesMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldBandolierMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.GoldBandolierMorningStar:
                 name = "GoldBandolierMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldCheckersMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.GoldCheckersMorningStar:
                 name = "GoldCheckersMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldSkullMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.GoldSkullMorningStar:
                 name = "GoldSkullMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldStripesMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.GoldStripesMorningStar:
                 name = "GoldStripesMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackBandolierMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.BlackBandolierMorningStar:
                 path = "Assets/Animations/Warrior/Black/Bandolier/MorningStar/BlackBandolierMorningStarOverrideController.overrideController";
                 name = "BlackBandolierMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackSkullMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.BlackSkullMorningStar:
                 path = "Assets/Animations/Warrior/Black/Skull/MorningStar/BlackSkullMorningStarOverrideController.overrideController";
                 name = "BlackSkullMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackStripesMorningStarSlash:
+            case GameLogic.Animation.AnimatorType.BlackStripesMorningStar:
                 path = "Assets/Animations/Warrior/Black/Stripes/MorningStar/BlackStripesMorningStarOverrideController.overrideController";
                 name = "BlackStripesMorningStarOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueBandolierLaserShoot:
+            case GameLogic.Animation.AnimatorType.BlueBandolierLaser:
                 name = "BlueBandolierLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueCheckersLaserShoot:
+            case GameLogic.Animation.AnimatorType.BlueCheckersLaser:
                 name = "BlueCheckersLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueSkullLaserShoot:
+            case GameLogic.Animation.AnimatorType.BlueSkullLaser:
                 name = "BlueSkullLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueStripesLaserShoot:
+            case GameLogic.Animation.AnimatorType.BlueStripesLaser:
                 name = "BlueStripesLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldBandolierLaserShoot:
+            case GameLogic.Animation.AnimatorType.GoldBandolierLaser:
                 name = "GoldBandolierLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldCheckersLaserShoot:
+            case GameLogic.Animation.AnimatorType.GoldCheckersLaser:
                 name = "GoldCheckersLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldSkullLaserShoot:
+            case GameLogic.Animation.AnimatorType.GoldSkullLaser:
                 name = "GoldSkullLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldStripesLaserShoot:
+            case GameLogic.Animation.AnimatorType.GoldStripesLaser:
                 name = "GoldStripesLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackBandolierLaserShoot:
+            case GameLogic.Animation.AnimatorType.BlackBandolierLaser:
                 path = "Assets/Animations/Warrior/Black/Bandolier/Laser/BlackBandolierLaserOverrideController.overrideController";
                 name = "BlackBandolierLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackSkullLaserShoot:
+            case GameLogic.Animation.AnimatorType.BlackSkullLaser:
                 path = "Assets/Animations/Warrior/Black/Skull/Laser/BlackSkullLaserOverrideController.overrideController";
                 name = "BlackSkullLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackStripesLaserShoot:
+            case GameLogic.Animation.AnimatorType.BlackStripesLaser:
                 path = "Assets/Animations/Warrior/Black/Stripes/Laser/BlackStripesLaserOverrideController.overrideController";
                 name = "BlackStripesLaserOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueBandolierSwordLanceDive:
+            case GameLogic.Animation.AnimatorType.BlueLance:
                 name = "BlueLanceOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldBandolierSwordDive:
+            case GameLogic.Animation.AnimatorType.GoldBandolierSwordStab:
                 name = "GoldBandolierSwordDiveSlashOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldBandolierSwordSlash:
+            case GameLogic.Animation.AnimatorType.GoldBandolierSwordSlash:
                 name = "GoldBandolierSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldCheckersSwordDive:
+            case GameLogic.Animation.AnimatorType.GoldCheckersSwordStab:
                 name = "GoldCheckersSwordDiveSlashOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldCheckersSwordSlash:
+            case GameLogic.Animation.AnimatorType.GoldCheckersSwordSlash:
                 name = "GoldCheckersSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldSkullSwordDive:
+            case GameLogic.Animation.AnimatorType.GoldSkullSwordStab:
                 name = "GoldSkullSwordDiveSlashOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldSkullSwordSlash:
+            case GameLogic.Animation.AnimatorType.GoldSkullSwordSlash:
                 name = "GoldSkullSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldStripesSwordDive:
+            case GameLogic.Animation.AnimatorType.GoldStripesSwordStab:
                 name = "GoldStripesSwordDiveSlashOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldStripesSwordSlash:
+            case GameLogic.Animation.AnimatorType.GoldStripesSwordSlash:
                 name = "GoldStripesSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackBandolierSwordDive:
+            case GameLogic.Animation.AnimatorType.BlackBandolierSwordStab:
                 path = "Assets/Animations/Warrior/Black/Bandolier/Sword/BlackBandolierSwordOverrideController.overrideController";
                 name = "BlackBandolierSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackSkullSwordDive:
+            case GameLogic.Animation.AnimatorType.BlackSkullSwordStab:
                 path = "Assets/Animations/Warrior/Black/Skull/Sword/BlackSkullSwordOverrideController.overrideController";
                 name = "BlackSkullSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackStripesSwordDive:
+            case GameLogic.Animation.AnimatorType.BlackStripesSwordStab:
                 path = "Assets/Animations/Warrior/Black/Stripes/Sword/BlackStripesSwordOverrideController.overrideController";
                 name = "BlackStripesSwordOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseRedBandolierSwordLanceDive:
+            case GameLogic.Animation.AnimatorType.GoldLance:
                 name = "RedLanceOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseWarriorWingsBlue:
+            case GameLogic.Animation.AnimatorType.BlueWarriorWings:
                 name = "BlueWarriorWingsAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseWarriorWingsRed:
+            case GameLogic.Animation.AnimatorType.GoldWarriorWings:
                 name = "RedWarriorWingsAnimationControllerOverride";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseWarriorWingsBlack:
+            case GameLogic.Animation.AnimatorType.BlackWarriorWings:
                 path = "Assets/Animations/Warrior/Black/Wings/BlackWarriorWingsAnimationControllerOverride.overrideController";
                 name = "BlackWarriorWingsAnimationControllerOverride";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlueQueen:
+            case GameLogic.Animation.AnimatorType.BlueQueen:
                 name = "BlueQueenAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseGoldQueen:
+            case GameLogic.Animation.AnimatorType.GoldQueen:
                 name = "GoldQueenAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseBlackQueen:
+            case GameLogic.Animation.AnimatorType.BlackQueen:
                 path = "Assets/Animations/Queen/Black/BlackQueenAnimationController.overrideController";
                 name = "BlackQueenAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseQueenWingsBlue:
+            case GameLogic.Animation.AnimatorType.BlueQueenWings:
                 name = "BlueQueenWingsAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseQueenWingsGold:
+            case GameLogic.Animation.AnimatorType.GoldQueenWings:
                 name = "GoldQueenWingsAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.BaseQueenWingsBlack:
+            case GameLogic.Animation.AnimatorType.BlackQueenWings:
                 path = "Assets/Animations/Queen/Black/BlackQueenWingsAnimationController.overrideController";
                 name = "BlackQueenWingsAnimationController";
                 break;
             case GameLogic.Animation.AnimatorType.Dust:
                 name = "DustAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.LaserShotGold:
+            case GameLogic.Animation.AnimatorType.GoldLaserShot:
                 name = "GoldLaserShotAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.LaserShotBlue:
+            case GameLogic.Animation.AnimatorType.BlueLaserShot:
                 name = "BlueLaserShotOverrideController";
                 break;
             case GameLogic.Animation.AnimatorType.Snail:
@@ -364,29 +364,29 @@ public static class ServerAnimator
             case GameLogic.Animation.AnimatorType.UpsideDownBerryStack:
                 name = "UpsideDownBerryStackAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.LaserMuzzleFlashBlue:
+            case GameLogic.Animation.AnimatorType.BlueMuzzleFlash:
                 name = "BlueLaserMuzzleFlashOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.LaserMuzzleFlashGold:
+            case GameLogic.Animation.AnimatorType.GoldMuzzleFlash:
                 name = "GoldLaserMuzzleFlashAnimationController";
                 break;
             case GameLogic.Animation.AnimatorType.QueenSpawn:
                 name = "QueenSpawnAnimationController";
                 break;
-            case GameLogic.Animation.AnimatorType.WeaponOverrideMorningStar:
+            case GameLogic.Animation.AnimatorType.MorningStarWeapon:
                 name = "MorningStarWeaponOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.WeaponOverrideLaserBlue:
+            case GameLogic.Animation.AnimatorType.BlueLaserWeapon:
                 name = "BlueLaserWeaponOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.WeaponOverrideLaserGold:
+            case GameLogic.Animation.AnimatorType.GoldLaserWeapon:
                 name = "GoldLaserWeaponOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.WeaponOverrideLaserBlackSkull:
+            case GameLogic.Animation.AnimatorType.BlackSkullLaserWeapon:
                 path = "Assets/Animations/Attacks/Laser/Black/Skull/BlackSkullLaserWeaponOverrideController.overrideController";
                 name = "BlackSkullLaserWeaponOverrideController";
                 break;
-            case GameLogic.Animation.AnimatorType.WeaponOverrideLaserBlackStripesBandolier:
+            case GameLogic.Animation.AnimatorType.BlackStripesBandolierLaserWeapon:
                 path = "Assets/Animations/Attacks/Laser/Black/StripesBandolier/BlackStripesBandolierLaserWeaponOverrideController.overrideController";
                 name = "BlackStripesBandolierLaserWeaponOverrideController";
                 break;
@@ -417,7 +417,7 @@ public static class ServerAnimator
                 path = "Assets/Animations/TransformGate/Upgrade/Shield/TransformGateShieldUpgradeControllerOverride.overrideController";
                 name = "TransformGateShieldUpgradeControllerOverride";
                 break;
-            case GameLogic.Animation.AnimatorType.TransformGateNone:
+            case GameLogic.Animation.AnimatorType.TransformGateNoUpgrade:
                 path = "Assets/Animations/TransformGate/Upgrade/None/TransformGateNoneUpgradeControllerOverride.overrideController";
                 name = "TransformGateNoneUpgradeControllerOverride";
                 break;

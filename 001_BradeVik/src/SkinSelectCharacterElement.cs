@@ -126,10 +126,10 @@ public class SkinSelectCharacterElement : MonoBehaviour {
         MatchClient mc = GameManager.GMInstance.currentClient;
         GameLogic.Actor myPlayerData = gameState.GetActor(mc.actorNr);
 
-        // hidePlayerName stays false when there is no client state. Normal and StreamerMode
+        // hidePlayerName stays false when there is no client state. Tutorial and local
         // matches always show names.
         if (mc.clientState != null) {
-            if (gameState.matchType == MatchType.StreamerMode || gameState.matchType == MatchType.Normal)
+            if (gameState.matchType == MatchType.Tutorial || gameState.matchType == MatchType.Local)
                 hidePlayerName = false;
             else
                 hidePlayerName = teamColor != player.team && mc.clientState.nameTagsPreference == Options.PlayerNameStates.StreamerMode;
@@ -381,7 +381,7 @@ public class SkinSelectCharacterElement : MonoBehaviour {
         // An unavailable skin keeps the last valid animator controller, so the display never shows
         // a skin the player cannot use.
         if (gameState.SkinAvailableForPlayer(player, player.entitySkin)) {
-            var controllers = this.teamColor == Team.Gold ? goldControllers : blueControllers;
+            var controllers = this.teamColor == Team.Red ? goldControllers : blueControllers;
             // The entitySkin value is used as an index into the controller arrays, so each array
             // needs a controller for every skin value.
             skinAnimator.runtimeAnimatorController = controllers[(int)player.entitySkin];

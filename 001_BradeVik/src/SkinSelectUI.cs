@@ -62,7 +62,7 @@ public class SkinSelectUI : MonoBehaviour {
         // team and false for blue.
         this.goldSkinSelection = new SkinSelectionController(
             MatchManager.Instance,
-            GameLogic.Team.Gold,
+            GameLogic.Team.Red,
             this.goldTeamContainer,
             this.queenPlayerGameObject,
             this.runnerPlayerGameObject,

@@ -63,10 +63,10 @@ public class Spectate_PlayerData : MonoBehaviour {
     CheckHasImage();
 
     if (league!=null && !string.IsNullOrEmpty(leagueString)) {
-      // leagueString must hold an integer; a non-numeric value makes int.Parse throw. None means
+      // leagueString must hold an integer; a non-numeric value makes int.Parse throw. Placement means
       // the player is still in placement.
       var leagueType = (League.Type)(int.Parse(leagueString));
-      if (leagueType == League.Type.None) {
+      if (leagueType == League.Type.Placement) {
         placementContainer.SetActive(true);
         statContainer.SetActive(false);
       } else {

@@ -273,7 +273,7 @@ public class TeamScoreUI : MonoBehaviour {
 
       // Promotion only plays when the league changed to a real league. currentLeague indexes the
       // medal arrays, so each needs an entry for every league value.
-      if (playerProfile != null && playerProfile.previousLeague != playerProfile.currentLeague && playerProfile.currentLeague != League.Type.None) {
+      if (playerProfile != null && playerProfile.previousLeague != playerProfile.currentLeague && playerProfile.currentLeague != League.Type.Placement) {
         animator.SetBool("Promotion", true);
 
         leagueImage.sprite = leagueMedals[(int)playerProfile.currentLeague];
@@ -333,7 +333,7 @@ public class TeamScoreUI : MonoBehaviour {
         playerUI.animator.SetTrigger("Drop");
         disconnect = true;
       } else {
-        if (playerUI.currentLeague == League.Type.None) {
+        if (playerUI.currentLeague == League.Type.Placement) {
           playerUI.animator.SetTrigger("Intro Placement");
         } else {
           playerUI.animator.SetTrigger("Intro Ranked");

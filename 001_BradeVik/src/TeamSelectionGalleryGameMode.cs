@@ -755,9 +755,9 @@ public class TeamSelectionGalleryGameMode : IMatchGameMode
         // Queen card.
         switch (player.entitySkin)
         {
-            case GameLogic.Entity.EntitySkin.WARGLAIVE: return BandolierIndex;
-            case GameLogic.Entity.EntitySkin.WOODEN_WARGLAIVE: return SkullIndex;
-            case GameLogic.Entity.EntitySkin.STOLEN_SPECTRAL_WARGLAIVE: return StripesIndex;
+            case GameLogic.Entity.EntitySkin.Bandolier: return BandolierIndex;
+            case GameLogic.Entity.EntitySkin.Skull: return SkullIndex;
+            case GameLogic.Entity.EntitySkin.Stripes: return StripesIndex;
         }
 
         return QueenIndex;

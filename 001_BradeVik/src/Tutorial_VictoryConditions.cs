@@ -68,10 +68,10 @@ public class Tutorial_VictoryConditions : MonoBehaviour
         // Any other win condition leaves the image's current sprite unchanged.
         switch (winCondition)
         {
-            case GameState.WinCondition.Kills:
+            case GameState.WinCondition.Military:
                 image.sprite = militarySprite;
                 break;
-            case GameState.WinCondition.Economic:
+            case GameState.WinCondition.Economy:
                 image.sprite = economicSprite;
                 break;
 
@@ -86,10 +86,10 @@ public class Tutorial_VictoryConditions : MonoBehaviour
         // Any other win condition leaves the label's current text unchanged.
         switch (winCondition)
         {
-            case GameState.WinCondition.Kills:
+            case GameState.WinCondition.Military:
                 text.SetText("Military");
                 break;
-            case GameState.WinCondition.Economic:
+            case GameState.WinCondition.Economy:
                 text.SetText("Economic");
                 break;
 

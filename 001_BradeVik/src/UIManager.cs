@@ -646,7 +646,7 @@ public class UIManager : MonoBehaviour
                         type = MatchType.Unranked;
                         break;
                     case NavItem.Type.CustomMatch:
-                        type = MatchType.CustomMatch;
+                        type = MatchType.Custom;
                         break;
                     // For an unexpected action the error is logged and matchmaking falls back to
                     // Unranked instead of stopping.

@@ -14,11 +14,11 @@ public static class VictoryPose
         if (matchManager.gameObjects.TryGetValue(winningId, out var winner))
         {
             if (currentGameState.matchState.endGameState.winCondition ==
-                GameState.WinCondition.EconomicSupremacy)
+                GameState.WinCondition.Economy)
             {
                 winner.gameObject.GetComponent<RunnerVisuals>().EnterEconVictoryPose();
             }
-            else if (currentGameState.matchState.endGameState.winCondition == GameState.WinCondition.SnailKill)
+            else if (currentGameState.matchState.endGameState.winCondition == GameState.WinCondition.Snail)
             {
                 //Gate should win, get gate on the correct team
                 matchManager.gameObjects[winningId].gameObject.GetComponent<RunnerVisuals>().EnterSnailVictoryPose();

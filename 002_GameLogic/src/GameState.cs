@@ -182,7 +182,13 @@ namespace GameLogic
             RoleSelect,
             WaitingForRankedScoreUpdate,
             SpectateRandomLoading,
-            CustomMatchLobby
+            CustomMatchLobby,
+            /// <summary>
+            /// Modes the client checks for that the server does not enter; kept last so the numbers above keep.
+            /// </summary>
+            Intro,
+            Live,
+            Trios
         }
 
         public int gameCount

@@ -12,6 +12,11 @@ namespace GameLogic
         Unranked,
         Tutorial,
         Local,
-        End
+        End,
+        /// <summary>
+        /// Team layouts of the skin selection screen; they follow End so the numbers above keep.
+        /// </summary>
+        FFA,
+        Onslaught
     }
 }

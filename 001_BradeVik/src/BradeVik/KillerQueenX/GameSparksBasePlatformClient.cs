@@ -384,7 +384,7 @@ namespace BradeVik.KillerQueenX
 
         public virtual GameLogic.WebService.Model.PreferredRole GetPreferredRole()
         {
-            return (GameLogic.WebService.Model.PreferredRole)PlatformPlayerPrefs.GetInt("RoleSelectionControl.PreferredRole", (int)GameLogic.WebService.Model.PreferredRole.PLAYER);
+            return (GameLogic.WebService.Model.PreferredRole)PlatformPlayerPrefs.GetInt("RoleSelectionControl.PreferredRole", (int)GameLogic.WebService.Model.PreferredRole.Worker);
         }
 
         public virtual void SetPreferredRole(GameLogic.WebService.Model.PreferredRole role)

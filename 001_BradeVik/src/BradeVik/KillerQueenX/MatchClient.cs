@@ -263,15 +263,15 @@ namespace BradeVik.KillerQueenX
                     {
                         switch (command.type)
                         {
-                            case ClientCommand.Type.MatchManagerCommand:
+                            case ClientCommand.Type.NonVerbalCommunication:
                                 DispatchMatchManagerCommand(command);
                                 break;
                                 
-                            case ClientCommand.Type.PostMatchStatsRecalculation:
+                            case ClientCommand.Type.PostMatchStats:
                                 clientState.postMatchStats = Tracker.Deserialize((byte[])command.command);
                                 break;
                             case ClientCommand.Type.PostMatchCommunicationCommand:
-                                PostMatchCommunicationCommand postMatchCommunicationCommand = (PostMatchCommunicationCommand) command.command;
+                                GameLogic.ClientCommands.PostMatchCommunicationCommand postMatchCommunicationCommand = (GameLogic.ClientCommands.PostMatchCommunicationCommand) command.command;
                                 OnPostMatchCommmunicationRecieved?.Invoke(postMatchCommunicationCommand.inputID, postMatchCommunicationCommand.actorNr);
                                 break;
     
@@ -282,7 +282,7 @@ namespace BradeVik.KillerQueenX
                                 clientState.playersAtPostMatchStart = postMatchRematch.playerCountAtStart;
                                 break;
                                 
-                            case ClientCommand.Type.TeamChat:
+                            case ClientCommand.Type.TeamChatConnect:
                                 Utility.Logger.Log.Debug("----- RECEIVED TEAM CHAT COMMAND");
                                 // Team voice is not joined while a spectate recording plays or in
                                 // the tutorial.
@@ -377,7 +377,7 @@ namespace BradeVik.KillerQueenX
             {
                 switch (command.type)
                 {
-                    case ClientCommand.Type.MatchManagerCommand:
+                    case ClientCommand.Type.NonVerbalCommunication:
                         ProcessNonVerbalCommunicationCommand(command);
                         break;
                 }

@@ -145,7 +145,7 @@ namespace BradeVik.KillerQueenX
 		/// </summary>
 		public PreferredRole GetPreferredRole()
 		{
-			return (PreferredRole)PlatformPlayerPrefs.GetInt("RoleSelectionControl.PreferredRole", (int)PreferredRole.WARRIOR);
+			return (PreferredRole)PlatformPlayerPrefs.GetInt("RoleSelectionControl.PreferredRole", (int)PreferredRole.Worker);
 		}
 
 		public void SetPreferredRole(PreferredRole role)

@@ -332,7 +332,7 @@ namespace BradeVik.KillerQueenX {
                 remoteParty.AddPartyLeader(profile.playerId, profile.displayName, GetPreferredRole());
                 NotifyPartyUpdated(remoteParty);
                 gameManager.voiceChatManager.ConnectToPartyVoiceChannel(remoteParty);
-                platformClient.SetStatus(Profile.Status.InParty);
+                platformClient.SetStatus(Profile.Status.Member);
             }
         }
 
@@ -1308,7 +1308,7 @@ namespace BradeVik.KillerQueenX {
             SendMessage("JOINED_TEAM", data);
             gameManager.voiceChatManager.ConnectToPartyVoiceChannel(remoteParty);
             gameManager.notificationManager.ShowNotification("Party", "You have joined the party", Notification.Type.General, null);
-            gameManager.platformClient.SetStatus(Profile.Status.InParty);
+            gameManager.platformClient.SetStatus(Profile.Status.Member);
         }
 
         private void SendLeaveTeamRequest() {
@@ -1345,7 +1345,7 @@ namespace BradeVik.KillerQueenX {
                 if (userJoinedParty) {
                     var profile = platformClient.FriendByUserId(userId);
                     if (profile != null) {
-                        UpdateFriendPartyStatus(profile, Profile.Status.InParty);
+                        UpdateFriendPartyStatus(profile, Profile.Status.Member);
                     }
                 }
             } else {

@@ -62,12 +62,12 @@ namespace BradeVik.KillerQueenX
 			for (var i = 0; i < friends.Count; ++i)
 			{
 				var friend = friends[i];
-				if (friend.type == Profile.Type.Player)
+				if (friend.type == Profile.Type.Test)
 				{
 					playerIds.Add(friend.playerId);
 				}
 			}
-			// On success the whole list is replaced by the fetched profiles, so only Player-type
+			// On success the whole list is replaced by the fetched profiles, so only Test-type
 			// entries survive.
 			FetchProfiles("playerIds", playerIds, true, true, (Profile profile) => UpdateFriendFromProfile(profile), (profiles) => { friends = profiles; successCallback?.Invoke(); }, errorCallback);
 		}
