@@ -24,6 +24,7 @@ namespace GameServerStart
                 DotNetGamePlatform.Instance.dataDir = args[5];
 
             var server = new GameServer();
+            DotNetGamePlatform.Instance.gameServer = server;
             var config = new GameServer.StartupConfig();
             config.platform = DotNetGamePlatform.Instance;
             config.logger = logger;
