@@ -85,7 +85,7 @@ public class Emote : MonoBehaviour
           animationState = Game.animationStates.love;
           audioEvent = loveAudioEvent;
           break;
-        case NonVerbalCommunication.Emote.Question:
+        case NonVerbalCommunication.Emote.Confused:
           animationState = Game.animationStates.confused;
           audioEvent = confusedAudioEvent;
           break;

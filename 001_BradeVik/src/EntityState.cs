@@ -19,7 +19,7 @@ public class EntityState_Cache
     
     public EntityState_Cache(int historyLength)
     {
-        entityHistory = new EntityHistory(historyLength);
+        entityHistory = new EntityHistory(historyLength, 0);
         predictionCheckEntity = new Entity();
         lastLerpedEntity = new Entity();
     }

@@ -1684,7 +1684,7 @@ public class GameManager : MonoBehaviour
     {
         foreach (var audioEventConfigAsset in AudioEventConfig.Instance.audioEventAssets)
         {
-            if (audioEventConfigAsset.assetType == AudioEventConfig.AudioEventAssetType.Music)
+            if (audioEventConfigAsset.assetType == AudioEventConfig.AudioEventAssetType.Gameplay)
             {
                 yield return GMInstance.assetSystem.PrefetchAssetAsync<AudioEvent>(audioEventConfigAsset.fileName);
             }

@@ -106,7 +106,7 @@ public class PauseMenu : MonoBehaviour
                         {
                             GameLogic.Player currentPlayer = gameManager.currentClient.gameLogic.gameState.players[i];
                             if (!string.IsNullOrWhiteSpace(currentPlayer.playerId) && currentPlayer.playerId.StartsWith(playerVoiceSettings.vivoxId) &&
-                                currentPlayer.inputID == (int)InputManager.PlayerMap.Player1 && currentPlayer.actorNr != gameManager.currentClient.actorNr)
+                                currentPlayer.inputID == 0 && currentPlayer.actorNr != gameManager.currentClient.actorNr)
                             {
                                 player = currentPlayer;
                                 break;
@@ -211,7 +211,7 @@ public class PauseMenu : MonoBehaviour
         tipPS4.gameObject.SetActive(false);
 
         InputManager inputManager = GameManager.GMInstance.inputManager;
-        Rewired.Player player = inputManager.GetRewiredPlayerByInputId((int)InputManager.PlayerMap.Player1);
+        Rewired.Player player = inputManager.GetRewiredPlayerByInputId(0);
 
         //get active controller type from controller of current player
         var activeController = player.controllers.GetLastActiveController();

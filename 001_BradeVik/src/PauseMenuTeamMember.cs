@@ -34,7 +34,7 @@ public class PauseMenuTeamMember : MonoBehaviour
         var profile = profileCache.GetProfileFromCache(vivoxId);
         if (profile != null)
         {
-            avatarManager.GetAvatar(profile, (int)AvatarManager.AvatarSize.Small, (int)AvatarManager.AvatarSize.Small, playerImage, false, CheckHasImage);
+            avatarManager.GetAvatar(profile, 0, 0, playerImage, false, CheckHasImage);
         }
         SetMuteStatus(muted);
         

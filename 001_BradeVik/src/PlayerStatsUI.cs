@@ -131,7 +131,7 @@ public class PlayerStatsUI : MonoBehaviour
         entitySkin = stats.entitySkin;
 
         MatchClient mc = GameManager.GMInstance.currentClient;
-        Player player = gameState.GetPlayer(mc.actorNr);
+        Player player = gameState.GetPlayer(mc.actorNr, 0);
 
         if (mc.clientState != null)
         {

@@ -654,7 +654,7 @@ public class PlayerVisuals : MonoBehaviour
                     palette.LerpBetweenTypes(spriteRenderers, this.currentPlayerColors.Cooldown, lerpVal, this.currentPlayerColors.Source);
                 }
             }
-            if (entity.mainAttackType == Attack.Type.CodeName_LaserAttack)
+            if (entity.mainAttackType == Attack.Type.Laser)
             {
                 // A puff spawns when the timer runs out; idle and moving states use different
                 // rates from the config.

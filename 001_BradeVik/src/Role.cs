@@ -45,7 +45,7 @@ public class Role : MonoBehaviour, IPointerEnterHandler
     public void Submit()
     {
         control.MoveTo(index);
-        control.ConfirmSelection();
+        control.ConfirmSelection(true);
         // Only player 0's choice is stored as the preferred role.
         if (inputId == 0)
         {

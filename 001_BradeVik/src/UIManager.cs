@@ -329,17 +329,17 @@ public class UIManager : MonoBehaviour
                     {
                         infoHeader.regionSelect.SetInputDevice(player.player.controllers.GetLastActiveController());
                         
-                        if (inputManager.GetButtonDown(player, InputManager.Start) && player.player.IsCurrentInputSource(InputManager.Start, ControllerType.Joystick) && OnMainMenu && infoHeader.regionSelect.canOpen)
+                        if (inputManager.GetButtonDown(player, RewiredConsts.Action.PAUSE) && player.player.IsCurrentInputSource(RewiredConsts.Action.PAUSE, ControllerType.Joystick) && OnMainMenu && infoHeader.regionSelect.canOpen)
                         {
                             ToggleMainMenuRegionSelect();
                         }
-                        else if(inputManager.GetButtonDown(player, InputManager.PartyMenu) && !infoHeader.regionSelect.open)
+                        else if(inputManager.GetButtonDown(player, RewiredConsts.Action.UIINVITE) && !infoHeader.regionSelect.open)
                         {
                             ShowFriendsList();
                         }
                     }
 
-                    if (inputManager.GetButtonDown(player, InputManager.Cancel))
+                    if (inputManager.GetButtonDown(player, RewiredConsts.Action.UICANCEL))
                     {
                         if (infoHeader.regionSelect.open)
                         {
@@ -362,7 +362,7 @@ public class UIManager : MonoBehaviour
                         // Cancel, leave-party or applet action is handled per frame.
                         break;
                     }
-                    else if (overlays.Count == 0 && inputManager.GetButtonDown(player, InputManager.RightClick) && GameManager.GMInstance.partyManager.GetActiveParty().isRemoteParty)
+                    else if (overlays.Count == 0 && inputManager.GetButtonDown(player, RewiredConsts.Action.UILEAVEPARTY) && GameManager.GMInstance.partyManager.GetActiveParty().isRemoteParty)
                     {
                         controllerPanel.LeaveParty();
                         SoundManager.PlaySFX(GameManager.GMInstance.assetSystem.LoadAudioEvent(AudioEventConfig.Instance.friendGroupDisband));

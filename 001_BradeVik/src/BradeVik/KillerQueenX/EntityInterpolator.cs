@@ -58,11 +58,11 @@ namespace BradeVik.KillerQueenX
             // lerp towards even when the input delay is zero.
             if (this.isLocalControlled)
             {
-                leadTime = Math.Max(minLeadFrames, 1) * Game.TICK_INTERVAL;
+                leadTime = Math.Max(minLeadFrames, 1) * Game.UpdateInterval;
             }
             else
             {
-                leadTime = remoteControlledLeadFrames * Game.TICK_INTERVAL;
+                leadTime = remoteControlledLeadFrames * Game.UpdateInterval;
             }
         }
 
@@ -92,7 +92,7 @@ namespace BradeVik.KillerQueenX
                 Actor actor = gameLogic.gameState.GetActor(actorNr);
                 if (actor != null)
                 {
-                    clientTime = actor.simTick * Game.TICK_INTERVAL;
+                    clientTime = actor.simTick * Game.UpdateInterval;
                     // Zero marks "not started" (also what Reset sets), so the first update snaps
                     // to the lead point rather than drifting there.
                     if (currentRenderTime == 0)
@@ -139,7 +139,7 @@ namespace BradeVik.KillerQueenX
 
             // Truncates towards zero; a negative render time early on would wrap when cast to
             // uint.
-            currentFrame = (uint)(currentRenderTime / (double)Game.TICK_INTERVAL);
+            currentFrame = (uint)(currentRenderTime / (double)Game.UpdateInterval);
         }
 
         /// <summary>
@@ -260,7 +260,7 @@ namespace BradeVik.KillerQueenX
         {
             bool interpolationSuccess = false;
 
-            int frameIndex = (int)(renderingTime / Game.TICK_INTERVAL);
+            int frameIndex = (int)(renderingTime / Game.UpdateInterval);
             LerpFrames? setOfFrames = GetFrames(entityHistory, frameIndex);
 
             if (setOfFrames != null)
@@ -270,7 +270,7 @@ namespace BradeVik.KillerQueenX
                 EntityHistory.Entry toFrame = setOfFrames.Value.toState;
 
                 int numFramesBetweenStates = (int)(toFrame.simTick - fromFrame.simTick);
-                double fromFrameSimTime = fromFrame.simTick * Game.TICK_INTERVAL;
+                double fromFrameSimTime = fromFrame.simTick * Game.UpdateInterval;
                 double renderingTimeBetween = renderingTime - fromFrameSimTime;
 
                 // Non-lerped fields always come from the later state; only pos and dim are blended
@@ -281,7 +281,7 @@ namespace BradeVik.KillerQueenX
                 if (numFramesBetweenStates != 0 && (fromFrame.entity.tweenBreak == toFrame.entity.tweenBreak)) //if tweenBreak then discard previous physics state as it's not important - we want to TP to next pos.
                 {
                     // Fraction through the gap, e.g. 1.5 ticks into a 3-tick gap gives 0.5.
-                    float interpolateValue = (float)(renderingTimeBetween / (Game.TICK_INTERVAL * numFramesBetweenStates));
+                    float interpolateValue = (float)(renderingTimeBetween / (Game.UpdateInterval * numFramesBetweenStates));
 
                     lerpedEntity.pos = GameLogic.Math.Vector2.Lerp(fromFrame.entity.pos, toFrame.entity.pos, interpolateValue);
                     lerpedEntity.dim = GameLogic.Math.Vector2.Lerp(fromFrame.entity.dim, toFrame.entity.dim, interpolateValue);

@@ -35,7 +35,7 @@ namespace BradeVik.KillerQueenX
         /// </summary>
         public void RemoveActor(int actorNr)
         {
-            game.RemoveActor(actorNr);
+            game.RemoveActor(actorNr, false);
             serverCommandsBySender[actorNr].Clear();
         }
         public void ReceiveCommands(BitStreamReader bitStreamReader, int actorNr)

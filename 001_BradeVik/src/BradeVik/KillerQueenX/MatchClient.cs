@@ -875,7 +875,7 @@ namespace BradeVik.KillerQueenX
                         localSim.game.gameState = gameState.gameState;
                         memoryStream.Seek(0, SeekOrigin.Begin);
                         bitStreamWriter.SetStream(memoryStream);
-                        gameStateSerializer.GenerateSnapshotForActor(bitStreamWriter, localSim.game, gameHistory, actor.actorNr, actor.serverSimTick, false, ref writtenBytes);
+                        gameStateSerializer.GenerateSnapshotForActor(bitStreamWriter, localSim.game, gameHistory, actor.actorNr, actor.serverSimTick, false, out writtenBytes);
                         bitStreamWriter.Flush();
                         localSim.game.gameState = savedState;
                     }
@@ -891,7 +891,7 @@ namespace BradeVik.KillerQueenX
                         {
                             memoryStream.Seek(0, SeekOrigin.Begin);
                             bitStreamReader.SetStream(memoryStream, 0);
-                            gameStateSerializer.ReceiveSnapshot(bitStreamReader, game, receivedHistory, actorNr, game.gameState, writtenBytes);
+                            gameStateSerializer.ReceiveSnapshot(bitStreamReader, game, receivedHistory, actorNr, game.gameState, writtenBytes, false);
                         }
                     }
                 }

@@ -112,7 +112,7 @@ namespace BradeVik.KillerQueenX
 		{
 			// This calls the empty virtual method below, not the OnFriendListUpdated event.
 			FriendListUpdated(new FriendListUpdatedEventArgs(friends));
-			success();
+			success?.Invoke();
 		}
 
         public virtual void FriendListUpdated(FriendListUpdatedEventArgs e) { }

@@ -78,8 +78,8 @@ namespace BradeVik.KillerQueenX
 		void CreatePlaceholderAccount();
 		void AddAuthHeaders(Dictionary<string, string> headers);
 
-		void RefreshFriendsList(Action success, Action error);
-		void DropPlayerFromParty(string userId, Action<bool> completion);
+		void RefreshFriendsList(Action success = null, Action error = null);
+		void DropPlayerFromParty(string userId, Action<bool> completion = null);
 		void SetStatus(Profile.Status status);
 		void SetPartyMemberCount(int partyMemberCount);
 
@@ -91,7 +91,7 @@ namespace BradeVik.KillerQueenX
 		/// Returns an IEnumerator for running as a coroutine; the result arrives through onSuccess
 		/// or onFailure.
 		/// </summary>
-		IEnumerator DoLoginFlow(bool isStartup, Action onSuccess, Action onFailure, bool onlineServicePrompt);
+		IEnumerator DoLoginFlow(bool isStartup, Action onSuccess, Action onFailure, bool onlineServicePrompt = false);
 		Profile FriendByUserId(string userId);
 		List<Profile> GetFriends();
 		List<GameSparksHelper.PendingInvitation> GetPendingInvitations();

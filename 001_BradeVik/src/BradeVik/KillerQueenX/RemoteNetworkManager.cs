@@ -15,6 +15,7 @@ using Tab = NetLib.NetChannel;
 using Client = NetLib.Client;
 using Connection = GameLogic.WebService.Model.Connection;
 using Player = GameLogic.WebService.Model.Player;
+using Version = GameLogic.Utility.Version;
 
 namespace BradeVik.KillerQueenX
 {
@@ -128,7 +129,7 @@ namespace BradeVik.KillerQueenX
             networkContext.client.Connect(connection.ipAddress + ":" + connection.port, connectToken);
         }
 
-        public void ConnectToLoopback(Connection connection)
+        public unsafe void ConnectToLoopback(Connection connection)
         {
             if (networkContext.state != NetworkContext.State.NotConnected) return;
 

@@ -1108,14 +1108,14 @@ public class VoiceChatManager : MonoBehaviour
     }
 
     /// <summary>
-    /// When auth expires, the account id is dropped so that no later login or token request can be
+    /// When auth is lost, the account id is dropped so that no later login or token request can be
     /// made. When auth succeeds, the queue is reset and a fresh login is queued.
     /// </summary>
     void AuthStatusChanged(AuthStatus status)
     {
         switch (status)
         {
-            case AuthStatus.Expired:
+            case AuthStatus.NotAuthed:
                 commandQueue.Clear();
                 ClearVivoxAccountId();
                 VoiceSetupCompleteLoginEvent();

@@ -10,7 +10,7 @@ namespace BradeVik.KillerQueenX.Extensions
             return new Vector3(v.x, v.y);
         }
 
-        public static GameLogic.Math.Vector2 ToGLV2(Vector3 v)
+        public static GameLogic.Math.Vector2 ToGLV2(this Vector3 v)
         {
             // z is dropped.
             return new GameLogic.Math.Vector2(v.x, v.y);

@@ -59,7 +59,7 @@ namespace BradeVik.KillerQueenX.Utility
         /// cached. Otherwise the rest are fetched or awaited on a coroutine on the game manager, so
         /// the callback runs later.
         /// </summary>
-        public void GetProfiles(ICollection<string> ids, Action<List<Profile>> successCallback, Action errorCallback)
+        public void GetProfiles(ICollection<string> ids, Action<List<Profile>> successCallback = null, Action errorCallback = null)
         {
             List<Profile> returnedProfiles = new List<Profile>();
             List<string> idsToFetch = new List<string>();
