@@ -23,8 +23,16 @@ namespace GameLogic
             }
         };
 
+        /// <summary>
+        /// The web service on this machine (the stand-in in stubs/WebService); while set, it takes
+        /// the place of the environments' hosts below. A start may point it elsewhere.
+        /// </summary>
+        public static string baseUrl = "http://127.0.0.1:5080";
+
         public static string CreateUrl(Env env, string path)
         {
+            if (baseUrl != null)
+                return baseUrl + path;
             string t = null;
             switch (env)
             {
