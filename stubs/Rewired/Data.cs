@@ -104,6 +104,9 @@ namespace Rewired
             (3, 8, KeyCode.Backspace, Pole.Positive),                               // UICANCEL
             (3, 47, KeyCode.Equals, Pole.Positive),                                 // UINAVIGATIONFORWARD
             (3, 48, KeyCode.Minus, Pole.Positive),                                  // UINAVIGATIONBACK
+            (3, 37, KeyCode.R, Pole.Positive),                                      // UIPLAYAGAIN
+            (3, 35, KeyCode.F1, Pole.Positive),                                     // UIINVITE
+            (3, 38, KeyCode.F2, Pole.Positive),                                     // UILEAVEPARTY
         };
 
         internal static readonly List<InputCategory> categories = new List<InputCategory>();
