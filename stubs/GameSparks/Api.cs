@@ -14,24 +14,10 @@ namespace GameSparks.Api
         where TRequest : GSTypedRequest<TRequest, TResponse>
         where TResponse : GSTypedResponse, new()
     {
-        protected GSTypedRequest()
-        {
-            string name = GetType().Name;
-            for (Type t = GetType(); t != null; t = t.BaseType)
-                if (t.Namespace == typeof(GSTypedRequest<,>).Namespace + ".Requests") name = t.Name;
-            JSONData["@class"] = "." + name;
-        }
-
         // The request's fields as they are sent.
         protected internal Dictionary<string, object> JSONData { get; } = new Dictionary<string, object>();
 
-        public int MaxResponseTimeInMillis { get; private set; } = 15000;
-
-        public TRequest SetMaxResponseTimeInMillis(int millis)
-        {
-            MaxResponseTimeInMillis = millis;
-            return (TRequest)this;
-        }
+        public TRequest SetMaxResponseTimeInMillis(int millis) => Set("maxResponseTimeInMillis", millis);
 
         public TRequest SetScriptData(GSData data) => Set("scriptData", data);
 
@@ -45,16 +31,13 @@ namespace GameSparks.Api
 
         public void Send(Action<TResponse> callback, int timeoutMillis) => Send(callback, callback, timeoutMillis);
 
-        public void Send(Action<TResponse> success, Action<TResponse> error, int timeoutMillis)
-        {
-            SetMaxResponseTimeInMillis(timeoutMillis);
-            Send(success, error);
-        }
+        public void Send(Action<TResponse> success, Action<TResponse> error, int timeoutMillis) =>
+            SetMaxResponseTimeInMillis(timeoutMillis).Send(success, error);
 
         public void Send(Action<TResponse> success, Action<TResponse> error)
         {
             var response = new TResponse();
-            response.Fail(JSONData["@class"].ToString().Replace("Request", "Response"), "timeout");
+            response.Fail("." + typeof(TResponse).Name, "timeout");
             Dispatcher.Later(() => error?.Invoke(response));
         }
     }
@@ -72,11 +55,9 @@ namespace GameSparks.Api
             });
         }
 
-        public GSData JSONData => data;
+        internal GSData JSONData => data;
 
         public string JSONString => data.JSON;
-
-        public bool HasErrors => data.BaseData.ContainsKey("error");
 
         public GSData Errors => data.GetGSData("error");
 

@@ -16,27 +16,21 @@ namespace GameSparks.Core
         // Raised when availability changes; it never does, as the backend is never reached.
         public static Action<bool> GameSparksAvailable;
 
-        public static bool Available => false;
-
         public static bool Authenticated => false;
 
-        public static void Disconnect() => Instance.Disconnect();
+        public static void Disconnect()
+        {
+        }
     }
 
     public class GSInstance
     {
-        public bool Available => false;
-
         // A new connection attempt: it can't reach the backend either.
         public void Reconnect()
         {
         }
 
         public void Reset()
-        {
-        }
-
-        public void Disconnect()
         {
         }
     }
@@ -70,8 +64,6 @@ namespace GameSparks.Core
         public List<GSData> GetGSDataList(string name) => GetList(name)?.OfType<IDictionary<string, object>>().Select(d => new GSData(d)).ToList();
 
         public List<int> GetIntList(string name) => GetList(name)?.Cast<object>().Select(ToNumber).Where(n => n != null).Select(n => (int)n.Value).ToList();
-
-        public List<string> GetStringList(string name) => GetList(name)?.OfType<string>().ToList();
 
         IList GetList(string name) => BaseData.TryGetValue(name, out object v) ? v as IList : null;
 
@@ -120,8 +112,6 @@ namespace GameSparks.Core
 
         public GSRequestData(string json) : base(Parse(json)) { }
 
-        public GSRequestData(GSData data) : base(new Dictionary<string, object>(data.BaseData)) { }
-
         public GSRequestData AddString(string name, string value) => Add(name, value);
 
         public GSRequestData AddNumber(string name, long value) => Add(name, value);
@@ -130,11 +120,7 @@ namespace GameSparks.Core
 
         public GSRequestData AddBoolean(string name, bool value) => Add(name, value);
 
-        public GSRequestData AddNumberList(string name, List<long> value) => Add(name, value);
-
         public GSRequestData AddNumberList(string name, List<int> value) => Add(name, value);
-
-        public GSRequestData AddObject(string name, GSData value) => Add(name, value);
 
         public GSRequestData AddObjectList(string name, List<GSData> value) => Add(name, value);
 
