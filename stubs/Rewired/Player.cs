@@ -110,7 +110,6 @@ namespace Rewired
             public int joystickCount => Joysticks.Count;
             public IList<Joystick> Joysticks => all.OfType<Joystick>().ToList();
             public Keyboard Keyboard => all.OfType<Keyboard>().FirstOrDefault();
-            public bool hasKeyboard => Keyboard != null;
 
             public void AddController(Controller controller, bool removeFromOtherPlayers)
             {
@@ -122,7 +121,7 @@ namespace Rewired
                 if (controller is Keyboard) maps.LoadKeyboardMaps(controller);
             }
 
-            public void RemoveController(Controller controller)
+            internal void RemoveController(Controller controller)
             {
                 all.Remove(controller);
                 maps.all.RemoveAll(m => m.controllerType == controller.type && m.controllerId == controller.id);

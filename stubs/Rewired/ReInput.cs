@@ -192,11 +192,8 @@ namespace Rewired.UI.ControlMapper
         public event Action PopupWindowOpenedEvent;
         public event Action PopupWindowClosedEvent;
 
-        public bool isOpen { get; private set; }
-
         public void Open()
         {
-            isOpen = true;
         }
     }
 }
