@@ -17,6 +17,12 @@ namespace BradeVik.KillerQueenX.Utility
     {
         public const int TimeoutMS = 1000;
 
+        /// <summary>
+        /// The regions' stand-in on this machine; while set, it is pinged in place of each
+        /// region's host. A start may point it elsewhere, or clear it to ping the hosts.
+        /// </summary>
+        public static string endpointHost = "127.0.0.1";
+
         private List<LatencyInfo> latencyInfo = new List<LatencyInfo>();
         private List<Action<List<LatencyInfo>>> callbacks = new List<Action<List<LatencyInfo>>>();
         private Task<LatencyInfo>[] pings;
@@ -77,7 +83,7 @@ namespace BradeVik.KillerQueenX.Utility
             {
                 using (var ping = new Ping())
                 {
-                    PingReply reply = await ping.SendPingAsync(endpoint.endpoint, TimeoutMS);
+                    PingReply reply = await ping.SendPingAsync(endpointHost ?? endpoint.endpoint, TimeoutMS);
                     return reply.Status == IPStatus.Success ? new LatencyInfo(endpoint.region, (int)reply.RoundtripTime) : null;
                 }
             }
