@@ -831,10 +831,11 @@ namespace BradeVik.KillerQueenX
             bool received = false;
     
             uint simTick = localSim.game.GetServerActor().simTick;
-            if (simTick > lastSimTick)
+            if (simTick != lastSimTick)
             {
-                // A snapshot is queued only when the server tick has advanced since the last call.
-                // Calling this several times within one sim tick queues nothing new.
+                // A snapshot is queued only when the server tick has moved since the last call
+                // (a recording played back starts it again lower). Calling this several times
+                // within one sim tick queues nothing new.
                 GameState state = gameHistory.AddHistory(localSim.game.gameState);
                 var command = CreateDelayedGameState();
                 command.time = time+halfTripLatency;

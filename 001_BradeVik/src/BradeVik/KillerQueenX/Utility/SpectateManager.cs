@@ -52,13 +52,8 @@ namespace BradeVik.KillerQueenX.Utility
             GameManager.GMInstance.StartCoroutine(FetchRandomRecording());
         }
 
-        /// <summary>
-        /// The recording restarts the simulation's ticks, so the network manager forgets the last
-        /// tick it handed on; otherwise playback would wait until the new ticks passed it.
-        /// </summary>
         public static void StartPlayback(Stream stream)
         {
-            GameManager.GMInstance.networkManager.Reset();
             GameManager.GMInstance.localSim.game.LoadRecording(stream);
         }
 
