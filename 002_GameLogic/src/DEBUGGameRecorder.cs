@@ -208,6 +208,16 @@ namespace GameLogic
         {
             gameStateSerializer.DeltaUncompressGameState(stateBitStreamReader, Game.ServerActorNr, game, null, game.gameState, true);
 
+            // A game reset for playback has loaded no level, so its world has no warps yet: the
+            // snapshot's warp entities (each referencing its partner) take their place.
+            if (game.world.warps.Count == 0)
+                foreach (Entity warp in game.gameState.entities)
+                    if (warp.inUse && warp.isWarp)
+                    {
+                        game.world.warps.Add(warp);
+                        game.world.warpTraversals.Add(new Simulation.WarpTraversal(warp, game.GetRelatedWarp(warp)));
+                    }
+
             // The world is rebuilt after state is replaced so it matches the loaded state.
             game.world.BuildWorld(game);
         }

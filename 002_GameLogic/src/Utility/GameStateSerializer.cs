@@ -212,10 +212,10 @@ namespace GameLogic.Utility
                 Entity fromEntity = from.entities[i];
                 Entity toEntity = to.entities[i];
                 
-                // An entity flagged noSerialize counts as absent, so it is never sent and the
-                // reader removes its local copy.
-                bool fromEntityExist = fromEntity.inUse && !fromEntity.noSerialize;
-                bool toEntityExist = toEntity.inUse && !toEntity.noSerialize;
+                // An entity flagged noSerialize counts as absent, so it is not sent and the reader
+                // removes its local copy; a full snapshot (a recording's) keeps it, whole state.
+                bool fromEntityExist = fromEntity.inUse && (full || !fromEntity.noSerialize);
+                bool toEntityExist = toEntity.inUse && (full || !toEntity.noSerialize);
 
                 byte serializeType = 0;
                 if (!fromEntityExist && toEntityExist)
