@@ -1253,6 +1253,10 @@ namespace GameLogic
                 ProcessPauseGameCommand((PauseGameCommand)command.command);
                 return;
 
+                case ServerCommand.Type.DEBUGRecording:
+                ProcessDEBUGRecordingCommand((DEBUGRecordingCommand)command.command);
+                return;
+
                 case ServerCommand.Type.LocalPlayerLeft:
                 LocalPlayerLeftCommand localPlayerLeftCommand = (LocalPlayerLeftCommand)command.command;
                 ProcessLocalPlayerLeft(actor.actorNr, localPlayerLeftCommand);

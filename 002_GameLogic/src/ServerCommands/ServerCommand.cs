@@ -139,9 +139,6 @@ namespace GameLogic.ServerCommands
 		}
 	}
 
-	/// <summary>
-	/// There is no Serialize here, unlike most commands, so this is only packed with its object.
-	/// </summary>
 	public class DEBUGRecordingCommand
 	{
 		public enum Type
@@ -165,6 +162,20 @@ namespace GameLogic.ServerCommands
 					type = ServerCommand.Type.DEBUGRecording,
 					command = this
 				};
+		}
+
+		public void Serialize<T>(T bs) where T : IBitStream
+		{
+			int typeInt = (int)recordingType;
+			bs.SerializeInt(ref typeInt, 32);
+			recordingType = (Type)typeInt;
+			// A missing name travels as an empty one.
+			byte[] name = bs.IsWriting() ? System.Text.Encoding.UTF8.GetBytes(recordingName ?? "") : null;
+			bs.SerializeString(ref name, 1024);
+			recordingName = System.Text.Encoding.UTF8.GetString(name);
+			bs.SerializeUInt32(ref startTick);
+			bs.SerializeUInt32(ref endTick);
+			bs.SerializeBool(ref recordSnapshotIntervals);
 		}
 	}
 

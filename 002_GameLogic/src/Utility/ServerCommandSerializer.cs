@@ -61,6 +61,9 @@ namespace GameLogic.Utility
                     case ServerCommand.Type.PauseGame:
                         ((PauseGameCommand)command.command).Serialize(bs);
                         break;
+                    case ServerCommand.Type.DEBUGRecording:
+                        ((DEBUGRecordingCommand)command.command).Serialize(bs);
+                        break;
                     case ServerCommand.Type.LocalPlayerJoined:
                         ((LocalPlayerJoinedCommand)command.command).Serialize(bs);
                         break;
@@ -192,6 +195,11 @@ namespace GameLogic.Utility
                         var pauseCmd = new PauseGameCommand();
                         pauseCmd.Serialize(bs);
                         command.command = pauseCmd;
+                        break;
+                    case ServerCommand.Type.DEBUGRecording:
+                        var recordingCmd = new DEBUGRecordingCommand();
+                        recordingCmd.Serialize(bs);
+                        command.command = recordingCmd;
                         break;
                     case ServerCommand.Type.LocalPlayerJoined:
                         var playerJoinedCmd = new LocalPlayerJoinedCommand();
