@@ -137,11 +137,14 @@ public class AssetSystem
     
     /// <summary>
     /// Search order is main bundle, then shared UI, then player sprites, so a name in the main
-    /// bundle hides the same name in the others. Assumes all three bundles are loaded.
+    /// bundle hides the same name in the others. Before the first screen with assets has loaded
+    /// its bundles (the main one is loaded last) there is no asset.
     /// </summary>
     public T LoadAsset<T>(string name) where T : UnityEngine.Object
     {
         T sprite = default(T);
+        if (assetBundle == null)
+            return sprite;
         
         sprite = assetBundle.LoadAsset<T>(name);
         if (sprite)

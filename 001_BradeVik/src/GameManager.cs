@@ -232,6 +232,7 @@ public class GameManager : MonoBehaviour
             InitializeCVars();
             ParseCommandLine();
             GameLogic.Game.staticPlatform = new GamePlatform();
+            GameLogic.Game.LoadGameConfiguration(GameLogic.Game.staticPlatform);
 
             GameLogic.Game.staticLogger         = new BradeVik.KillerQueenX.Utility.Logger("");
 
