@@ -44,8 +44,9 @@ public class MatchGameMode : IMatchGameMode
 		this.canvas = matchManager.canvas;
 		this.canvasContainer = matchManager.canvasContainer;
 
-		cameraController = GameObject.Find("CameraController").GetComponent<CameraController>();
-		startGates = GameObject.Find("TiledMap/StartGates");
+		cameraController = GameObject.Find("CameraController")?.GetComponent<CameraController>();
+		// A scene without the map's start gates gets a blank placeholder for them.
+		startGates = GameObject.Find("TiledMap/StartGates") ?? new GameObject("StartGates");
 
 		InputManager inputManager = GameManager.GMInstance.inputManager;
 		// Removed again in OnDestroy; without that the handlers would keep firing after this mode
@@ -68,7 +69,9 @@ public class MatchGameMode : IMatchGameMode
 
 			Debug.Log("Showing next level");
 			startGates.SetActive(true);
-			nextLevelUI.PlayIntro();
+			if (nextLevelUI != null) nextLevelUI.PlayIntro();
+			// Without the next level screen the client reports loaded at once.
+			else GameManager.GMInstance.SendClientLoadedCommand();
 		}
 		else
 		{
@@ -115,7 +118,10 @@ public class MatchGameMode : IMatchGameMode
 
 	public void InitNextLevel(MatchManager matchManager)
 	{
-		var nextLevelUIGameObject = GameObject.Instantiate(GameManager.GMInstance.assetSystem.LoadAsset<GameObject>("NextLevel", "Assets/Prefabs/NextLevel/NextLevel.prefab"));
+		// Without the screen's prefab the match starts with no next level screen.
+		var nextLevelPrefab = GameManager.GMInstance.assetSystem.LoadAsset<GameObject>("NextLevel", "Assets/Prefabs/NextLevel/NextLevel.prefab");
+		if (nextLevelPrefab == null) return;
+		var nextLevelUIGameObject = GameObject.Instantiate(nextLevelPrefab);
 		this.nextLevelUI = nextLevelUIGameObject.GetComponent<NextLevel>();
 		
 		// This makes this a sibling of tiledmap so the nextlevel show up in front of the world
@@ -212,7 +218,9 @@ public class MatchGameMode : IMatchGameMode
 
 	private void ShowThreeWaysToWinOverlay(bool isTutorial)
 	{
-		threeWaysToWinBackground = GameObject.Instantiate(GameManager.GMInstance.assetSystem.LoadAsset<GameObject>("ThreeWaysToWinBackground", "Assets/Prefabs/UI/ThreeWaysToWinBackground.prefab"));
+		var backgroundPrefab = GameManager.GMInstance.assetSystem.LoadAsset<GameObject>("ThreeWaysToWinBackground", "Assets/Prefabs/UI/ThreeWaysToWinBackground.prefab");
+		if (backgroundPrefab == null) return;
+		threeWaysToWinBackground = GameObject.Instantiate(backgroundPrefab);
 		threeWaysToWinBackground.transform.SetParent(canvasContainer.transform, false);
 		threeWaysToWinBackground.SetActive(true);
 		threeWaysToWinBackground.GetComponent<Animator>().SetTrigger("Intro");
@@ -243,6 +251,11 @@ public class MatchGameMode : IMatchGameMode
 
 					StartMatch(matchManager);
 				}
+			}
+			// Without the next level screen the match starts on its first state.
+			else if (nextLevelUI == null && previousGameState.gameMode == GameLogic.GameState.GameMode.NextLevel)
+			{
+				StartMatch(matchManager);
 			}
 
 			// Check All Matches Outro Complete
@@ -311,7 +324,7 @@ public class MatchGameMode : IMatchGameMode
 					matchManager.showCurrentGameState = true;
 
 					// Camera
-					cameraController.StartEndGameAnimation(currentGameState);
+					cameraController?.StartEndGameAnimation(currentGameState);
 
 					// Start the victory pose
 					VictoryPose.TriggerVictoryPose(currentGameState, matchManager);

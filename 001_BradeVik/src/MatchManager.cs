@@ -528,7 +528,11 @@ public class MatchManager : MonoBehaviour
     public void InitMatchScoreUI(GameState gameState)
     {
         DestroyMatchScoreUI();
-        matchScoreUI = AddUI<MatchScoreUI>("MatchScoreUI");
+        // The screen's texts, score rows and background come with its prefab; without it there is
+        // no score screen.
+        GameObject prefab = GameManager.GMInstance.assetSystem.LoadAsset<GameObject>("MatchScoreUI");
+        if (prefab == null) return;
+        matchScoreUI = Instantiate(prefab, canvasContainer.transform).GetComponent<MatchScoreUI>();
         matchScoreUI.Init();
         matchScoreUI.Populate(gameState);
     }

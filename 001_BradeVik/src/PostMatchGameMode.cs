@@ -60,12 +60,13 @@ public class PostMatchGameMode : IMatchGameMode
     blueTeamContainer = GameObject.Find("BlueTeam");
     goldTeamContainer = GameObject.Find("GoldTeam");
     playerTeamContainer = GameObject.Find("RankedTeam");
-    teamScoreUI = GameObject.Find("PostMatch").GetComponent<TeamScoreUI>();
-    teamScoreUI.cancelContainer.OnCancelButtonHeld += Cancel;
+    // Without the post-match scene's screen the results are not shown.
+    teamScoreUI = GameObject.Find("PostMatch")?.GetComponent<TeamScoreUI>();
+    if (teamScoreUI != null) teamScoreUI.cancelContainer.OnCancelButtonHeld += Cancel;
 
-    winnerText = GameObject.Find("WinnerText").GetComponent<DropShadowText>();
-    countdownText = GameObject.Find("NextGameInCountdownText").GetComponent<DropShadowText>();
-    newGameInText = GameObject.Find("NextGameInText").GetComponent<DropShadowText>();
+    winnerText = GameObject.Find("WinnerText")?.GetComponent<DropShadowText>();
+    countdownText = GameObject.Find("NextGameInCountdownText")?.GetComponent<DropShadowText>();
+    newGameInText = GameObject.Find("NextGameInText")?.GetComponent<DropShadowText>();
     playerStatsPrefab = gameManager.assetSystem.LoadAsset<GameObject>("PlayerStats", "Assets/Prefabs/UI/PostMatch/PlayerStats.prefab");
 
 
@@ -111,6 +112,7 @@ public class PostMatchGameMode : IMatchGameMode
   {
     // Read on every state so DropBots, called later, knows whether bots should dance or yield.
     isCustom = newGameState.IsLobbyMatch();
+    if (teamScoreUI == null) return;
 
     // Rows exist only after the tracker has been shown once; before that, the else branch builds
     // them.
@@ -579,7 +581,7 @@ public class PostMatchGameMode : IMatchGameMode
   public void ProcessLocalCommand(MatchManager matchManager, MatchManager.LocalCommand localCommand, int actorNr, int inputID)
   {
     // Input is ignored until the intro animations finish and in the switch demo.
-    if (teamScoreUI.animationsComplete && !Game.gameConfiguration.gameParams.switchDemo)
+    if (teamScoreUI != null && teamScoreUI.animationsComplete && !Game.gameConfiguration.gameParams.switchDemo)
     {
       switch (localCommand)
       {
@@ -625,7 +627,7 @@ public class PostMatchGameMode : IMatchGameMode
 
   public void OnDestroy()
   {
-    teamScoreUI.cancelContainer.OnCancelButtonHeld -= Cancel;
+    if (teamScoreUI != null) teamScoreUI.cancelContainer.OnCancelButtonHeld -= Cancel;
     this.matchClient.OnPostMatchCommmunicationRecieved -= HandlePostMatchCommunication;
     gameManager.partyManager.OnRematchSelectionReceived -= OnRematchSelectionReceived;
     gameManager.partyManager.OnReturnToMainMenu -= PartyReturnToMainMenu;

@@ -29,8 +29,8 @@ public class SkinSelectionGameMode : IMatchGameMode
     {
         gameManager = GameManager.GMInstance;
         avatarManager = new AvatarManager(gameManager.avatarCache);
-        // Needs a scene object named "SkinSelection" carrying SkinSelectUI, or this line throws.
-        skinSelectUI = GameObject.Find("SkinSelection").GetComponent<SkinSelectUI>();
+        // The scene object named "SkinSelection" carries SkinSelectUI; without it nothing is shown.
+        skinSelectUI = GameObject.Find("SkinSelection")?.GetComponent<SkinSelectUI>();
     }
 
     public ControllerScheme GetControllerScheme()
@@ -43,13 +43,13 @@ public class SkinSelectionGameMode : IMatchGameMode
     }
 
     public void ProcessLocalCommand(MatchManager matchManager, MatchManager.LocalCommand localCommand, int actorNr, int inputID) {
-        skinSelectUI.ProcessLocalCommand(matchManager, localCommand, actorNr, inputID);
+        skinSelectUI?.ProcessLocalCommand(matchManager, localCommand, actorNr, inputID);
     }
 
     public void ReceiveGameState(GameManager gameManager, MatchManager matchManager, GameState currentGameState, GameState newGameState) {
         // Takes the first map in the pool as the loading image, so mapPool must not be empty.
         LoadingOverlay.loadingImageOverlay = newGameState.mapPool[0];
-        skinSelectUI.ReceiveGameState(gameManager, matchManager, newGameState, avatarManager);
+        skinSelectUI?.ReceiveGameState(gameManager, matchManager, newGameState, avatarManager);
     }
 
     public void OnDestroy() {

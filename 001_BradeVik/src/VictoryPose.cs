@@ -16,12 +16,12 @@ public static class VictoryPose
             if (currentGameState.matchState.endGameState.winCondition ==
                 GameState.WinCondition.Economy)
             {
-                winner.gameObject.GetComponent<RunnerVisuals>().EnterEconVictoryPose();
+                winner.gameObject.GetComponent<RunnerVisuals>()?.EnterEconVictoryPose();
             }
             else if (currentGameState.matchState.endGameState.winCondition == GameState.WinCondition.Snail)
             {
                 //Gate should win, get gate on the correct team
-                matchManager.gameObjects[winningId].gameObject.GetComponent<RunnerVisuals>().EnterSnailVictoryPose();
+                matchManager.gameObjects[winningId].gameObject.GetComponent<RunnerVisuals>()?.EnterSnailVictoryPose();
                 // Only a snail kill animates a gate, chosen by the winning team's color.
                 for(int i = 0; i < matchManager.snailGates.Count; i++)
                 {

@@ -125,7 +125,9 @@ public class Weather
 		Vector3 p = Camera.main.transform.position;
 
 		GameObject cloudPrefab = GameManager.GMInstance.assetSystem.LoadAsset<GameObject>("Cloud");
-		for (int i = 0; i < maxClouds; ++i)
+		// Without the cloud art there are no clouds to move.
+		if (cloudPrefab == null) freeCloudCount = 0;
+		for (int i = 0; i < freeCloudCount; ++i)
 		{
 			Cloud cloud = new Cloud();
 			cloud.go = GameObject.Instantiate(cloudPrefab);

@@ -1253,6 +1253,10 @@ namespace GameLogic
                 ProcessPauseGameCommand((PauseGameCommand)command.command);
                 return;
 
+                case ServerCommand.Type.DEBUGSelectLevelCommand:
+                ProcessDEBUGSelectLevelCommand((DEBUGSelectLevelCommand)command.command);
+                return;
+
                 case ServerCommand.Type.DEBUGRecording:
                 ProcessDEBUGRecordingCommand((DEBUGRecordingCommand)command.command);
                 return;

@@ -61,6 +61,9 @@ namespace GameLogic.Utility
                     case ServerCommand.Type.PauseGame:
                         ((PauseGameCommand)command.command).Serialize(bs);
                         break;
+                    case ServerCommand.Type.DEBUGSelectLevelCommand:
+                        ((DEBUGSelectLevelCommand)command.command).Serialize(bs);
+                        break;
                     case ServerCommand.Type.DEBUGRecording:
                         ((DEBUGRecordingCommand)command.command).Serialize(bs);
                         break;
@@ -195,6 +198,11 @@ namespace GameLogic.Utility
                         var pauseCmd = new PauseGameCommand();
                         pauseCmd.Serialize(bs);
                         command.command = pauseCmd;
+                        break;
+                    case ServerCommand.Type.DEBUGSelectLevelCommand:
+                        var selectLevelCmd = new DEBUGSelectLevelCommand();
+                        selectLevelCmd.Serialize(bs);
+                        command.command = selectLevelCmd;
                         break;
                     case ServerCommand.Type.DEBUGRecording:
                         var recordingCmd = new DEBUGRecordingCommand();
