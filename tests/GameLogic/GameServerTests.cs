@@ -14,6 +14,8 @@ using Token = NetCode.IO.Token;
 
 namespace Tests.GameLogic
 {
+    using Client = global::NetLib.Client;
+
     /// <summary>
     /// The game server, set up as 002_GameServer's start does, hosts a match on the first free UDP
     /// port of 5600-5610 on 127.0.0.1; a NetLib client joins it as the game's client does. Games

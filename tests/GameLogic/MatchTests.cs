@@ -9,6 +9,8 @@ using Xunit;
 
 namespace Tests.GameLogic
 {
+    using MatchGameMode = global::GameLogic.MatchGameMode;
+
     /// <summary>
     /// A match hosted as GameServer hosts one (an unranked server game, ticked at 60 Hz, here as
     /// fast as it runs), with no one connected: AI bots fill all eight slots on the shipped level.

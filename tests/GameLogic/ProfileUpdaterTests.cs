@@ -6,6 +6,8 @@ using PlayerStats = GameLogic.WebService.Model.UpdatePlayerStats.PlayerStats;
 
 namespace Tests.GameLogic
 {
+    using Profile = global::GameLogic.Profile;
+
     public class ProfileUpdaterTests
     {
         static Profile Profile(string id, League.Type league, double rating)

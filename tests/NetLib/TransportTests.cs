@@ -8,6 +8,8 @@ using Xunit;
 
 namespace Tests.NetLib
 {
+    using Client = global::NetLib.Client;
+
     // These tests bind UDP port 5000 on this machine (NetLib.TestSuite's port and the game's local
     // server port), so they run one after the other and apart from every other test.
     [CollectionDefinition("NetLib UDP port 5000", DisableParallelization = true)]

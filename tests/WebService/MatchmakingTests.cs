@@ -15,6 +15,8 @@ using Token = NetCode.IO.Token;
 
 namespace Tests.WebService
 {
+    using Client = global::NetLib.Client;
+
     /// <summary>
     /// The web service stand-in (stubs/WebService) on a free port of 127.0.0.1, reached through
     /// AWS.CreateUrl with the JSON the client's MatchmakerClient sends. It hands out a game server
