@@ -154,9 +154,12 @@ public class MatchManager : MonoBehaviour
         }
         if (pauseMenu == null)
         {
-            pauseMenu = AddUI<PauseMenu>("PauseMenu");
+            // The menu's sliders, team list and alerts come with its prefab; without it a pause
+            // shows no menu.
+            GameObject prefab = GameManager.GMInstance.assetSystem.LoadAsset<GameObject>("PauseMenu");
+            if (prefab != null) pauseMenu = Instantiate(prefab, canvasContainer.transform).GetComponent<PauseMenu>();
         }
-        pauseMenu.OnExitMatchClicked += () => GameManager.GMInstance.Quit();
+        if (pauseMenu != null) pauseMenu.OnExitMatchClicked += () => GameManager.GMInstance.Quit();
     }
 
     private T AddUI<T>(string name) where T : Component
@@ -504,11 +507,11 @@ public class MatchManager : MonoBehaviour
         bool spectating = GameManager.GMInstance.isPlayingSpectateRecording;
         if (paused)
         {
-            if (spectating) spectateUI.Show(); else pauseMenu.Show(client.gameLogic);
+            if (spectating) spectateUI.Show(); else if (pauseMenu != null) pauseMenu.Show(client.gameLogic);
         }
         else
         {
-            if (spectating) spectateUI.Hide(); else pauseMenu.Hide();
+            if (spectating) spectateUI.Hide(); else if (pauseMenu != null) pauseMenu.Hide();
         }
         client.clientState.paused = paused;
         client.clientState.inputIDofPlayerThatPaused = inputID;
