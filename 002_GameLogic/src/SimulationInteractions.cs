@@ -185,7 +185,8 @@ namespace GameLogic
                     MatchGameMode.KillEntity(game, victim, shooter ?? a, a.pos);
                     if (!Game.gameConfiguration.laserShot.passThroughPlayers)
                     {
-                        MatchGameMode.KillEntity(game, a, victim, a.pos);
+                        // Stopped by a player: the shot goes without a wall blast, and without a kill for the player it hit.
+                        game.RemoveEntity(a.id);
                     }
                 }
             }
