@@ -54,8 +54,9 @@ namespace ClientStart
 
         // Opens the start scene as the engine does: the scene is active before its objects wake, and an object
         // wakes with its references set. Every start scene holds the root object (Management, GameManager and
-        // the GameManager's voice chat manager, with the camera and the event system under it); the launch
-        // scene also holds the first-launch check with its scene loader and the hidden no-ownership alert.
+        // the GameManager's voice chat manager, the backend environment's pick, with the camera and the event
+        // system under it); the launch scene also holds the first-launch check with its scene loader and the
+        // hidden no-ownership alert.
         // Opened again, the scene's root object is a second copy, which removes itself.
         public static void Open(string scene, int level)
         {
@@ -66,6 +67,7 @@ namespace ClientStart
             root.SetActive(false);
             root.AddComponent<Management>();
             root.AddComponent<GameManager>().voiceChatManager = root.AddComponent<VoiceChatManager>();
+            root.AddComponent<GameSparksCustomInitializer>();
             new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }.transform.SetParent(root.transform);
             new GameObject("EventSystem", typeof(EventSystem)).transform.SetParent(root.transform);
             root.SetActive(true);

@@ -165,7 +165,8 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
     {
         var client = this.gameManager.currentClient;
 
-        if(client != null)
+        // Without the lobby screen (no art ships) there is nothing to show.
+        if(client != null && customMatchUI != null)
         {
             if (!customMatchUI.initialized)
             {

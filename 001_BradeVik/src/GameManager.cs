@@ -954,9 +954,9 @@ public class GameManager : MonoBehaviour
 
         SetInMatch(true);
 
-        AddMasterClient();
-
         networkManager = remoteNetworkManager;
+
+        AddMasterClient();
     }
 
     public bool AcceptingPlayerInvites()

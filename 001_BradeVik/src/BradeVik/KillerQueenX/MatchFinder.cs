@@ -110,7 +110,8 @@ namespace BradeVik.KillerQueenX
         /// <summary>
         /// Joins the server at the address with this client's local players. Over loopback the
         /// game server runs in this process; otherwise a connect token is made for the address
-        /// with the insecure key the servers started here use.
+        /// with the insecure key the servers started here use, listing the address where the
+        /// server's netcode layer listens behind its UDP port.
         /// </summary>
         public void DirectConnectToServer(string ipAddress, ushort port, bool loopback)
         {
@@ -122,9 +123,9 @@ namespace BradeVik.KillerQueenX
                 return;
             }
 
-            string[] addresses = { ipAddress + ":" + port };
+            string[] addresses = { ipAddress + ":" + port }, netcodeAddresses = { "127.0.0.1:40000" };
             ulong clientId = (ulong)new System.Random().NextInt64(1, long.MaxValue);
-            connection.token = Token.Generate(addresses, addresses, NetLib.Constants.CONNECT_TOKEN_EXPIRY, NetLib.Constants.CONNECT_TOKEN_TIMEOUT,
+            connection.token = Token.Generate(addresses, netcodeAddresses, NetLib.Constants.CONNECT_TOKEN_EXPIRY, NetLib.Constants.CONNECT_TOKEN_TIMEOUT,
                 clientId, NetLib.Constants.PROTOCOL_ID, 0, NetLib.Constants.NetCodeInsecurePrivateKey, false).TokenString;
             ConnectToServer(connection);
         }

@@ -339,9 +339,9 @@ namespace BradeVik.KillerQueenX
 
         private void SendDataToServer(byte[] data, int length, SendCommandFlags flags)
         {
-            // Any nonzero flag value selects the reliable channel. Length is given in bits, e.g.
+            // Reliable (zero) selects the reliable channel. Length is given in bits, e.g.
             // 10 bytes become 80 bits.
-            byte reliable = ((int) flags == 0) ? (byte) Tab.Unreliable : (byte) Tab.Reliable;
+            byte reliable = (flags == SendCommandFlags.Reliable) ? (byte) Tab.Reliable : (byte) Tab.Unreliable;
             networkContext.client.SendMessage(reliable, data, length * 8);
         }
 
