@@ -15,6 +15,7 @@ namespace ClientStart
     // Usage: ClientStart [scene] [--level ID] [--seconds S] [--fast] [KEY@FROM-TO ...]
     //   scene: LaunchLogic (default, the launch scene) or TiledScene (a local match, or a tutorial, on level ID);
     //   KEY@FROM-TO holds a key (Unity KeyCode name) from second FROM to second TO; --fast steps without waiting.
+    //   In the MainMenu scene, --join ADDRESS:PORT or --find TYPE picks a menu item (MainMenu).
     public static class Program
     {
         public const float FrameTime = 1f / 60f;
@@ -25,12 +26,14 @@ namespace ClientStart
             int level = -1;
             float seconds = float.MaxValue;
             bool fast = false;
+            string[] menu = null;
             var keys = new List<(KeyCode key, float from, float to)>();
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--level") level = int.Parse(args[++i]);
                 else if (args[i] == "--seconds") seconds = float.Parse(args[++i]);
                 else if (args[i] == "--fast") fast = true;
+                else if (args[i] == "--join" || args[i] == "--find") menu = new[] { args[i], args[++i] };
                 else if (args[i].Contains('@'))
                 {
                     string[] parts = args[i].Split('@', '-');
@@ -41,6 +44,7 @@ namespace ClientStart
 
             SceneManager.activeSceneChanged += (from, to) => Console.WriteLine("Scene: " + to.name);
             Open(scene, level);
+            if (menu != null) MainMenu.Pick(menu[0], menu[1]);
             var clock = Stopwatch.StartNew();
             for (int frame = 0; !EngineLoop.quitRequested && frame * FrameTime < seconds; frame++)
             {

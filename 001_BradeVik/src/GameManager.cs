@@ -1135,7 +1135,8 @@ public class GameManager : MonoBehaviour
                 MatchManager.Instance.Initialize(levelId);
                 break;
             case SceneNameMainMenu:
-                UIManager.Instance.Initialize();
+                // Without the menu's screens (no art ships) no UIManager is up.
+                UIManager.Instance?.Initialize();
                 SetOnlineStatus();
                 break;
         }
@@ -1152,7 +1153,7 @@ public class GameManager : MonoBehaviour
             onComplete();
         }
         // KQXBUSINESS-10449 main menu POD intro animates only once when the game is first opened.
-        else if (sceneName == GameManager.SceneNameMainMenu && !UIManager.Instance.hasError)
+        else if (sceneName == GameManager.SceneNameMainMenu && UIManager.Instance != null && !UIManager.Instance.hasError)
         {
             UIManager.Instance.IntroScene(UI_Overlay.OverlayTypes.Pod);
         }
