@@ -12,6 +12,7 @@ using GameLogic.Utility;
 using GameLogic.WebService.Model;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
+using Tests.GameLogic;
 using Xunit;
 using MatchType = GameLogic.MatchType;
 
@@ -27,21 +28,10 @@ namespace Tests.Client
     [Collection("Working directory")]
     public class NetworkPlayTests : IDisposable
     {
-        // Keeps the server's log, which names the port the server took.
-        class Log : global::GameLogic.Interfaces.ILogger
-        {
-            public readonly ConcurrentQueue<string> lines = new();
-            public void Debug(object msg) => lines.Enqueue("" + msg);
-            public void Info(object msg) => lines.Enqueue("" + msg);
-            public void Warning(object msg) => lines.Enqueue("" + msg);
-            public void Error(object msg) => lines.Enqueue("" + msg);
-        }
-
         readonly GameManager gameManager = ClientRun.Started();
         readonly MatchFinder matchFinder;
         readonly string baseUrl = AWS.baseUrl;
-        GameServer gameServer;
-        Thread serverThread;
+        TestGameServer gameServer;
         WebApplication webService;
 
         public NetworkPlayTests()
@@ -62,8 +52,7 @@ namespace Tests.Client
             ClientRun.Steps(1);
             AWS.baseUrl = baseUrl;
             webService?.StopAsync().Wait();
-            gameServer?.QueueEvent(GameServer.ServerEvent.Type.Shutdown);
-            serverThread?.Join();
+            gameServer?.Dispose();
         }
 
         // Steps the client at the wall clock's pace until done() or the seconds are up.
@@ -81,31 +70,8 @@ namespace Tests.Client
         // A game server as its start sets it up, on the first free port of 5600-5610; its address.
         string StartGameServer()
         {
-            var log = new Log();
-            var config = new GameServer.StartupConfig
-            {
-                platform = new DotNetGamePlatform { dataDir = Application.dataPath },
-                logger = log,
-                stringSanitizer = new PassthroughStringSanitizer(),
-                spectateManager = new SpectateManagerStub(),
-                playerStatsUpdater = new PlayerStatsUpdaterStub(),
-                errorReporter = new ErrorReporterStub(),
-                rankedDataReporter = new RankedDataReporterStub(),
-                ipAddress = "127.0.0.1",
-                bindAddress = "127.0.0.1",
-                startPort = 5600,
-                endPort = 5610,
-                matchType = MatchType.Unranked,
-            };
-            var serverConfig = global::NetLib.Constants.GetServerConfig();
-            serverConfig.netcodePrivateKey = global::NetLib.Constants.NetCodeInsecurePrivateKey;
-            gameServer = new GameServer();
-            serverThread = new Thread(() => gameServer.Start(config, serverConfig));
-            serverThread.Start();
-            string started = null;
-            for (int i = 0; i < 1000 && started == null; i++, Thread.Sleep(10))
-                started = log.lines.FirstOrDefault(l => l.StartsWith("Started server on "));
-            return started.Substring("Started server on ".Length);
+            gameServer = new TestGameServer(Application.dataPath);
+            return gameServer.address;
         }
 
         // The web service stand-in on a free port, handing out the game server's address.

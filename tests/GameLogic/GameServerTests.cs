@@ -24,22 +24,10 @@ namespace Tests.GameLogic
     [Collection("Working directory")]
     public class GameServerTests : IDisposable
     {
-        // Keeps the server's log, which names the port the server took.
-        class Log : global::GameLogic.Interfaces.ILogger
-        {
-            public readonly ConcurrentQueue<string> lines = new();
-            public void Debug(object msg) => lines.Enqueue("" + msg);
-            public void Info(object msg) => lines.Enqueue("" + msg);
-            public void Warning(object msg) => lines.Enqueue("" + msg);
-            public void Error(object msg) => lines.Enqueue("" + msg);
-        }
-
-        readonly Log log = new Log();
-        readonly GameServer gameServer = new GameServer();
-        readonly Thread thread;
+        readonly TestGameServer.Log log = new TestGameServer.Log();
+        readonly TestGameServer server;
         readonly Client client = new Client(Constants.GetServerConfig(), "0.0.0.0", Constants.PROTOCOL_ID, 0.0);
         readonly Stopwatch clock = Stopwatch.StartNew();
-        readonly string address;
 
         // The shipped data, found above the test binary or this source file.
         static string DataDir([CallerFilePath] string source = "")
@@ -55,34 +43,13 @@ namespace Tests.GameLogic
         {
             Library.Init(log, Constants.NextCustomerPublicKey, "");
             Game.splunkLogger = new SplunkLogger(log, null);
-            var config = new GameServer.StartupConfig
-            {
-                platform = new DotNetGamePlatform { dataDir = DataDir() },
-                logger = log,
-                stringSanitizer = new PassthroughStringSanitizer(),
-                spectateManager = new SpectateManagerStub(),
-                playerStatsUpdater = new PlayerStatsUpdaterStub(),
-                errorReporter = new ErrorReporterStub(),
-                rankedDataReporter = new RankedDataReporterStub(),
-                ipAddress = "127.0.0.1",
-                bindAddress = "127.0.0.1",
-                startPort = 5600,
-                endPort = 5610,
-                matchType = global::GameLogic.MatchType.Unranked,
-            };
-            var serverConfig = Constants.GetServerConfig();
-            serverConfig.netcodePrivateKey = Constants.NetCodeInsecurePrivateKey;
-            thread = new Thread(() => gameServer.Start(config, serverConfig));
-            thread.Start();
-            for (int i = 0; i < 1000 && address == null; i++, Thread.Sleep(10))
-                address = log.lines.Select(l => Regex.Match(l, @"^Started server on (\S+)$")).Where(m => m.Success).Select(m => m.Groups[1].Value).FirstOrDefault();
-            Assert.NotNull(address);
+            server = new TestGameServer(DataDir(), log);
+            Assert.NotNull(server.address);
         }
 
         public void Dispose()
         {
-            gameServer.QueueEvent(GameServer.ServerEvent.Type.Shutdown);
-            thread.Join();
+            server.Dispose();
             client.Destroy();
         }
 
@@ -108,7 +75,7 @@ namespace Tests.GameLogic
         int Join(string version)
         {
             string[] addresses = { "127.0.0.1:40000" };
-            client.Connect(address, Token.Generate(addresses, addresses, Constants.CONNECT_TOKEN_EXPIRY, Constants.CONNECT_TOKEN_TIMEOUT,
+            client.Connect(server.address, Token.Generate(addresses, addresses, Constants.CONNECT_TOKEN_EXPIRY, Constants.CONNECT_TOKEN_TIMEOUT,
                 1, Constants.PROTOCOL_ID, 0, Constants.NetCodeInsecurePrivateKey, false));
             int actorNr = -1;
             Run(() => actorNr != -1, (channel, data) => { if (channel == NetChannel.Reliable) new BitStreamReader(data).SerializeInt(ref actorNr, 32); });
