@@ -1,6 +1,6 @@
-// Stand-in for the Steamworks API: the client's SteamClient starts Steam, asks whether the account owns the game
-// and signs in with the Steam account through it. No Steam client runs on this machine, so starting the API
-// fails, as it does when Steam cannot be reached; nothing is owned and there is no Steam account.
+// Stand-in for the Steamworks API: the client's SteamClient starts Steam, asks whether the account owns the game,
+// signs in with the Steam account and lists its friends through it. No Steam client runs on this machine, so
+// starting the API fails, as it does when Steam cannot be reached; nothing is owned and there is no Steam account.
 using System;
 
 namespace Steamworks
@@ -35,5 +35,17 @@ namespace Steamworks
     public static class SteamUser
     {
         public static CSteamID GetSteamID() => throw new InvalidOperationException("Steam is not running");
+    }
+
+    public enum EFriendFlags
+    {
+        k_EFriendFlagImmediate = 0x04,
+    }
+
+    public static class SteamFriends
+    {
+        public static int GetFriendCount(EFriendFlags iFriendFlags) => throw new InvalidOperationException("Steam is not running");
+
+        public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags) => throw new InvalidOperationException("Steam is not running");
     }
 }

@@ -258,8 +258,11 @@ public class Client
                     }
                     else if (netcodeClient.state <= 0)
                     {
+                        // A connect that fails is handed on as a disconnect.
                         state = State.NotConnected;
+                        networkEvent.type = NetworkEvent.Type.Disconnect;
                         CloseSession();
+                        return true;
                     }
                     break;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using GameLogic.Utility;
 using GameSparks.Api.Requests;
 using Steamworks;
 using UnityEngine;
@@ -100,6 +101,22 @@ namespace BradeVik.KillerQueenX
                 UpdateAuthStatus(AuthStatus.NotAuthed);
                 onFailure();
             }
+        }
+
+        public override void RefreshFriendsList(Action successCallback, Action errorCallback)
+        {
+            // Gather the ids of the Steam friends; without Steam there are none.
+            List<string> ids = new List<string>();
+            for (int i = 0; steamInitialized && i < SteamFriends.GetFriendCount(EFriendFlags.k_EFriendFlagImmediate); i++)
+            {
+                ids.Add(SteamFriends.GetFriendByIndex(i, EFriendFlags.k_EFriendFlagImmediate).ToString());
+            }
+
+            FetchProfiles(GameSparksConstants.GET_PROFILES_STEAM_IDS_KEY, ids, true, true, UpdateFriendFromProfile, (profiles) =>
+            {
+                friends = profiles;
+                successCallback?.Invoke();
+            }, errorCallback);
         }
 
         public override void Update()
