@@ -17,7 +17,7 @@ namespace Tests.Client
             if (GameManager.GMInstance == null)
             {
                 Application.dataPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "001_BradeVik", "Assets"));
-                ClientStart.Program.Open(GameManager.SceneNameLaunchLogic, -1);
+                ClientStart.Program.Open();
                 Steps(60);
             }
             return GameManager.GMInstance;

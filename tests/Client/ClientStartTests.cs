@@ -24,7 +24,7 @@ namespace Tests.Client
             if (GameManager.GMInstance == null)
             {
                 Application.dataPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "001_BradeVik", "Assets"));
-                ClientStart.Program.Open(GameManager.SceneNameLaunchLogic, -1);
+                ClientStart.Program.Open();
             }
             return GameManager.GMInstance;
         }
@@ -40,7 +40,7 @@ namespace Tests.Client
         {
             // Opened again, as the engine opens a scene, with what earlier tests started stopped.
             Client().Reset();
-            ClientStart.Program.Open(GameManager.SceneNameLaunchLogic, -1);
+            ClientStart.Program.Open();
             StepUntil(() => Object.FindObjectOfType<NoOwnership>() != null, 120);
 
             // The Steam stand-in answers not owned: the alert shows and the intro is never loaded.
