@@ -131,7 +131,7 @@ namespace GameLogic {
         public Player GetPlayer(GameLogic.Player.ID playerId) {
 			Player player = null;
 			foreach (Player p in players) {
-				if (p.internalPlayerId == playerId) {
+				if (p.internalPlayerId == playerId && p.state != Player.State.Empty) {
 					player = p;
 					break;
 				}

@@ -98,19 +98,25 @@ namespace Tests.Client
             Run(() => Shown?.gameMode == GameState.GameMode.CustomMatchLobby, 10);
             Assert.Equal(GameState.GameMode.CustomMatchLobby, Shown?.gameMode);
 
-            // The lobby screen's buttons: fill with bots, the player to the blue team and ready, start.
+            // The lobby screen's buttons: fill with bots, the player to the blue team and ready, remove the
+            // red Queen bot (entry 1, emptied ahead of the other bots), start. Each lobby update is a new state.
             Send(new CustomMatchLobbyControlFillWithBots());
             Send(new CustomMatchLobbyControlMovePlayer { team = Team.Blue, slotIndex = -3 });
             Send(new CustomMatchLobbyControlSetReady { ready = true });
-            var lobby = gameManager.currentClient.gameLogic.customMatchLobbyState;
-            Run(() => lobby.players.Count(p => p.IsReady) == 8, 10);
+            Func<CustomMatchLobbyState> lobby = () => gameManager.currentClient.gameLogic.customMatchLobbyState;
+            var ready = Stopwatch.StartNew();
+            Run(() => lobby().players.Count(p => p.IsReady) == 8, 10);
+            Assert.True(ready.Elapsed.TotalSeconds < 5);
+            Send(new CustomMatchLobbyControlRemovePlayer { playerIndex = 1 });
+            Run(() => lobby().players[1].state == CustomMatchLobbyState.Player.State.Empty, 5);
             Send(CustomMatchLobbyControl.Create(CustomMatchLobbyControl.Type.StartSkinSelect));
             Run(() => InMatch, 60);
 
             Assert.True(InMatch);
             Assert.False(gameManager.isLocalMatch);
             Assert.Equal(MatchType.Local, Shown.matchType);
-            Assert.Equal(8, Shown.NumberOfPlayers());
+            Assert.Equal(7, Shown.NumberOfPlayers());
+            Assert.Equal(3, Shown.NumberOfAIPlayersOnTeam(Team.Red));
             Assert.Equal(Team.Blue, Shown.GetPlayer(gameManager.currentClient.actorNr, 0).team);
         }
 
