@@ -35,7 +35,7 @@ namespace UnityEngine.SceneManagement
             if (!scene.IsValid()) return false;
             Scene previous = active;
             active = scene;
-            if (previous.name != scene.name) activeSceneChanged?.Invoke(previous, scene);
+            if (previous.name != scene.name) Raise(() => activeSceneChanged?.Invoke(previous, scene));
             return true;
         }
 
@@ -70,11 +70,24 @@ namespace UnityEngine.SceneManagement
                     known.Remove(previous.name);
                     known.Add(load.name);
                     active = scene;
-                    sceneUnloaded?.Invoke(previous);
-                    activeSceneChanged?.Invoke(previous, scene);
+                    Raise(() => sceneUnloaded?.Invoke(previous));
+                    Raise(() => activeSceneChanged?.Invoke(previous, scene));
                 }
                 if (load.op != null) load.op.finished = true;
-                sceneLoaded?.Invoke(scene, load.mode);
+                Raise(() => sceneLoaded?.Invoke(scene, load.mode));
+            }
+        }
+
+        // Raises an event; an exception in its handlers is logged, as the engine does, and the frame goes on.
+        static void Raise(Action raise)
+        {
+            try
+            {
+                raise();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
             }
         }
     }
