@@ -172,7 +172,7 @@ namespace Tests.NetLib
             Connect(NewToken(1, key, expireSeconds));
             Assert.Equal(Client.State.NotConnected, client.state);
             Assert.Empty(serverEvents);
-            Assert.Empty(clientEvents);
+            Assert.Equal(NetworkEvent.Type.Disconnect, clientEvents.Single().type);
         }
     }
 }
