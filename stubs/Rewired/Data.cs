@@ -47,7 +47,6 @@ namespace Rewired
         public int actionId { get; internal set; }
         public KeyCode keyCode { get; internal set; }
         public Pole axisContribution { get; internal set; }
-        public ControllerMap controllerMap { get; internal set; }
 
         public string actionDescriptiveName => ReInput.mapping.GetAction(actionId)?.descriptiveName;
 
@@ -76,7 +75,7 @@ namespace Rewired
         }
 
         internal void Add(int actionId, KeyCode key, Pole pole) =>
-            elementMaps.Add(new ActionElementMap { actionId = actionId, keyCode = key, axisContribution = pole, controllerMap = this });
+            elementMaps.Add(new ActionElementMap { actionId = actionId, keyCode = key, axisContribution = pole });
     }
 
     static class InputData

@@ -61,7 +61,7 @@ namespace Rewired
 
         // Whether a controller of the given type is what drives the action now.
         public bool IsCurrentInputSource(int actionId, ControllerType controllerType) =>
-            controllers.maps.Bindings(true).Any(m => m.actionId == actionId && m.controllerMap.controllerType == controllerType && Input.GetKey(m.keyCode));
+            controllers.maps.all.Any(map => map.enabled && map.controllerType == controllerType && map.elementMaps.Any(m => m.actionId == actionId && Input.GetKey(m.keyCode)));
 
         ActionState State(int actionId)
         {

@@ -10,8 +10,6 @@ namespace UnityEngine.Events
     {
         UnityAction listeners;
         public void AddListener(UnityAction call) => listeners += call;
-        public void RemoveListener(UnityAction call) => listeners -= call;
-        public void RemoveAllListeners() => listeners = null;
         public void Invoke() => listeners?.Invoke();
     }
 
@@ -19,8 +17,6 @@ namespace UnityEngine.Events
     {
         UnityAction<T0> listeners;
         public void AddListener(UnityAction<T0> call) => listeners += call;
-        public void RemoveListener(UnityAction<T0> call) => listeners -= call;
-        public void RemoveAllListeners() => listeners = null;
         public void Invoke(T0 arg0) => listeners?.Invoke(arg0);
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set { m_Color = value; SetVerticesDirty(); } }
         public virtual Material material { get => m_Material; set { m_Material = value; SetMaterialDirty(); } }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => (RectTransform)transform;
 
         public virtual void SetMaterialDirty() { }
@@ -26,10 +25,7 @@ namespace UnityEngine.UI
         protected virtual void OnPopulateMesh(VertexHelper vh) => vh.Clear();
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {

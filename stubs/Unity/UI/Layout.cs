@@ -12,7 +12,6 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public void SetLayoutHorizontal() { }
         public void SetLayoutVertical() { }
     }
 
