@@ -4,8 +4,10 @@ using GameLogic.Utility;
 
 namespace GameServerStart
 {
-    // The game server's start: hosts a match over NetLib on the first free port of a range.
-    // Usage: GameServerStart [address] [bindAddress] [startPort] [endPort] [matchType] [dataDir]
+    // The game server's start: hosts a match over NetLib on the first free port of a range. Given
+    // the web service's address, the hosting service's stand-in places matchmade matches on it, and
+    // the server reports stats and time-outs to the web service.
+    // Usage: GameServerStart [address] [bindAddress] [startPort] [endPort] [matchType] [dataDir] [webServiceUrl]
     public static class Program
     {
         public static void Main(string[] args)
@@ -31,6 +33,13 @@ namespace GameServerStart
             config.stringSanitizer = new PassthroughStringSanitizer();
             config.spectateManager = new SpectateManagerStub();
             config.playerStatsUpdater = new PlayerStatsUpdaterStub();
+            if (args.Length > 6)
+            {
+                server.webserviceUrl = args[6];
+                config.gameLiftManager = new GameLift.GameLiftManager(server.webserviceUrl);
+                config.playerStatsUpdater = new PlayerStatsUpdater();
+                config.timeoutPunishmentManager = new TimeoutPunishmentManager();
+            }
             config.errorReporter = new ErrorReporterStub();
             config.rankedDataReporter = new RankedDataReporterStub();
             config.ipAddress = address;

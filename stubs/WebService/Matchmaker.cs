@@ -1,7 +1,11 @@
 // Stands in for the game's web service's matchmaker: tickets and custom matches kept in memory.
 // A ticket moves on one step each time it is polled (SEARCHING, PLACING, COMPLETED); a completed
 // ticket or a custom match hands out the one game server given as a setting, with a connect token
-// signed with the insecure key that server uses.
+// signed with the insecure key that server uses. Once game servers have registered (the hosting
+// service's stand-in, stubs/GameLift), a ticket waits in PLACING until the placing tickets of its
+// match type fill a match (two teams of four for Ranked), and they are placed together as a game
+// session on a free registered server: each ticket's players on one team, each player with a
+// player session. A player in a ranked time-out gets no ticket.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +14,7 @@ using GameLogic.WebService.Model;
 using NetCode.IO;
 using NetLib;
 using Connection = GameLogic.WebService.Model.Connection;
+using MatchType = GameLogic.MatchType;
 
 namespace WebService
 {
@@ -21,6 +26,25 @@ namespace WebService
             public bool custom;
             // Users (GameLogic.Player.GetUserId) let into a custom match.
             public HashSet<string> users;
+            public StartMatchmaking.Request request;
+            public GameSession session;
+        }
+
+        // A game session as the hosting service starts it on a game server.
+        public class GameSession
+        {
+            public string gameSessionId = Guid.NewGuid().ToString();
+            public string address;
+            public MatchType matchType;
+            public List<SessionPlayer> players = new List<SessionPlayer>();
+        }
+
+        public class SessionPlayer
+        {
+            public string playerId, playerSessionId = Guid.NewGuid().ToString(), team, partyId;
+            public PreferredRole preferredRole;
+            public bool partyLeader;
+            public double skill;
         }
 
         // In the order made, so the latest custom match of a user is the last one found.
@@ -30,17 +54,42 @@ namespace WebService
         // address the server finds in the token's private part.
         static readonly string[] netcodeAddress = { "127.0.0.1:40000" };
         readonly Random random = new Random();
+        readonly Profiles profiles;
+        // Registered game servers by address, with the game session placed on each.
+        readonly Dictionary<string, GameSession> servers = new Dictionary<string, GameSession>();
 
-        public Matchmaker(string gameServer)
+        public Matchmaker(string gameServer, Profiles profiles)
         {
             this.gameServer = new[] { gameServer };
+            this.profiles = profiles;
+        }
+
+        public object RegisterGameServer(GameServerRequest request)
+        {
+            lock (tickets)
+                servers[request.address] = null;
+            return new object();
+        }
+
+        public GameSession GameSessionOf(GameServerRequest request)
+        {
+            lock (tickets)
+                return servers.GetValueOrDefault(request.address);
+        }
+
+        public class GameServerRequest
+        {
+            public string address;
         }
 
         public StartMatchmaking.Response StartMatchmaking(StartMatchmaking.Request request)
         {
+            var inTimeout = profiles.InTimeout(request.players);
+            if (inTimeout.Count > 0)
+                return new StartMatchmaking.Response { status = GameLogic.WebService.Model.StartMatchmaking.Status.InTimeout, profilesInTimeout = inTimeout };
             lock (tickets)
             {
-                string id = Add(new Ticket { status = "SEARCHING" });
+                string id = Add(new Ticket { status = "SEARCHING", request = request });
                 return new StartMatchmaking.Response { status = GameLogic.WebService.Model.StartMatchmaking.Status.Success, ticketId = id, activeGames = ActiveGames(), currentTickets = CurrentTickets() };
             }
         }
@@ -53,7 +102,7 @@ namespace WebService
                     return null;
                 if (ticket.status == "SEARCHING")
                     ticket.status = "PLACING";
-                else if (ticket.status == "PLACING")
+                else if (ticket.status == "PLACING" && (servers.Count == 0 || Place(ticket.request.matchType)))
                     ticket.status = "COMPLETED";
                 return new MatchmakingStatus.Response { status = ticket.status, activeGames = ActiveGames(), currentTickets = CurrentTickets() };
             }
@@ -74,11 +123,13 @@ namespace WebService
                 if (ticket.status != "COMPLETED")
                     return new GetMatchConnectionInfo.Response();
 
+                string[] server = ticket.session != null ? new[] { ticket.session.address } : gameServer;
+                var players = request.players.Select(p => new Player(p.playerId, ticket.session?.players.Single(s => s.playerId == p.playerId).playerSessionId ?? p.playerSessionId, p.preferredRole, p.partyLeader, p.latencyInfo)).ToList();
                 ulong clientId = (ulong)random.NextInt64(1, long.MaxValue);
-                string token = Token.Generate(gameServer, netcodeAddress, Constants.CONNECT_TOKEN_EXPIRY, Constants.CONNECT_TOKEN_TIMEOUT,
+                string token = Token.Generate(server, netcodeAddress, Constants.CONNECT_TOKEN_EXPIRY, Constants.CONNECT_TOKEN_TIMEOUT,
                     clientId, Constants.PROTOCOL_ID, 0, Constants.NetCodeInsecurePrivateKey, false).TokenString;
-                var endPoint = IPEndPoint.Parse(gameServer[0]);
-                var connection = new Connection { token = token, ipAddress = endPoint.Address.ToString(), port = (ushort)endPoint.Port, players = request.players };
+                var endPoint = IPEndPoint.Parse(server[0]);
+                var connection = new Connection { token = token, ipAddress = endPoint.Address.ToString(), port = (ushort)endPoint.Port, players = players };
                 return new GetMatchConnectionInfo.Response { connection = connection };
             }
         }
@@ -119,6 +170,35 @@ namespace WebService
                 ticket.users.Add(request.userId);
                 return new object();
             }
+        }
+
+        /// <summary>
+        /// Places the placing tickets of the match type on a free registered server if they fill a
+        /// match: in the order made, each ticket's players on the first team with room for them.
+        /// </summary>
+        bool Place(MatchType matchType)
+        {
+            string address = servers.Keys.FirstOrDefault(a => servers[a] == null);
+            var session = new GameSession { address = address, matchType = matchType };
+            var placed = new List<Ticket>();
+            foreach (var ticket in tickets.Values.Where(t => t.status == "PLACING" && t.request.matchType == matchType))
+            {
+                string team = new[] { "blue", "gold" }.FirstOrDefault(name => session.players.Count(p => p.team == name) + ticket.request.players.Count <= 4);
+                if (team == null)
+                    continue;
+                placed.Add(ticket);
+                session.players.AddRange(ticket.request.players.Select(p => new SessionPlayer { playerId = p.playerId, team = team, partyId = ticket.request.partyId,
+                    preferredRole = p.preferredRole, partyLeader = p.partyLeader, skill = profiles.Rating(GameLogic.Player.GetUserId(p.playerId), matchType) }));
+            }
+            if (address == null || session.players.Count < (matchType == MatchType.Ranked ? 8 : 1))
+                return false;
+            servers[address] = session;
+            foreach (var ticket in placed)
+            {
+                ticket.session = session;
+                ticket.status = "COMPLETED";
+            }
+            return true;
         }
 
         string Add(Ticket ticket)

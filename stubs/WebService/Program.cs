@@ -1,5 +1,7 @@
 // Stands in for the game's web service: the matchmaking calls the client makes through
-// GameLogic.AWS.CreateUrl, answered on this machine by Matchmaker. JSON both ways, read and written
+// GameLogic.AWS.CreateUrl, answered on this machine by Matchmaker, the game server's stats and
+// time-outs, answered by Profiles, and the hosting service's game sessions that the game servers'
+// hosting stand-in (stubs/GameLift) registers for and polls. JSON both ways, read and written
 // with Newtonsoft.Json as the client does.
 // Usage: WebService --urls http://127.0.0.1:5080 --gameServer 127.0.0.1:5000
 using System;
@@ -18,13 +20,18 @@ namespace WebService
         public static WebApplication Create(string[] args)
         {
             var app = WebApplication.CreateBuilder(args).Build();
-            var matchmaker = new Matchmaker(app.Configuration["gameServer"] ?? "127.0.0.1:5000");
+            var profiles = new Profiles();
+            var matchmaker = new Matchmaker(app.Configuration["gameServer"] ?? "127.0.0.1:5000", profiles);
             Post<StartMatchmaking.Request>(app, "/startMatchmaking", (r, caller) => matchmaker.StartMatchmaking(r));
             Post<MatchmakingStatus.Request>(app, "/matchmakingStatus", (r, caller) => matchmaker.MatchmakingStatus(r));
             Post<GetMatchConnectionInfo.Request>(app, "/getMatchConnectionInfo", (r, caller) => matchmaker.GetMatchConnectionInfo(r));
             Post<CancelMatchmaking.Request>(app, "/cancelMatchmaking", (r, caller) => matchmaker.CancelMatchmaking(r));
             Post<StartCustomMatch.Request>(app, "/startCustomMatch", (r, caller) => matchmaker.StartCustomMatch(r));
             Post<AddToCustomMatch.Request>(app, "/addToCustomMatch", matchmaker.AddToCustomMatch);
+            Post<UpdatePlayerStats.Request>(app, "/updatePlayerStats", (r, caller) => profiles.UpdatePlayerStats(r));
+            Post<Player>(app, "/setTimeout", (r, caller) => profiles.SetTimeout(r.playerId));
+            Post<Matchmaker.GameServerRequest>(app, "/registerGameServer", (r, caller) => matchmaker.RegisterGameServer(r));
+            Post<Matchmaker.GameServerRequest>(app, "/gameSession", (r, caller) => matchmaker.GameSessionOf(r));
             Post<CheckForReconnect.Request>(app, "/checkForReconnect", (r, caller) => new CheckForReconnect.Response { status = CheckForReconnect.Status.GameUnavalble });
             return app;
         }

@@ -1,0 +1,63 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using GameLogic.WebService.Model;
+using Newtonsoft.Json;
+
+namespace GameLogic
+{
+    // The game server's reporters that post to the web service at GameServer.webserviceUrl; the
+    // server's start uses them when it is given the web service's address.
+    public class PlayerStatsUpdater : GameLogic.Interfaces.IPlayerStatsUpdater
+    {
+        /// <summary>
+        /// Posts each tracked player's result; the reply, or a failure, comes back to the server as
+        /// its UpdatePlayerStats event.
+        /// </summary>
+        public void UpdateStats(GameLogic.GameServer gameServer, GameLogic.Stats.Tracker tracker)
+        {
+            Team.Color winner = tracker.redTeamScore > tracker.blueTeamScore ? Team.Red : Team.Blue;
+            var request = new UpdatePlayerStats.Request
+            {
+                matchType = tracker.matchType,
+                players = tracker.playerMatchStats.Select(s => new UpdatePlayerStats.PlayerStats
+                {
+                    externalPlayerId = s.externalPlayerId, playerCount = 1, dropped = s.dropped, winner = s.team == winner,
+                    kills = s.kills, deaths = s.deaths, berries = s.berries, snailDistance = s.snail,
+                    runnerSeconds = s.timeSpentAsRunnerSeconds, warriorSeconds = s.timeSpentAsWarriorSeconds, queenSeconds = s.timeSpentAsQueenSeconds,
+                }).ToList(),
+            };
+            WebServicePost.Send(gameServer, "/updatePlayerStats", request).ContinueWith(t => gameServer.QueueEvent(GameServer.ServerEvent.Type.UpdatePlayerStats,
+                t.IsCompletedSuccessfully && t.Result != null ? JsonConvert.DeserializeObject<UpdatePlayerStats.Response>(t.Result)
+                    : new UpdatePlayerStats.Response { status = UpdatePlayerStats.Response.Status.FAILURE }));
+        }
+
+        public void Stop() { }
+    }
+
+    public class TimeoutPunishmentManager : GameLogic.Interfaces.ITimeoutPunishmentManager
+    {
+        /// <summary>
+        /// The web service decides the time-out's length (the game configuration names none).
+        /// </summary>
+        public void SetTimeout(GameLogic.GameServer gameServer, string externalPlayerId)
+        {
+            WebServicePost.Send(gameServer, "/setTimeout", new { playerId = externalPlayerId });
+        }
+
+        public void Stop() { }
+    }
+
+    static class WebServicePost
+    {
+        static readonly HttpClient http = new HttpClient();
+
+        // The reply's JSON, or null when the service refuses.
+        public static async Task<string> Send(GameServer gameServer, string path, object body)
+        {
+            var reply = await http.PostAsync(gameServer.webserviceUrl + path, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
+            return reply.IsSuccessStatusCode ? await reply.Content.ReadAsStringAsync() : null;
+        }
+    }
+}
