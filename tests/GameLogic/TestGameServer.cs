@@ -12,7 +12,8 @@ namespace Tests.GameLogic
     /// <summary>
     /// A game server set up as 002_GameServer's start sets it up, running on a thread on the first
     /// free UDP port of 5600-5610 on 127.0.0.1. The server's tests and the client's network play
-    /// tests share it.
+    /// tests share it. Given the web service's address, it joins the hosting service's stand-in and
+    /// reports to the web service, as the start does.
     /// </summary>
     sealed class TestGameServer : IDisposable
     {
@@ -31,12 +32,12 @@ namespace Tests.GameLogic
         readonly GameServer gameServer = new GameServer();
         readonly Thread thread;
 
-        public TestGameServer(string dataDir, Log log = null)
+        public TestGameServer(string dataDir, Log log = null, string webServiceUrl = null)
         {
             this.log = log = log ?? new Log();
             var config = new GameServer.StartupConfig
             {
-                platform = new DotNetGamePlatform { dataDir = dataDir },
+                platform = new DotNetGamePlatform { dataDir = dataDir, gameServer = gameServer },
                 logger = log,
                 stringSanitizer = new PassthroughStringSanitizer(),
                 spectateManager = new SpectateManagerStub(),
@@ -49,6 +50,13 @@ namespace Tests.GameLogic
                 endPort = 5610,
                 matchType = global::GameLogic.MatchType.Unranked,
             };
+            if (webServiceUrl != null)
+            {
+                gameServer.webserviceUrl = webServiceUrl;
+                config.gameLiftManager = new global::GameLift.GameLiftManager(webServiceUrl);
+                config.playerStatsUpdater = new PlayerStatsUpdater();
+                config.timeoutPunishmentManager = new TimeoutPunishmentManager();
+            }
             var serverConfig = Constants.GetServerConfig();
             serverConfig.netcodePrivateKey = Constants.NetCodeInsecurePrivateKey;
             thread = new Thread(() => gameServer.Start(config, serverConfig));

@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using BradeVik.KillerQueenX;
+using BradeVik.KillerQueenX.Utility;
+using GameLogic;
+using GameLogic.Stats;
+using GameLogic.WebService.Model;
+using Microsoft.AspNetCore.Builder;
+using NetCode.IO;
+using Tests.GameLogic;
+using UnityEngine;
+using Xunit;
+using MatchType = GameLogic.MatchType;
+using Player = GameLogic.WebService.Model.Player;
+using Constants = global::NetLib.Constants;
+using NetChannelError = global::NetLib.NetChannelError;
+
+namespace Tests.Client
+{
+    /// <summary>
+    /// A ranked match as the hosting service runs it: the game server registers with the web
+    /// service stand-in, which places two clients' tickets on it as one game session. This client
+    /// matchmakes through MatchFinder with a party of four local players; the second client is a
+    /// party of four on one user, matchmaking through its own MatchmakerClient and connecting its
+    /// own RemoteNetworkManager (the engine stand-in holds one GameManager).
+    /// </summary>
+    [Collection("Working directory")]
+    public class MatchmadeMatchTests : IDisposable
+    {
+        readonly GameManager gameManager = ClientRun.Started();
+        readonly MatchFinder matchFinder;
+        readonly string baseUrl = AWS.baseUrl;
+        readonly WebApplication webService = global::WebService.Program.Create(new[] { "--urls", "http://127.0.0.1:0" });
+        readonly TestGameServer gameServer;
+        readonly RemoteNetworkManager second = new RemoteNetworkManager(), stranger = new RemoteNetworkManager();
+
+        public MatchmadeMatchTests()
+        {
+            gameManager.Reset();
+            gameManager.platformClient.CreatePlaceholderAccount();
+            matchFinder = new GameObject("MatchFinder").AddComponent<MatchFinder>();
+            matchFinder.Initialize(gameManager);
+            matchFinder.OnJoinedRoomSuccess += gameManager.StartNetworkMatch;
+            webService.StartAsync().Wait();
+            AWS.baseUrl = webService.Urls.First();
+            gameServer = new TestGameServer(Application.dataPath, null, AWS.baseUrl);
+        }
+
+        public void Dispose()
+        {
+            gameManager.Reset();
+            gameManager.partyManager.GetActiveParty().partyMembers.RemoveAll(m => m.inputId > 0);
+            UnityEngine.Object.Destroy(matchFinder.gameObject);
+            ClientRun.Steps(1);
+            second.Shutdown();
+            stranger.Shutdown();
+            AWS.baseUrl = baseUrl;
+            webService.StopAsync().Wait();
+            gameServer.Dispose();
+        }
+
+        // Steps this client and the test's network managers at the wall clock's pace until done()
+        // or the seconds are up.
+        void Run(Func<bool> done, float seconds)
+        {
+            var clock = Stopwatch.StartNew();
+            for (int frame = 0; !done() && clock.Elapsed.TotalSeconds < seconds; frame++)
+            {
+                EngineLoop.Step(ClientRun.FrameTime);
+                second.AdvanceTime(ClientRun.FrameTime);
+                stranger.AdvanceTime(ClientRun.FrameTime);
+                int wait = (int)((frame + 1) * ClientRun.FrameTime * 1000 - clock.ElapsedMilliseconds);
+                if (wait > 0) Thread.Sleep(wait);
+            }
+        }
+
+        T Post<T>(string path, object request) where T : class
+        {
+            T response = null;
+            gameManager.StartCoroutine(MatchmakerClient.Post<T>(path, request, r => response = r, e => { }));
+            Run(() => response != null, 5);
+            return response;
+        }
+
+        GameState Shown => gameManager.currentClient?.gameLogic.gameState;
+
+        [Fact]
+        public void TwoPartiesArePlacedInOneRankedMatchWhoseLeaverIsTimedOutAndWhoseResultsAreRated()
+        {
+            string me = gameManager.platformClient.GetAccount().playerId;
+            // Three more controllers join this client's party.
+            gameManager.partyManager.GetActiveParty().AddPartyMembers(me, "me", new List<int> { 1, 2, 3 }, PreferredRole.Either);
+            var players = Enumerable.Range(0, 4).Select(i => new Player("other-" + i, "", PreferredRole.Either, i == 0, new List<LatencyInfo>())).ToList();
+            var matchmaker = new MatchmakerClient();
+            Connection connection = null;
+
+            matchFinder.StartMatchmaking(MatchType.Ranked);
+            matchFinder.StartCoroutine(matchmaker.FindMatch(players, MatchType.Ranked, null, ticket => { },
+                ticket => matchFinder.StartCoroutine(matchmaker.GetConnection(players, ticket, MatchType.Ranked, c => connection = c, e => { })), e => { }));
+            Run(() => connection != null, 20);
+
+            // A player session that the game session does not hold is refused.
+            var address = new[] { connection.ipAddress + ":" + connection.port };
+            string token = Token.Generate(address, new[] { "127.0.0.1:40000" }, Constants.CONNECT_TOKEN_EXPIRY, Constants.CONNECT_TOKEN_TIMEOUT,
+                7, Constants.PROTOCOL_ID, 0, Constants.NetCodeInsecurePrivateKey, false).TokenString;
+            stranger.SetNickname("stranger");
+            stranger.OnConnectedToServer += () => { };
+            stranger.ConnectToServer(new Connection { token = token, ipAddress = connection.ipAddress, port = connection.port, players = { new Player("other-0", "not-a-session", PreferredRole.Either, true, null) } }, false);
+            Run(() => stranger.PeekLastError() != NetChannelError.None, 10);
+            Assert.Equal(NetChannelError.General, stranger.PeekLastError());
+
+            // With the second client the reserved teams fill and the match starts; it then leaves
+            // for good.
+            second.SetNickname("other");
+            second.OnConnectedToServer += () => { };
+            second.ConnectToServer(connection, false);
+            Run(() => Shown?.gameMode == GameState.GameMode.SkinSelection, 30);
+            Assert.Equal(GameState.GameMode.SkinSelection, Shown?.gameMode);
+            Assert.Equal(MatchType.Ranked, Shown.matchType);
+            // Each party has a team of its own.
+            Assert.Single(Enumerable.Range(0, 4).Select(i => Shown.GetPlayer(gameManager.currentClient.actorNr, i).team).Distinct());
+            Assert.Equal((4, 4), (Shown.NumberOfPlayersOnTeam(Team.Blue), Shown.NumberOfPlayersOnTeam(Team.Red)));
+            second.Disconnect();
+
+            // Once its reconnect time is up, its team has abandoned the match: this client's team
+            // wins, and the post-match stats carry the profiles the web service rated.
+            Tracker stats = null;
+            Run(() => (stats = gameManager.currentClient?.clientState.postMatchStats ?? stats) != null, 150);
+            Assert.Equal(GameState.GameMode.PostMatch, Shown.gameMode);
+            global::GameLogic.Profile winner = stats.profiles.Single(p => p.playerId == me), leaver = stats.profiles.Single(p => p.playerId == "other");
+            Assert.True(winner.rankedRankingData.rating > 1500);
+            Assert.True(leaver.rankedRankingData.rating < 1500);
+            Assert.Equal((1, 0, 0, 1), (winner.rankedRecord.win, winner.rankedRecord.loss, leaver.rankedRecord.win, leaver.rankedRecord.loss));
+
+            // The leaver was put in a time-out, and its next ticket is refused.
+            var refused = Post<StartMatchmaking.Response>("/startMatchmaking", new StartMatchmaking.Request { players = players, matchType = MatchType.Ranked });
+            Assert.Equal(StartMatchmaking.Status.InTimeout, refused.status);
+            Assert.Equal("other", refused.profilesInTimeout.Single().playerId);
+        }
+    }
+}
