@@ -33,12 +33,14 @@ namespace GameServerStart
             config.stringSanitizer = new PassthroughStringSanitizer();
             config.spectateManager = new SpectateManagerStub();
             config.playerStatsUpdater = new PlayerStatsUpdaterStub();
+            // Ranked time-outs go to the web service, at AWS.baseUrl unless it is given.
+            server.webserviceUrl = args.Length > 6 ? args[6] : AWS.baseUrl;
+            config.timeoutPunishmentManager = new TimeoutPunishmentManager();
             if (args.Length > 6)
             {
-                server.webserviceUrl = args[6];
                 config.gameLiftManager = new GameLift.GameLiftManager(server.webserviceUrl);
                 config.playerStatsUpdater = new PlayerStatsUpdater();
-                config.timeoutPunishmentManager = new TimeoutPunishmentManager();
+                config.spectateManager = new ServerSpectateManager();
             }
             config.errorReporter = new ErrorReporterStub();
             config.rankedDataReporter = new RankedDataReporterStub();

@@ -67,12 +67,13 @@ namespace GameLift
                 gameServer.QueueEvent(GameServer.ServerEvent.Type.RemoveActorWithError, actor);
         }
 
-        public void RemovePlayerSessionByPlayerId(string gameSessionId, string playerId) => playerSessions.Remove(playerId);
+        public void RemovePlayerSessionByPlayerId(string gameSessionId, string playerId) => RemovePlayerSession(playerSessions.GetValueOrDefault(playerId));
 
         public void RemovePlayerSession(string playerSessionId)
         {
             foreach (var session in playerSessions.Where(s => s.Value == playerSessionId).ToList())
                 playerSessions.Remove(session.Key);
+            Post("/removePlayerSession", new { playerSessionId });
         }
 
         public void CheckBackfilling(GameServer gameServer) { }

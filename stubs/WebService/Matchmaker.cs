@@ -5,7 +5,8 @@
 // service's stand-in, stubs/GameLift), a ticket waits in PLACING until the placing tickets of its
 // match type fill a match (two teams of four for Ranked), and they are placed together as a game
 // session on a free registered server: each ticket's players on one team, each player with a
-// player session. A player in a ranked time-out gets no ticket.
+// player session. A player in a ranked time-out gets no ticket. A player whose player sessions
+// in a ranked game session the game server still holds can reconnect to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,15 +124,48 @@ namespace WebService
                 if (ticket.status != "COMPLETED")
                     return new GetMatchConnectionInfo.Response();
 
-                string[] server = ticket.session != null ? new[] { ticket.session.address } : gameServer;
+                string server = ticket.session != null ? ticket.session.address : gameServer[0];
                 var players = request.players.Select(p => new Player(p.playerId, ticket.session?.players.Single(s => s.playerId == p.playerId).playerSessionId ?? p.playerSessionId, p.preferredRole, p.partyLeader, p.latencyInfo)).ToList();
-                ulong clientId = (ulong)random.NextInt64(1, long.MaxValue);
-                string token = Token.Generate(server, netcodeAddress, Constants.CONNECT_TOKEN_EXPIRY, Constants.CONNECT_TOKEN_TIMEOUT,
-                    clientId, Constants.PROTOCOL_ID, 0, Constants.NetCodeInsecurePrivateKey, false).TokenString;
-                var endPoint = IPEndPoint.Parse(server[0]);
-                var connection = new Connection { token = token, ipAddress = endPoint.Address.ToString(), port = (ushort)endPoint.Port, players = players };
-                return new GetMatchConnectionInfo.Response { connection = connection };
+                return new GetMatchConnectionInfo.Response { connection = Connect(server, players) };
             }
+        }
+
+        /// <summary>
+        /// The caller's ranked game session while it holds the caller's player sessions: a
+        /// connection to it for the caller's players.
+        /// </summary>
+        public CheckForReconnect.Response CheckForReconnect(string caller)
+        {
+            lock (tickets)
+            {
+                var session = servers.Values.FirstOrDefault(s => s?.matchType == MatchType.Ranked && s.players.Any(p => GameLogic.Player.GetUserId(p.playerId) == caller));
+                if (session == null)
+                    return new CheckForReconnect.Response { status = GameLogic.WebService.Model.CheckForReconnect.Status.GameUnavalble };
+                var players = session.players.Where(p => GameLogic.Player.GetUserId(p.playerId) == caller)
+                    .Select(p => new Player(p.playerId, p.playerSessionId, p.preferredRole, p.partyLeader, new List<LatencyInfo>())).ToList();
+                return new CheckForReconnect.Response { status = GameLogic.WebService.Model.CheckForReconnect.Status.GameAvailable, connection = Connect(session.address, players) };
+            }
+        }
+
+        /// <summary>
+        /// The game server has let the player session go: its player is out of the game session.
+        /// </summary>
+        public object RemovePlayerSession(Player request)
+        {
+            lock (tickets)
+                foreach (var session in servers.Values.Where(s => s != null))
+                    session.players.RemoveAll(p => p.playerSessionId == request.playerSessionId);
+            return new object();
+        }
+
+        // A connection to the game server at the address, with a connect token for it.
+        Connection Connect(string server, List<Player> players)
+        {
+            ulong clientId = (ulong)random.NextInt64(1, long.MaxValue);
+            string token = Token.Generate(new[] { server }, netcodeAddress, Constants.CONNECT_TOKEN_EXPIRY, Constants.CONNECT_TOKEN_TIMEOUT,
+                clientId, Constants.PROTOCOL_ID, 0, Constants.NetCodeInsecurePrivateKey, false).TokenString;
+            var endPoint = IPEndPoint.Parse(server);
+            return new Connection { token = token, ipAddress = endPoint.Address.ToString(), port = (ushort)endPoint.Port, players = players };
         }
 
         public CancelMatchmaking.Response CancelMatchmaking(CancelMatchmaking.Request request)

@@ -1,11 +1,13 @@
 // Stands in for the game's web service: the matchmaking calls the client makes through
 // GameLogic.AWS.CreateUrl, answered on this machine by Matchmaker, the game server's stats and
-// time-outs, answered by Profiles, and the hosting service's game sessions that the game servers'
-// hosting stand-in (stubs/GameLift) registers for and polls. JSON both ways, read and written
-// with Newtonsoft.Json as the client does.
+// time-outs, answered by Profiles, the hosting service's game sessions that the game servers'
+// hosting stand-in (stubs/GameLift) registers for and polls, with the reconnect check, and the
+// spectate recordings (Recordings). JSON both ways, read and written with Newtonsoft.Json as the
+// client does.
 // Usage: WebService --urls http://127.0.0.1:5080 --gameServer 127.0.0.1:5000
 using System;
 using System.IO;
+using System.Linq;
 using GameLogic.WebService.Model;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -32,7 +34,18 @@ namespace WebService
             Post<Player>(app, "/setTimeout", (r, caller) => profiles.SetTimeout(r.playerId));
             Post<Matchmaker.GameServerRequest>(app, "/registerGameServer", (r, caller) => matchmaker.RegisterGameServer(r));
             Post<Matchmaker.GameServerRequest>(app, "/gameSession", (r, caller) => matchmaker.GameSessionOf(r));
-            Post<CheckForReconnect.Request>(app, "/checkForReconnect", (r, caller) => new CheckForReconnect.Response { status = CheckForReconnect.Status.GameUnavalble });
+            Post<Player>(app, "/removePlayerSession", (r, caller) => matchmaker.RemovePlayerSession(r));
+            Post<CheckForReconnect.Request>(app, "/checkForReconnect", (r, caller) => matchmaker.CheckForReconnect(caller));
+            var recordings = new Recordings();
+            Post<RecordMatch.Request>(app, "/recordMatch", (r, caller) => recordings.RecordMatch(r));
+            Post<SpectateRandom.Request>(app, "/spectateRandom", (r, caller) => recordings.SpectateRandom(app.Urls.First()));
+            app.MapPut("/recordings/{id}", async (string id, HttpContext context) =>
+            {
+                var zip = new MemoryStream();
+                await context.Request.Body.CopyToAsync(zip);
+                recordings.Put(id, zip.ToArray());
+            });
+            app.MapGet("/recordings/{id}", (string id) => recordings.Get(id) is byte[] zip ? Results.Bytes(zip, "application/zip") : Results.NotFound());
             return app;
         }
 

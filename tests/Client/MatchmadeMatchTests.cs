@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using BradeVik.KillerQueenX;
 using BradeVik.KillerQueenX.Utility;
@@ -12,6 +13,7 @@ using Microsoft.AspNetCore.Builder;
 using NetCode.IO;
 using Tests.GameLogic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using MatchType = GameLogic.MatchType;
 using Player = GameLogic.WebService.Model.Player;
@@ -31,19 +33,19 @@ namespace Tests.Client
     public class MatchmadeMatchTests : IDisposable
     {
         readonly GameManager gameManager = ClientRun.Started();
-        readonly MatchFinder matchFinder;
+        MatchFinder matchFinder;
         readonly string baseUrl = AWS.baseUrl;
         readonly WebApplication webService = global::WebService.Program.Create(new[] { "--urls", "http://127.0.0.1:0" });
         readonly TestGameServer gameServer;
         readonly RemoteNetworkManager second = new RemoteNetworkManager(), stranger = new RemoteNetworkManager();
+        // The second client's party.
+        readonly List<Player> players = Enumerable.Range(0, 4).Select(i => new Player("other-" + i, "", PreferredRole.Either, i == 0, new List<LatencyInfo>())).ToList();
 
         public MatchmadeMatchTests()
         {
             gameManager.Reset();
             gameManager.platformClient.CreatePlaceholderAccount();
-            matchFinder = new GameObject("MatchFinder").AddComponent<MatchFinder>();
-            matchFinder.Initialize(gameManager);
-            matchFinder.OnJoinedRoomSuccess += gameManager.StartNetworkMatch;
+            MainMenu();
             webService.StartAsync().Wait();
             AWS.baseUrl = webService.Urls.First();
             gameServer = new TestGameServer(Application.dataPath, null, AWS.baseUrl);
@@ -60,6 +62,14 @@ namespace Tests.Client
             AWS.baseUrl = baseUrl;
             webService.StopAsync().Wait();
             gameServer.Dispose();
+        }
+
+        // The main menu's match finder, set up as UIManager.Initialize does.
+        void MainMenu()
+        {
+            matchFinder = new GameObject("MatchFinder").AddComponent<MatchFinder>();
+            matchFinder.Initialize(gameManager);
+            matchFinder.OnJoinedRoomSuccess += gameManager.StartNetworkMatch;
         }
 
         // Steps this client and the test's network managers at the wall clock's pace until done()
@@ -87,13 +97,13 @@ namespace Tests.Client
 
         GameState Shown => gameManager.currentClient?.gameLogic.gameState;
 
-        [Fact]
-        public void TwoPartiesArePlacedInOneRankedMatchWhoseLeaverIsTimedOutAndWhoseResultsAreRated()
+        // This client's party of four and the second client's matchmake Ranked
+        // and are placed as one game session; the second client's connection.
+        Connection MatchmakeTwoParties()
         {
             string me = gameManager.platformClient.GetAccount().playerId;
             // Three more controllers join this client's party.
             gameManager.partyManager.GetActiveParty().AddPartyMembers(me, "me", new List<int> { 1, 2, 3 }, PreferredRole.Either);
-            var players = Enumerable.Range(0, 4).Select(i => new Player("other-" + i, "", PreferredRole.Either, i == 0, new List<LatencyInfo>())).ToList();
             var matchmaker = new MatchmakerClient();
             Connection connection = null;
 
@@ -101,6 +111,14 @@ namespace Tests.Client
             matchFinder.StartCoroutine(matchmaker.FindMatch(players, MatchType.Ranked, null, ticket => { },
                 ticket => matchFinder.StartCoroutine(matchmaker.GetConnection(players, ticket, MatchType.Ranked, c => connection = c, e => { })), e => { }));
             Run(() => connection != null, 20);
+            return connection;
+        }
+
+        [Fact]
+        public void TwoPartiesArePlacedInOneRankedMatchWhoseLeaverIsTimedOutWhoseResultsAreRatedAndWhoseRecordingIsSpectated()
+        {
+            string me = gameManager.platformClient.GetAccount().playerId;
+            Connection connection = MatchmakeTwoParties();
 
             // A player session that the game session does not hold is refused.
             var address = new[] { connection.ipAddress + ":" + connection.port };
@@ -139,6 +157,60 @@ namespace Tests.Client
             var refused = Post<StartMatchmaking.Response>("/startMatchmaking", new StartMatchmaking.Request { players = players, matchType = MatchType.Ranked });
             Assert.Equal(StartMatchmaking.Status.InTimeout, refused.status);
             Assert.Equal("other", refused.profilesInTimeout.Single().playerId);
+
+            // The match was recorded. As the Spectate screen does: SpectateManager fetches it from
+            // /spectateRandom and reads its description, it plays back, and at its end the next is asked for.
+            gameManager.SpectateRandom();
+            SpectateManager.SpectateRandomMatch();
+            Run(() => SpectateManager.recordingData != null, 10);
+            var recording = SpectateManager.recordingData;
+            Assert.Equal(stats.mapPool[0], recording.firstMapId);
+            Assert.Equal(8, recording.playerData.Length);
+            var mine = recording.playerData.First(p => p.playerID == me);
+            Assert.Equal((winner.rankedRankingData.roundedRating.ToString(), stats.playerMatchStats.First(p => p.externalPlayerId == me).team == Team.Blue ? "Blue" : "Red"), (mine.rankedRating, mine.team));
+            SpectateManager.StartPlayback(recording.stream);
+            int shownPlayers = 0, shownLevel = 0;
+            for (int frame = 0; frame < 60 * 600 && SpectateManager.recordingData == recording; frame++)
+            {
+                EngineLoop.Step(ClientRun.FrameTime);
+                shownPlayers = Math.Max(shownPlayers, Shown?.NumberOfPlayers() ?? 0);
+                shownLevel = Shown?.levelId == recording.firstMapId ? recording.firstMapId : shownLevel;
+            }
+            // The leaver's players had gone before the first game, where the recording begins.
+            Assert.Equal((4, recording.firstMapId), (shownPlayers, shownLevel));
+            // Its end: the next is being fetched.
+            Assert.Null(SpectateManager.recordingData);
+            Assert.False(gameManager.isPlayingSpectateRecording);
+        }
+
+        [Fact]
+        public void ARankedPlayerWhoDropsGetsItsGameBackFromTheReconnectCheckAndRejoins()
+        {
+            second.SetNickname("other");
+            second.OnConnectedToServer += () => { };
+            second.ConnectToServer(MatchmakeTwoParties(), false);
+            Run(() => Shown?.gameMode == GameState.GameMode.Match, 120);
+            Team.Color team = Shown.GetPlayer(gameManager.currentClient.actorNr, 0).team;
+
+            // Dropped: the reconnect check, as the reconnect alert makes it for a signed-in player, finds
+            // the game and joins it. The service knows the caller by the signed-in player's id, which the
+            // sign-in stand-in never gives.
+            typeof(GameSparksBasePlatformClient).GetField("gameSparksPlayerId", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(gameManager.platformClient, gameManager.platformClient.GetAccount().playerId);
+            gameManager.remoteNetworkManager.Disconnect();
+            Run(() => SceneManager.GetActiveScene().name == GameManager.SceneNameMainMenu && !gameManager.loadingScene, 10);
+            MainMenu();
+            string found = null;
+            matchFinder.StartCoroutine(matchFinder.CheckForRankedReconnect(c => { found = "available"; matchFinder.ConnectToServer(c); },
+                () => found = "unavailable", () => found = "error"));
+            Run(() => found != null, 5);
+            Assert.Equal("available", found);
+            Run(() => gameManager.remoteNetworkManager.connected && Shown?.GetPlayer(gameManager.currentClient.actorNr, 3) != null, 20);
+
+            Assert.Equal(MatchType.Ranked, Shown.matchType);
+            Assert.Equal(GameState.GameMode.Match, Shown.gameMode);
+            Assert.Equal(team, Shown.GetPlayer(gameManager.currentClient.actorNr, 3).team);
+            Assert.Equal(4, Shown.NumberOfPlayersOnTeam(team));
         }
     }
 }

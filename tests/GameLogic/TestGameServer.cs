@@ -56,6 +56,7 @@ namespace Tests.GameLogic
                 config.gameLiftManager = new global::GameLift.GameLiftManager(webServiceUrl);
                 config.playerStatsUpdater = new PlayerStatsUpdater();
                 config.timeoutPunishmentManager = new TimeoutPunishmentManager();
+                config.spectateManager = new ServerSpectateManager();
             }
             var serverConfig = Constants.GetServerConfig();
             serverConfig.netcodePrivateKey = Constants.NetCodeInsecurePrivateKey;
