@@ -418,6 +418,8 @@ namespace GameLogic
 					SendErrorCode(actor, NetLib.NetChannelError.General);
 					return;
 				}
+				// Connected: the reserved players' connect (or reconnect) time-out no longer runs.
+				reservedPlayers.ForEach(r => r.connectionTimeoutTime = 0);
 			}
 		}
 

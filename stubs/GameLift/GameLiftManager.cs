@@ -58,11 +58,7 @@ namespace GameLift
         {
             var reserved = handshake.players.Select(p => gameServer.GetReservedPlayer(p.playerId.stringValue)).ToList();
             if (handshake.players.All(p => playerSessions.GetValueOrDefault(p.playerId.stringValue) == p.playerSessionId.stringValue) && !reserved.Contains(null))
-            {
-                // Connected: the reserved players no longer time out.
-                reserved.ForEach(r => r.connectionTimeoutTime = 0);
                 gameServer.QueueEvent(GameServer.ServerEvent.Type.ActorJoined, new GameServer.ActorJoinedServerEvent(actor, reserved));
-            }
             else
                 gameServer.QueueEvent(GameServer.ServerEvent.Type.RemoveActorWithError, actor);
         }
