@@ -24,7 +24,7 @@ namespace GameLogic
                 matchType = tracker.matchType,
                 players = tracker.playerMatchStats.Select(s => new UpdatePlayerStats.PlayerStats
                 {
-                    externalPlayerId = s.externalPlayerId, playerCount = 1, dropped = s.dropped, winner = s.team == winner,
+                    externalPlayerId = s.externalPlayerId, playerCount = tracker.playerMatchStats.Count(o => o.externalPlayerId == s.externalPlayerId), dropped = s.dropped, winner = s.team == winner,
                     kills = s.kills, deaths = s.deaths, berries = s.berries, snailDistance = s.snail,
                     runnerSeconds = s.timeSpentAsRunnerSeconds, warriorSeconds = s.timeSpentAsWarriorSeconds, queenSeconds = s.timeSpentAsQueenSeconds,
                 }).ToList(),

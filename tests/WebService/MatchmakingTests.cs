@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using GameLogic;
 using GameLogic.WebService.Model;
 using Microsoft.AspNetCore.Builder;
@@ -97,6 +99,29 @@ namespace Tests.WebService
             Assert.Equal(System.Net.HttpStatusCode.OK, Post<CancelMatchmaking.Response>("/cancelMatchmaking", new CancelMatchmaking.Request { ticketId = ticketId }).status);
             Assert.Equal("CANCELLED", Status(ticketId));
             Assert.Null(ConnectionInfo(ticketId));
+        }
+
+        // Blue, one user with four local players, wins; of Red's two users with two players each,
+        // x drops and y stays. Red lost more players to drops than Blue, so y's loss is a tie.
+        [Fact]
+        public void TheStatsReporterCountsEachUsersPlayersSoAStayingLoserTies()
+        {
+            var tracker = new global::GameLogic.Stats.Tracker { matchType = MatchType.Ranked };
+            tracker.gameWinners.Add(Team.Blue);
+            foreach (var (user, team, count) in new[] { ("w", Team.Blue, 4), ("x", Team.Red, 2), ("y", Team.Red, 2) })
+                for (int i = 0; i < count; i++)
+                    tracker.playerMatchStats.Add(new global::GameLogic.Stats.PlayerMatchStats { playerId = user + "-" + i, team = team, dropped = user == "x" });
+            var gameServer = new GameServer { webserviceUrl = AWS.baseUrl };
+            var events = (System.Collections.Generic.Queue<GameServer.ServerEvent>)typeof(GameServer).GetField("serverEventQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gameServer);
+
+            new PlayerStatsUpdater().UpdateStats(gameServer, tracker);
+            for (int i = 0; i < 500 && events.Count == 0; i++) Thread.Sleep(10);
+
+            var response = (UpdatePlayerStats.Response)events.Single(e => e.type == GameServer.ServerEvent.Type.UpdatePlayerStats).data;
+            global::GameLogic.Profile y = response.profiles.Single(p => p.playerId == "y"), x = response.profiles.Single(p => p.playerId == "x");
+            Assert.Equal(response.originalProfiles.Single(p => p.playerId == "y").rankedRankingData.rating, y.rankedRankingData.rating);
+            Assert.Equal((0, 0), (y.rankedRecord.win, y.rankedRecord.loss));
+            Assert.Equal(1, x.rankedRecord.loss);
         }
     }
 }
