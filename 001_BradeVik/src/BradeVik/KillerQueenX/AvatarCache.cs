@@ -58,6 +58,10 @@ namespace BradeVik.KillerQueenX
 
         public void GetAvatar(Profile profile, Action<Sprite> success, Action error)
         {
+            if (profile.avatarUrl == null) {
+                error();
+                return;
+            }
             string filePath = CacheFilePath(profile.avatarUrl);
             Sprite sprite = GetCachedSprite(filePath);
             if(sprite == null) {
