@@ -19,8 +19,8 @@ namespace BradeVik.KillerQueenX.Extensions
 
         public static Rect DimCenter(Vector2 dim, Vector2 center)
         {
-            // y is centre plus half the height: dim (4,2) at (10,10) gives x 8, y 11.
-            return new Rect(center.x - dim.x * 0.5f, center.y + dim.y * 0.5f, dim.x, dim.y);
+            // y is centre minus half the height: dim (4,2) at (10,10) gives x 8, y 9.
+            return new Rect(center.x - dim.x * 0.5f, center.y - dim.y * 0.5f, dim.x, dim.y);
         }
 
         public static bool Intersects(this Rect rect, Rect other)
