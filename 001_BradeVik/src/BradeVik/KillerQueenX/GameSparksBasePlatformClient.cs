@@ -58,7 +58,7 @@ namespace BradeVik.KillerQueenX
         }
 
         /// <summary>
-        /// The first session id seen is stored; any later different one means the account signed in
+        /// The first session id seen on a connection is stored; any later different one means the account signed in
         /// elsewhere, so this client disconnects.
         /// </summary>
         private void GameSparksScriptListener(GameSparks.Api.Messages.ScriptMessage message)
@@ -86,6 +86,7 @@ namespace BradeVik.KillerQueenX
             // Losing the connection drops auth and falls back to the placeholder account.
             if (!state)
             {
+                sessionId = null;
                 UpdateAuthStatus(AuthStatus.NotAuthed);
             }
         }
