@@ -814,21 +814,23 @@ namespace BradeVik.KillerQueenX {
             };
 
             ChallengeExpiredMessage.Listener = message => {
-                // An expired invitation lets the leader mark each invitee as online again. The id
-                // list is not cleared here, so DisbandIfPartyEmpty still sees that invitation
-                // counted.
+                // An expired invitation lets the leader mark each invitee as online again. Its id
+                // is removed from the list, so DisbandIfPartyEmpty no longer counts that
+                // invitation.
                 if (isPartyLeader) {
                     var userId = GetAccount().playerId;
                     foreach (var challenged in message.Challenge.Challenged) {
                         if (userId != challenged.Id) {
                             var profile = platformClient.FriendByUserId(challenged.Id);
-                            // FriendByUserId is used without a null check on this path, unlike the
-                            // declined handler below.
-                            UpdateFriendPartyStatus(profile, Profile.Status.Online);
-                            DisplayInviteExpiredPartyNotification(profile.displayName);
+                            // FriendByUserId may return null, as in the declined handler below.
+                            if (profile != null) {
+                                UpdateFriendPartyStatus(profile, Profile.Status.Online);
+                                DisplayInviteExpiredPartyNotification(profile.displayName);
+                            }
                         }
                     }
 
+                    RemoveIssuedChallengeId(message.Challenge.ChallengeId);
                     DisbandIfPartyEmpty();
                 } else {
                     var ui = UIManager.Instance;
@@ -1462,11 +1464,11 @@ namespace BradeVik.KillerQueenX {
 
         private void Reset() {
             var party = GetActiveParty();
-            // Reset drops the remote party, so a status check still pending on it is pushed to a
-            // tiny positive timeout rather than zero; the next Update then sees time past it and
+            // Reset drops the remote party, so a status check still pending on it is carried to
+            // the local party with a tiny positive timeout rather than zero; the next Update then sees time past it and
             // reports the party as not ready instead of leaving the listener waiting.
-            if (party != null && party.checkStatusTimeout > 0) {
-                party.checkStatusTimeout = 0.1f;
+            if (party != null && party.checkStatusTimeout > 0 && localParty != null) {
+                localParty.checkStatusTimeout = 0.1f;
             }
 
             if (localParty != null) {
