@@ -51,6 +51,7 @@ namespace BradeVik.KillerQueenX
 
                 var roleSelectionControl = new RoleSelectionControl(RoleSelectionControl.Type.Single, rolesContainer, picker.displayName, new GameLogic.Player.ID(0, picker.inputId), true, 0);
                 roleSelectionControl.SetSelection(picker.preferredRole, false);
+                partyManager.UpdateRole(picker.inputId, picker.preferredRole, false);
 
                 controls.Add(roleSelectionControl);
 
@@ -81,6 +82,7 @@ namespace BradeVik.KillerQueenX
                         picker.inputId == 0)
                     {
                         roleSelectionControl.SetSelection(picker.preferredRole, false);
+                        partyManager.UpdateRole(picker.inputId, picker.preferredRole, false);
                     }
                     else
                     {
