@@ -229,6 +229,7 @@ namespace BradeVik.KillerQueenX
 				}
 				// Any IO exception, such as an unwritable path, is reported as GenericFailure.
 				System.IO.File.WriteAllBytes(savesDir + fileName, saveData);
+				onSuccess?.Invoke();
 			}
 			catch (Exception e)
 			{
