@@ -23,8 +23,8 @@ namespace BradeVik.KillerQueenX.Utility
         private Dictionary<string, Profile> cache;
         private IPlatformClient platformClient;
         /// <summary>
-        /// Ids with a fetch in flight. An id leaves this set only when its profile arrives, so an
-        /// id the platform never returns stays here.
+        /// Ids with a fetch in flight. An id leaves this set when its profile arrives or when the
+        /// fetch that requested it completes or fails.
         /// </summary>
         private HashSet<string> inProgressRequests;
 
@@ -112,8 +112,8 @@ namespace BradeVik.KillerQueenX.Utility
                 }
 
                 // The per-profile callback fills the cache and the shared list as each profile
-                // arrives. The final callback gets the platform's result list, not the list that
-                // already holds the cached profiles.
+                // arrives. The final callback gets that shared list, which also holds the cached
+                // profiles.
                 platformClient.FetchProfiles("playerIds", idsToFetch, false, false,
                     (Profile newProfile) =>
                     {
@@ -123,9 +123,14 @@ namespace BradeVik.KillerQueenX.Utility
                     },
                     (List<Profile> successResult) =>
                     {
-                        successCallback?.Invoke(successResult);
+                        foreach (string pid in idsToFetch) inProgressRequests.Remove(pid);
+                        successCallback?.Invoke(profiles);
                         OnProfileCacheUpdated?.Invoke();
-                    }, errorCallback);
+                    }, () =>
+                    {
+                        foreach (string pid in idsToFetch) inProgressRequests.Remove(pid);
+                        errorCallback?.Invoke();
+                    });
             }
             else if (successCallback != null)
             {
@@ -146,9 +151,8 @@ namespace BradeVik.KillerQueenX.Utility
 
                 foreach (string pid in idsToFetch)
                 {
-                    // Assumes every awaited id reached the cache. An id that was removed, or never
-                    // returned, throws KeyNotFoundException here.
-                    profiles.Add(cache[pid]);
+                    // An id that was removed, or never returned, is left out of the result.
+                    if (cache.TryGetValue(pid, out Profile cachedProfile)) profiles.Add(cachedProfile);
                 }
 
                 successCallback.Invoke(profiles);
