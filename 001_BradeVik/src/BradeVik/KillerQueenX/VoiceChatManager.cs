@@ -303,7 +303,7 @@ public class VoiceChatManager : MonoBehaviour
         Log($"-- {env} - {serverUri} - {tokenDomain} - {tokenIssuer}");
 
         // The static flag lets the Vivox client be created and the auth handler be subscribed only
-        // once per process, even if Initialize is called again.
+        // once until the client is destroyed, even if Initialize is called again.
         if (VoiceEnabled() && !created)
         {
             created = true;
@@ -470,8 +470,8 @@ public class VoiceChatManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The callback runs unless Unity reports a network error. HTTP errors still reach the
-    /// callback, where request.error is checked.
+    /// The callback runs for every response. Network errors are also logged here, and all errors
+    /// reach the callback, where request.error is checked.
     /// </summary>
     IEnumerator FetchToken(Model.VoiceToken.Request tokenRequest, Action<UnityWebRequest> successCallback)
     {
@@ -501,6 +501,7 @@ public class VoiceChatManager : MonoBehaviour
         else
         {
             Log("---- TOKEN REQUEST ERROR: " + webRequest.downloadHandler.text);
+            successCallback(webRequest);
         }
     }
 
@@ -619,8 +620,8 @@ public class VoiceChatManager : MonoBehaviour
                     error?.Invoke();
                     }
 
-                    // The flag is cleared only in the success callback. If FetchToken reports a
-                    // network error, this line is never reached and the flag stays set.
+                    // The flag is cleared in the callback, which FetchToken runs for every
+                    // response, including network errors.
                     vivoxRequestInProgress = false;
                 }
             );
@@ -707,8 +708,8 @@ public class VoiceChatManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only players already seen as participants can be muted. The Team channel is assumed to exist
-    /// and to have a session, because neither is checked for null.
+    /// Only players already seen as participants can be muted. The participant is muted in every
+    /// known channel.
     /// </summary>
     public void SetMutedStatus(string vivoxId, bool mute)
     {
@@ -729,14 +730,16 @@ public class VoiceChatManager : MonoBehaviour
                 }
             }
             
-            var kqAudioChannel = GetKQAudioChannelByType(KQAudioChannelType.Team);
-            var channelSession = _loginSession.GetChannelSession(kqAudioChannel.channelId);
-            foreach (var participant in channelSession.Participants)
+            for (var channelIndex = 0; _loginSession != null && channelIndex < audioChannels.Count; channelIndex++)
             {
-                if (participant.Account.Name == vivoxId)
+                var channelSession = _loginSession.GetChannelSession(audioChannels[channelIndex].channelId);
+                foreach (var participant in channelSession.Participants)
                 {
-                    participant.LocalMute = mute;
-                    break;
+                    if (participant.Account.Name == vivoxId)
+                    {
+                        participant.LocalMute = mute;
+                        break;
+                    }
                 }
             }
         }
@@ -1088,6 +1091,7 @@ public class VoiceChatManager : MonoBehaviour
             _client.Uninitialize();
             _client.AudioInputDevices.PropertyChanged -= OnAudioInputDevicePropertyChanged;
             _client = null;
+            created = false;
         }
     }
 
