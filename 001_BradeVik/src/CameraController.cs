@@ -233,9 +233,8 @@ public class CameraController : MonoBehaviour
         float duration = 0.5f;
         DOTween.To( () => t,  x=> t = x, 1, duration).SetEase(Ease.Linear).OnUpdate(() =>
         {
-            // t itself is the radius here, so the hex grows from 0 to 1 at the end position over
-            // 0.5 s.
-            hexClip.SetPositionAndRadius(endGameAnimation.hexEndPos, t);
+            // The hex shrinks from the end radius to 0 at the end position over 0.5 s.
+            CloseHexUpdate(t);
         }).OnComplete(() =>
         {
             CloseHexOnComplete(onComplete);
