@@ -65,11 +65,21 @@ public class ControllerUI : MonoBehaviour
     public void SetPlayer(int rewiredPlayerId)
     {
 
+        bool reattach = delegateSet;
+        RemoveDelegate();
+
         currentPlayer = ReInput.players.GetPlayer(rewiredPlayerId);
 
         if (currentPlayer != null)
         {
-            UpdateControllerType(currentPlayer, currentPlayer.controllers.GetLastActiveController());
+            if (reattach)
+            {
+                SetDelegate();
+            }
+            else
+            {
+                UpdateControllerType(currentPlayer, currentPlayer.controllers.GetLastActiveController());
+            }
         }
     }
     #endregion
