@@ -564,9 +564,10 @@ public class CustomMatchLobbyGameMode : IMatchGameMode
                                 
                                 case MatchManager.LocalCommand.Submit:
                                 {
-                                    // selectedSlot is not null-checked on this path, unlike the
+                                    // selectedSlot is null-checked on this path, as in the
                                     // Cancel case.
-                                    if (customMatchUI.selectedSlot.occupantType == CustomMatchUI_Slot.OccupantTypes.Player
+                                    if (customMatchUI.selectedSlot != null
+                                        && customMatchUI.selectedSlot.occupantType == CustomMatchUI_Slot.OccupantTypes.Player
                                         && customMatchUI.selectedSlot.slot.internalPlayerId == player.id)
                                     {
                                         customMatchUI.SetSelected(null);
