@@ -65,10 +65,11 @@ public class FaderEffect : MonoBehaviour {
 				bandAnimation[i].percentBase = bandAnimation[i-1].percentCutoff;
 				bandAnimation[i].duration = duration;
 			}
+			bandAnimation[4].percentCutoff = 1f;
 
 			for (int i = 0; i < 5; i++) {
-				// Percent is capped at 1, and the last cutoff adds up to 1, so some stage is
-				// normally matched.
+				// Percent is capped at 1, and the last cutoff is set to exactly 1, so some stage
+				// is always matched.
 				if (percent <= bandAnimation[i].percentCutoff) {
 					c1 = bandAnimation[i].startColors;
 					c2 = bandAnimation[i].endColors;
