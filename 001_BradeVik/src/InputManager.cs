@@ -771,6 +771,10 @@ public class InputManager
 
     private void ToggleMouseInput(Rewired.Player player, Rewired.Controller controller)
     {
+        if (EventSystem.current == null)
+        {
+            return;
+        }
         var standaloneInputModule = EventSystem.current.GetComponent<RewiredStandaloneInputModule>();
         if (standaloneInputModule != null)
         {
