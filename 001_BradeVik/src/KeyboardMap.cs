@@ -12,8 +12,12 @@ public class KeyboardMap : LayoutMap
     [SerializeField] private Sprite _medButton;
     [SerializeField] private Sprite _extButton;
 
+    private int counter;
+
     public override void SetInputs(Player player)
     {
+        counter = 0;
+
         //turn off all controls to begin
         for (int i = 0; i < controls.Length; i++)
         {
@@ -35,7 +39,6 @@ public class KeyboardMap : LayoutMap
     {
         IList<Rewired.ControllerMap> allControllerMaps = player.controllers.maps.GetMaps(ControllerType.Keyboard, 0);
 
-        int counter = 0;
         for (int i = 0; i < allControllerMaps.Count; i++)
         {
             foreach (InputAction action in ReInput.mapping.UserAssignableActionsInCategory(categoryID, true))
