@@ -88,7 +88,7 @@ public class ControllerMap : LayoutMap
     {
         // Works only when the last active controller has a gamepad template. Otherwise the panel
         // stays cleared.
-        var gamepadControllerTemplate = player.controllers.GetLastActiveController().GetTemplate<IGamepadTemplate>();
+        var gamepadControllerTemplate = player.controllers.GetLastActiveController()?.GetTemplate<IGamepadTemplate>();
         if (gamepadControllerTemplate == null)
         {
             return;
