@@ -43,6 +43,7 @@ public class MusicFadeLogic : MonoBehaviour
         // persistent object.
         if (scene.name != "MainMenu")
         { 
+            StopAllCoroutines();
             StartCoroutine(fadeAudio (false)); 
         }
     }
