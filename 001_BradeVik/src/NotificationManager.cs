@@ -134,7 +134,7 @@ public class NotificationManager
 
     private void CheckPendingNotifications()
     {
-        if (initialized)
+        if (initialized && contentContainer != null)
         {
             int pendingCount = pendingNotifications.Count;
             int availableCount = AvailableSlots();
@@ -187,7 +187,7 @@ public class NotificationManager
         for (int i = 0; i < notifications.Length; i++)
         {
             var data = notifications[i];
-            if (data != null)
+            if (data != null && contentContainer != null)
             {
                 var newNotification = GameObject.Instantiate(notificationPrefab, contentContainer.transform);
                 newNotification.GetComponent<Notification>().Play(data, avatarCache);
