@@ -354,8 +354,8 @@ public class Options : MonoBehaviour
                 }
                 
                 int newTabIndex = -1;
-                // When Voice is disabled, skip Audio
-                int delta = GameManager.GMInstance.cvars.voiceEnabled ? 1 : 2;
+                // Tabs step one at a time; there is no separate Audio tab to skip
+                int delta = 1;
                 if (inputManager.GetButtonDown(player, (int) RewiredConsts.Action.UINAVIGATIONFORWARD))
                 {
                     newTabIndex = (int) activeTab + delta;
