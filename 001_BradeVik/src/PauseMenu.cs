@@ -89,6 +89,19 @@ public class PauseMenu : MonoBehaviour
                     Destroy(teamMembersContainer.transform.GetChild(i).gameObject);
                 }
 
+                // Until a row is added, the last slider links straight to mute-self and exit.
+                var sliderNav = lastVolumeSlider.navigation;
+                sliderNav.selectOnDown = muteSelfToggle;
+                lastVolumeSlider.navigation = sliderNav;
+
+                var emptyExitNav = exitMatchButton.navigation;
+                emptyExitNav.selectOnUp = lastVolumeSlider;
+                exitMatchButton.navigation = emptyExitNav;
+
+                var emptyMuteNav = muteSelfToggle.navigation;
+                emptyMuteNav.selectOnUp = lastVolumeSlider;
+                muteSelfToggle.navigation = emptyMuteNav;
+
                 //Populate with new guys
                 var currentChannelVoiceSettings = voiceChatManager.currentChannelVoiceSettings;
                 bool isFirstPlayer = true;
@@ -147,8 +160,8 @@ public class PauseMenu : MonoBehaviour
                         }
                     }
 
-                    // Exit and mute-self point up at the last row; with no rows their previous
-                    // navigation stays.
+                    // Exit and mute-self point up at the last row; with no rows they point at
+                    // the last volume slider.
                     if (lastMemberSelectable != null)
                     {
                         var exitNav = exitMatchButton.navigation;
