@@ -530,11 +530,11 @@ public class PlayerStatsUI : MonoBehaviour
         }
         else
         {
-            var controllers = color == "Gold" ? goldControllers : blueControllers;
+            var controllers = color == "Gold" ? goldControllers : color == "Black" ? blackControllers : blueControllers;
 
             // Indexes the controller array by the skin's enum value, so each array must hold one
             // controller per skin in enum order. A "Black" color also reaches this branch and uses
-            // the blue controllers, because only "Gold" selects the gold array.
+            // the black controllers.
             skinAnimator.runtimeAnimatorController = controllers[(int)entitySkin];
             var currentState = skinAnimator.GetCurrentAnimatorStateInfo(0);
 
