@@ -37,6 +37,7 @@ public class PostMatchGameMode : IMatchGameMode
 
   private bool outroPlaying = false;
   private bool submitted = false;
+  private bool controlsWired = false;
 
   private bool cancelHeld = false;
   private float timeHeld = 0f;
@@ -236,13 +237,13 @@ public class PostMatchGameMode : IMatchGameMode
     }
     else
     {
-      // Controls are wired only once; inited is expected to be set by teamScoreUI.Init, otherwise
-      // the listeners below would be added again on each state.
+      // Controls are wired only once; controlsWired keeps the listeners below from being added
+      // again while the tracker is still empty.
       if (!teamScoreUI.inited)
       {
         // Only the party leader gets rematch or ready controls; other members only see the
         // not-leader state.
-        if (GameManager.GMInstance.currentClient.IsPartyLeader())
+        if (!controlsWired && GameManager.GMInstance.currentClient.IsPartyLeader())
         {
           switch (newGameState.matchType)
           {
@@ -301,12 +302,13 @@ public class PostMatchGameMode : IMatchGameMode
           }
           teamScoreUI.UpdateControllerType(null, ReInput.players.GetPlayer(0).controllers.GetLastActiveController());
         }
-        else
+        else if (!controlsWired)
         {
           teamScoreUI.rematchOptions.gameObject.SetActive(false);
           teamScoreUI.readyOptions.gameObject.SetActive(false);
           teamScoreUI.ToggleNotPartyLeader();
         }
+        controlsWired = true;
 
         Tracker postMatchStats = matchManager.currentClient.clientState.postMatchStats;
         // Waits until the tracker holds stats; an empty or null tracker leaves displayedStats
