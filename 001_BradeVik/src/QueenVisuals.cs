@@ -75,7 +75,8 @@ public class QueenVisuals : MonoBehaviour {
           Data bodyAnimationData = entity.animationData[0];
           // The isDiving latch means the gradients are set and Play is called only on the first
           // frame of a dive or dash, not every frame it lasts.
-          if ((bodyAnimationData.animationState == GameLogic.Game.animationStates.dive || bodyAnimationData.animationState == GameLogic.Game.animationStates.dash) && !isDiving) {
+          bool diveOrDash = bodyAnimationData.animationState == GameLogic.Game.animationStates.dive || bodyAnimationData.animationState == GameLogic.Game.animationStates.dash;
+          if (diveOrDash && !isDiving) {
               ParticleSystem.MainModule main = particalSystem.main;
               ParticleSystem.TrailModule trail = particalSystem.trails;
               ParticleSystem.ColorOverLifetimeModule colorOverLifetime = particalSystem.colorOverLifetime;
@@ -99,7 +100,7 @@ public class QueenVisuals : MonoBehaviour {
 
               isDiving = true;
               particalSystem.Play();
-          } else {
+          } else if (!diveOrDash) {
             if (particalSystem.isPlaying)
             {
                 particalSystem.Stop();
