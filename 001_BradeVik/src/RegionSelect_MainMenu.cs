@@ -88,11 +88,14 @@ public class RegionSelect_MainMenu : MonoBehaviour
                 recommendedOption.toggle.navigation = nav;
             }
 
-            // With a single endpoint, options[i - 1] is options[-1] and throws.
+            // With a single endpoint, the up link to Recommended set for the first row is kept.
             if (i == endpoints.Count - 1)
             {
                 Navigation nav = option.toggle.navigation;
-                nav.selectOnUp = options[i - 1].toggle;
+                if (i > 0)
+                {
+                    nav.selectOnUp = options[i - 1].toggle;
+                }
                 nav.selectOnRight = scrollbar;
                 option.toggle.navigation = nav;
             }
