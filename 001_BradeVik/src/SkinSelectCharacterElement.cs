@@ -124,7 +124,7 @@ public class SkinSelectCharacterElement : MonoBehaviour {
         isLobbyMatch = gameState.IsLobbyMatch();
 
         MatchClient mc = GameManager.GMInstance.currentClient;
-        GameLogic.Actor myPlayerData = gameState.GetActor(mc.actorNr);
+        GameLogic.Player myPlayerData = gameState.GetPlayer(mc.actorNr, 0);
 
         // hidePlayerName stays false when there is no client state. Tutorial and local
         // matches always show names.
@@ -132,7 +132,7 @@ public class SkinSelectCharacterElement : MonoBehaviour {
             if (gameState.matchType == MatchType.Tutorial || gameState.matchType == MatchType.Local)
                 hidePlayerName = false;
             else
-                hidePlayerName = teamColor != player.team && mc.clientState.nameTagsPreference == Options.PlayerNameStates.StreamerMode;
+                hidePlayerName = myPlayerData != null && myPlayerData.team != player.team && mc.clientState.nameTagsPreference == Options.PlayerNameStates.StreamerMode;
         }
 
         // Only local players get a Rewired input map; remote players never show a controller
