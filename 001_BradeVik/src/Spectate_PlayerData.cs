@@ -78,7 +78,7 @@ public class Spectate_PlayerData : MonoBehaviour {
         league.gameObject.SetActive(league.sprite!=null);
       }
     } else {
-      league.gameObject.SetActive(false);
+      if (league!=null) { league.gameObject.SetActive(false); }
       playerImage.sprite = botSprite;
       // slotNum indexes botColors directly, so it must be 0 to 7.
       bg.color = botColors[slotNum];
