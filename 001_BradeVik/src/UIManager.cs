@@ -711,7 +711,7 @@ public class UIManager : MonoBehaviour
     private IEnumerator ShowProfileEnumerator(string playerId)
     {
         // The request is ignored while another profile fetch is running. When no profile is found
-        // the flag is never cleared, so later profile requests are ignored.
+        // the menu is reopened and the flag is cleared.
         if (ValidateMenuAction(NavItem.Type.Profile) && !profileRequestInProgress)
         {
             profileRequestInProgress = true;
@@ -721,6 +721,8 @@ public class UIManager : MonoBehaviour
                 if (profiles == null || profiles.Count == 0)
                 {
                     Debug.Log("No profiles found!");
+                    uiMenuManager.OpenMenu();
+                    profileRequestInProgress = false;
                 }
                 else
                 {
