@@ -162,12 +162,13 @@ public class UIView : MonoBehaviour
         }
         else
         {
-            // Without an animator the view is placed one width to the left of the anchor and slid
-            // right over 0.3 seconds.
+            // Without an animator the view is slid one width to the left of the anchor over
+            // 0.3 seconds.
             RectTransform rt = this.GetComponent<RectTransform>();
             Vector2 finalPosition = new Vector2(- rt.rect.width, rt.anchoredPosition.y);
-            rt.anchoredPosition = finalPosition;
-            tweenMenuRight(onComplete);
+            DOTween.To(() => rt.anchoredPosition, x => rt.anchoredPosition = x, finalPosition, 0.3f).OnComplete(
+                () => TweenCompletion(onComplete)
+            ).Play();
         }
         yield return null;
     }
