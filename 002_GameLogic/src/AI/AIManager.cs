@@ -313,7 +313,18 @@ namespace GameLogic.AI {
                     action.y = 1;
                     break;
                 case 7:
+                    action.x = 1;
+                    break;
+                case 8:
                     action.x = -1;
+                    break;
+                case 10:
+                    action.x = 1;
+                    action.y = 1;
+                    break;
+                case 11:
+                    action.x = -1;
+                    action.y = 1;
                     break;
                 case 9:
                     if (!isGrounded) {
@@ -450,7 +461,7 @@ namespace GameLogic.AI {
                 }
             }
             if (goal == GoalType.GetBerry) {
-                if (entity.isHoldingBerry) {
+                if (entity != null && entity.isHoldingBerry) {
                     return 1;
                 }
             }
