@@ -93,7 +93,7 @@ namespace GameLogic.AI
             GraphNode node = links[index].node;
             links.RemoveAt(index);
             linkCount--;
-            if (inOther) {
+            if (inOther && node.ContainsLink(this)) {
                 node.RemoveLink(this, false);
             } else {
                 node.linkCount--;
