@@ -894,6 +894,7 @@ namespace GameLogic.AI
                     // Looping downwards keeps the indices valid across RemoveNode.
                     if (tile.Value.Intersects(Rect.RectDimCenter(selfDim, node.location + new Vector2(0, selfDim.y * .5f))))
                     {
+                        edgeNodes.Remove(node);
                         RemoveNode(i);
                         break;
                     }
