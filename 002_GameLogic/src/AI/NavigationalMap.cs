@@ -184,9 +184,9 @@ namespace GameLogic.AI
                 }
                 else if(!visited.ContainsKey(parent.GetKey())) {
                     visited.Add(parent.GetKey(), true);
-                    // This reads the cell below. When location.y is 0, the index is -1 and the
-                    // array access throws.
-                    bool hasFloor = staticMap[(int)parent.location.x, (int)parent.location.y - 1];
+                    // This reads the cell below. The bottom row rests on the grid edge, which
+                    // counts as floor.
+                    bool hasFloor = (int)parent.location.y <= 0 || staticMap[(int)parent.location.x, (int)parent.location.y - 1];
                     foreach(Vector2 action in this.allowedActions) {
                         // Without a floor beneath, only downward steps are allowed, so the path
                         // falls.
