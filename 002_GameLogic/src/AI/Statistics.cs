@@ -49,7 +49,7 @@ namespace GameLogic.AI
         public Dictionary<Team.Color, int> queenLives;
         public Dictionary<Team.Color, NumberEntity> surroundingQueen;
         /// <summary>
-        /// This starts null, and CalculateStatistics calls Clear on it before anything assigns it.
+        /// This starts as an empty entry, and CalculateStatistics calls Clear on it before anything assigns it.
         /// It is only assigned when the entity for actor 1 exists.
         /// </summary>
         public NumberEntity followEntity;
@@ -369,7 +369,7 @@ namespace GameLogic.AI
                     if (e.isSnailGate)
                     {
                         // This reads snailGate for both colours after the loop. If no gate of one
-                        // colour exists, that key is never added and the lookup throws.
+                        // colour exists, that key is never added and remainingSnail stays 0.
                         snailGate[e.teamColor] = e;
                     }
                     if (e.isSnail)
@@ -430,7 +430,8 @@ namespace GameLogic.AI
                 }
             }
             
-            if (snail != null && snailGate[Team.Color.Blue] != null && snailGate[Team.Color.Red] != null)
+            if (snail != null && snailGate.ContainsKey(Team.Color.Blue) && snailGate.ContainsKey(Team.Color.Red)
+                && snailGate[Team.Color.Blue] != null && snailGate[Team.Color.Red] != null)
             {
                 // Only x is used, so height differences along the track do not count.
                 remainingSnail[Team.Color.Blue] = System.Math.Abs(snail.pos.x - snailGate[Team.Color.Blue].pos.x);
@@ -499,6 +500,12 @@ namespace GameLogic.AI
                     return System.Math.Sign(a.value - b.value);
                 }));
                 distanceToSheildTransform[c].Sort(new Comparison<NumberEntity>((a, b) => {
+                    return System.Math.Sign(a.value - b.value);
+                }));
+                distanceToBase[c].Sort(new Comparison<NumberEntity>((a, b) => {
+                    return System.Math.Sign(a.value - b.value);
+                }));
+                distanceToBerryRunner[c].Sort(new Comparison<NumberEntity>((a, b) => {
                     return System.Math.Sign(a.value - b.value);
                 }));
                 surroundingRunner[c].Sort(new Comparison<NumberEntity>((a, b) => {
