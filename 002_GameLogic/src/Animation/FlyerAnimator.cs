@@ -184,7 +184,9 @@ namespace GameLogic.Animation
             if (bodyData.animationState == Game.animationStates.jump ||
                 (entity.isWarrior && entity.mainAttackType == Attack.Type.Lance && (bodyData.animationState == Game.animationStates.fall  || bodyData.animationState == Game.animationStates.fallLong)))
             {
-                if (!CheckWingFlap(entity, wingData))
+                if (!CheckWingFlap(entity, wingData) &&
+                    (wingData.animationState != Game.animationStates.flap ||
+                     wingData.animationCurrentTime >= configMap[wingData.animationState].duration))
                 {
                     AnimatorHelper.TransitionToNewState(wingData, Game.animationStates.idle);
                 }
