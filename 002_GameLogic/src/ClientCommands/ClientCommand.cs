@@ -85,6 +85,9 @@ namespace GameLogic.ClientCommands
                         int length = 0;
 			
                         bs.SerializeInt32( ref length, 32 );
+
+                        if ( length < 0 || ( bs is BitStreamReader reader && length > reader.stream.Length - reader.GetBytesProcessed() ) )
+                            throw new InvalidOperationException( "Invalid client command byte array length: " + length );
 				
                         byte[] str = new byte[length];
 			
