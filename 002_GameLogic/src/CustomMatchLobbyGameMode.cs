@@ -379,6 +379,7 @@ namespace GameLogic {
 					player = state.GetPlayer(playerIndex);
 
 					if (
+						player != null &&
 						player.type != CustomMatchLobbyState.Player.Type.Bot &&
 						player.internalPlayerId != new Player.ID(actor.actorNr, inputID)
 					) {
@@ -529,6 +530,10 @@ namespace GameLogic {
             if (game.gameState.matchType == MatchType.Local)
             {
                 var player = game.gameState.GetPlayer(actorNr, command.inputID);
+                if (player == null)
+                {
+                    return;
+                }
                 game.RemoveReservedPlayer(player.playerId, false);
                 game.gameState.RemovePlayer(player.playerIndex);
             }

@@ -2063,6 +2063,10 @@ namespace GameLogic
             if (IsLocalMatch())
             {
                 Player player = gameState.GetPlayer(actorNr, command.inputID);
+                if (player == null)
+                {
+                    return;
+                }
 
                 // split screen players are removed but count is kept at 4, only one actor is connected
                 RemovePlayer(player, allowReconnect: false);
