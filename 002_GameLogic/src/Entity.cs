@@ -999,6 +999,9 @@ namespace GameLogic
             entity.inWarp = this.inWarp;
             entity.inUse = this.inUse;
             entity.gateEnteredId = this.gateEnteredId;
+            entity.serverTimeCanRideSnail = this.serverTimeCanRideSnail;
+            entity.serverTimeForSnailToFinishEating = this.serverTimeForSnailToFinishEating;
+            entity.serverTimeTillNextDust = this.serverTimeTillNextDust;
             entity.serverTimeToTransform = this.serverTimeToTransform;
             entity.interactingEntityId = this.interactingEntityId;
             entity.serverTimeToEndBerryDepositInteraction = this.serverTimeToEndBerryDepositInteraction;
