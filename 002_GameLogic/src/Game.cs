@@ -302,9 +302,10 @@ namespace GameLogic
                             break;
 
                             case MapJSONSerializer.EntityType.SpawnLocationRunner:
-                            // A runner spawn entry in the dynamic file creates no entity, so
-                            // newEntity remains null when the shared setup below runs.
-                            break;
+                            // A runner spawn entry in the dynamic file creates no entity. It is
+                            // stored on the team, so continue skips the shared setup below.
+                            AddSpawnLocationEntity(entity);
+                            continue;
                         }
 
                         newEntity.pos = new Math.Vector2(entity.positionX, entity.positionY);
@@ -2777,7 +2778,7 @@ namespace GameLogic
                         Player queenPlayer = gameState.GetQueenPlayerForTeam(team);
                         // An AI queen is removed first when any incoming player may take the queen
                         // role (Queen or Either). That removal counts toward aiToRemove.
-                        if (queenPlayer.aiControlled)
+                        if (queenPlayer != null && queenPlayer.aiControlled)
                         {
                             bool incomingQueen = false;
 
@@ -3446,9 +3447,9 @@ namespace GameLogic
             int maximumPlayers = gameState.NumberOfPlayers() / 2;
             // Remaining places per team equal half the player count minus the members already
             // fixed there (party members and spectators keep their team). For example, 8 players
-            // with 1 Blue party member give {3, 4}. Index 0 is Red and index 1 is Blue, matching
+            // with 1 Blue party member give {4, 3}. Index 0 is Red and index 1 is Blue, matching
             // teamsToAssign.
-            int[] numberOfPlayersOnTeam = {maximumPlayers - blueCount, maximumPlayers - redCount};
+            int[] numberOfPlayersOnTeam = {maximumPlayers - redCount, maximumPlayers - blueCount};
             int[] teamsToAssign = {(int)Team.Color.Red, (int)Team.Color.Blue};
 
             int count = players.Count;
@@ -3616,6 +3617,10 @@ namespace GameLogic
                 {
                     AssignPlayers(actorNr, new int[] { inputID });
                     player = gameState.GetPlayer(actorNr, inputID);
+                    if (player == null)
+                    {
+                        return null;
+                    }
                 }
 
                 if (gameState.gameMode == GameState.GameMode.Tutorial)
@@ -3626,7 +3631,7 @@ namespace GameLogic
 
                 Entity entity;
                 // Whether the player spawns as queen or runner follows the player's stored type. A
-                // player that could not be assigned falls through to a runner.
+                // player that could not be assigned gets no entity.
                 if (player != null && player.IsQueen)
                 {
                     entity = AddQueenEntity(actorNr, inputID, player.team);
