@@ -201,6 +201,10 @@ namespace GameLogic
         public static List<Profile> GetProfiles(GameSparksConfig.Environment env, List<string> playerIds, GameLogic.Interfaces.ILogger logger)
         {
             string response = GetProfilesResponseJSON(env, playerIds, logger);
+            if (response == null)
+            {
+                return null;
+            }
             return DeserializeProfilesFromResponse(response);
         }
 
