@@ -1153,6 +1153,8 @@ namespace GameLogic
             player.id.inputID = id.inputID;
             player.playerId = playerId;
             player.nickname = nickname;
+            player.displayNickname = displayNickname;
+            player.skill = skill;
             player.ready = ready;
             player.superlativeVote = superlativeVote;
             player.type = type;
