@@ -106,7 +106,10 @@ namespace GameLogic
                     break;
                 }
 
-                next += direction;
+                if (i < numMaps - 1)
+                {
+                    next += direction;
+                }
             }
 
             player.entitySkin = (Entity.EntitySkin)next;
