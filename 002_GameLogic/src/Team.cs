@@ -155,6 +155,7 @@ namespace GameLogic
                 team.berryDepositIDs.Add(berryDepositIDs[i]);
             }
 
+            team.basePos = this.basePos;
             team.lastAlertTime = this.lastAlertTime;
         }
 
