@@ -36,7 +36,7 @@ namespace GameLogic.Tests
 
             for (int i = 0; i < gamesToSimulate; i++)
             {
-                var orderedPool = testPlayers.OrderByDescending(p => p.calculation.newRating.GetRating());
+                var orderedPool = testPlayers.OrderByDescending(p => p.calculation.newRating.GetRating()).ToList();
                 int teamSize = 8;
                 for (int j = 0; j < orderedPool.Count(); j += teamSize)
                 {
