@@ -27,12 +27,21 @@ namespace GameLogic
                 var index = 0;
                 var pos = new Vector2(currentInputCommand.leftAnalogX, currentInputCommand.leftAnalogY);
 
-                // When both offers have the same type, this returns true without setting
-                // selectionIndex and without handling the action lock.
+                // When both offers have the same type, the left offer is chosen directly,
+                // with the same validity check and action lock as any other selection.
                 if (gate.upgrades[LeftSelectionIndex].type == gate.upgrades[RightSelectionIndex].type)
                 {
                     index = LeftSelectionIndex;
-                    return true;
+                    success = ValidSelection(gate, gateEntity, index);
+                    if (currentInputCommand.action)
+                    {
+                        gate.selectionLocked = true;
+                    }
+                    if (success)
+                    {
+                        selectionIndex = (uint)index;
+                    }
+                    return success;
                 }
 
                 if (Game.gameConfiguration.bumpersChooseUpgrade)
