@@ -1040,15 +1040,16 @@ namespace GameLogic.Utility
                 if (match && !force)
                 {
                     stream.SerializeBool(ref m);
-                    return;
                 }
-
-                stream.SerializeBool(ref nm);
-                // The force bit is sent so the reader knows whether fields were forced, since it
-                // has no other way to tell.
-                stream.SerializeBool(ref force);
+                else
+                {
+                    stream.SerializeBool(ref nm);
+                    // The force bit is sent so the reader knows whether fields were forced, since it
+                    // has no other way to tell.
+                    stream.SerializeBool(ref force);
+                }
             
-                if (tag == 0)
+                if (tag == 0 && !match)
                 {
                     {
                         int fromV = (int) from.actorIndex;
@@ -1388,14 +1389,16 @@ namespace GameLogic.Utility
                 if (match && !force)
                 {
                     stream.SerializeBool(ref m);
-                    return;
                 }
-
-                stream.SerializeBool(ref nm);
-                stream.SerializeBool(ref force);
+                else
+                {
+                    stream.SerializeBool(ref nm);
+                    stream.SerializeBool(ref force);
+                }
 
                 // The per-field order in each case must match the reader's case for the same tag
                 // exactly.
+                if (!match)
                 switch (tag)
                 {
                     case 0:
@@ -2173,13 +2176,14 @@ namespace GameLogic.Utility
                 if (match && !force)
                 {
                     stream.SerializeBool(ref m);
-                    return;
                 }
-
-                stream.SerializeBool(ref nm);
-                stream.SerializeBool(ref force);
+                else
+                {
+                    stream.SerializeBool(ref nm);
+                    stream.SerializeBool(ref force);
+                }
             
-                if (tag == 0)
+                if (tag == 0 && !match)
                 {
                     {
                         int fromV = (int) from.levelId;
@@ -2463,13 +2467,14 @@ namespace GameLogic.Utility
                 if (match && !force)
                 {
                     stream.SerializeBool(ref m);
-                    return;
                 }
-
-                stream.SerializeBool(ref nm);
-                stream.SerializeBool(ref force);
+                else
+                {
+                    stream.SerializeBool(ref nm);
+                    stream.SerializeBool(ref force);
+                }
             
-                if (tag == 0)
+                if (tag == 0 && !match)
                 {
                     {
                         int fromV = (int) from.color;
@@ -2674,13 +2679,14 @@ namespace GameLogic.Utility
                 if (match && !force)
                 {
                     stream.SerializeBool(ref m);
-                    return;
                 }
-
-                stream.SerializeBool(ref nm);
-                stream.SerializeBool(ref force);
+                else
+                {
+                    stream.SerializeBool(ref nm);
+                    stream.SerializeBool(ref force);
+                }
             
-                if (tag == 0)
+                if (tag == 0 && !match)
                 {
                     {
                         int fromV = (int) from.playerIndex;
@@ -2942,13 +2948,14 @@ namespace GameLogic.Utility
                 if (match && !force)
                 {
                     stream.SerializeBool(ref m);
-                    return;
                 }
-
-                stream.SerializeBool(ref nm);
-                stream.SerializeBool(ref force);
+                else
+                {
+                    stream.SerializeBool(ref nm);
+                    stream.SerializeBool(ref force);
+                }
             
-                if (tag == 0)
+                if (tag == 0 && !match)
                 {
                     {
                         int fromV = (int) from.entityID;
