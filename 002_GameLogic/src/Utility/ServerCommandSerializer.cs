@@ -179,7 +179,7 @@ namespace GameLogic.Utility
                             bs.SerializeInt32(ref length, 32);
 
                             // arbitrary limit on a file path length
-                            if ( length <= 1024 )
+                            if ( length >= 0 && length <= 1024 )
                             {
                                 var recordingBytes = new byte[length];
                                 bs.SerializeByteArray( recordingBytes, length * 8); 
