@@ -137,10 +137,7 @@ namespace GameLogic.zzzAIOld {
 					break;
 
 				default:
-						// Other states send an empty command first, so these entities get two
-						// commands in the same tick when they also have a path step.
-						inputCommand = CreateInputCommand(game, dT, entity.inputID);
-						ProcessInputCommand(game, inputCommand);
+						// Other states go straight to path following below.
 					break;
 			}
 
@@ -332,9 +329,9 @@ namespace GameLogic.zzzAIOld {
 					return UpdateCurrentDestination(entity);
 				}
 
-				// Do an early jump check: if destination is further than we can jump then re-pathfind.
-				if (altitudeDifference > RunnerBrain.jumpQuadratic.maxY) {
-					return RegeneratePathForGoal(entity);
+				// Do an early jump check: if destination is within jump reach, keep it.
+				if (altitudeDifference <= RunnerBrain.jumpQuadratic.maxY) {
+					return currentDestination;
 				}
 
 
@@ -534,13 +531,13 @@ namespace GameLogic.zzzAIOld {
 
 		/// <summary>
 		/// Re-plans from the current position to the original goal, which is path[0] because paths
-		/// are stored reversed. An empty list would throw.
+		/// are stored reversed. With an empty list, the current destination is the goal.
 		/// </summary>
 		private PathfinderNode RegeneratePathForGoal(Entity entity) {
 			PathfinderNode currentDestination = null;
 			List<PathfinderNode> path = blackboard.paths[entity.inputID];
 			if (path != null) {
-				PathfinderNode root = path[0];
+				PathfinderNode root = path.Count > 0 ? path[0] : blackboard.currentDestinations[entity.inputID];
 				pathfinder.Find(entity.pos, root.graphNode, blackboard.paths[entity.inputID]);
 				currentDestination = UpdateCurrentDestination(entity);
 			}
