@@ -20,7 +20,8 @@ namespace GameLogic.Utility
         private long numBits;
         /// <summary>
         /// Counts whole bytes fetched, in steps of 8, not bits handed out. A partly consumed byte
-        /// already counts in full, so WouldReadPastEnd can be strict when a read straddles bytes.
+        /// already counts in full, so reads of fewer than 8 bits leave its unread bits out of the
+        /// end check.
         /// </summary>
         private long numBitsRead;
         /// <summary>
@@ -125,7 +126,7 @@ namespace GameLogic.Utility
         /// The byte index is stepped back by one because, mid-byte, stream.Position already points
         /// past the byte being read. Example: after 11 bits, Position is 2 and bitOffset is 3,
         /// giving position 1, bit 3. When bitOffset is 0 after a whole byte, the result points at
-        /// the last consumed byte.
+        /// the next unread byte.
         /// </summary>
         public BitStreamPosition Position
         {
@@ -134,7 +135,7 @@ namespace GameLogic.Utility
                 BitStreamPosition bitStreamPosition = new BitStreamPosition();
                 bitStreamPosition.position = (int)stream.Position;
                 bitStreamPosition.bitOffset = readPosInCurrentByte;
-                if (bitStreamPosition.position > 0)
+                if (bitStreamPosition.position > 0 && bitStreamPosition.bitOffset > 0)
                 {
                     bitStreamPosition.position--;
                 }
@@ -173,9 +174,10 @@ namespace GameLogic.Utility
             }
             if (numberOfBytes > 0)
             {
-                // This bulk read bypasses ReadNextByte, so numBitsRead does not grow for these
-                // bytes and later end checks see fewer bits consumed.
+                // This bulk read bypasses ReadNextByte, so numBitsRead is advanced here for these
+                // bytes.
                 stream.Read(bytes, offset, numberOfBytes);
+                numBitsRead += numberOfBytes * 8;
                 bitsRemaining -= numberOfBytes * 8;
             }
 
@@ -209,7 +211,7 @@ namespace GameLogic.Utility
         /// </summary>
         public bool SerializeByte(ref byte data, int bitCount)
         {
-            if (WouldReadPastEnd(bitCount))
+            if (WouldReadPastEnd(bitCount - (readPosInCurrentByte > 0 ? 8 - readPosInCurrentByte : 0)))
             {
                 return false;
             }
@@ -330,7 +332,7 @@ namespace GameLogic.Utility
 
         public bool SerializeBool(ref bool data)
         {
-            if (WouldReadPastEnd(1))
+            if (readPosInCurrentByte == 0 && WouldReadPastEnd(1))
             {
                 return false;
             }
@@ -391,12 +393,15 @@ namespace GameLogic.Utility
         }
 
         /// <summary>
-        /// Resets the counters and then skips bitOffset bits. numBitsRead restarts from zero
-        /// regardless of the seek target, so end checks after a seek are relative to it.
+        /// Resets the counters and then skips bitOffset bits. numBitsRead restarts from the seek
+        /// target and numBits is kept, so end checks after a seek stay absolute.
         /// </summary>
         public void Seek(long position, int bitOffset)
         {
+            long savedNumBits = numBits;
             Initialize();
+            numBits = savedNumBits;
+            numBitsRead = position * 8;
             stream.Seek(position, SeekOrigin.Begin);
             if (bitOffset > 0)
             {
@@ -411,8 +416,8 @@ namespace GameLogic.Utility
         }
 
         /// <summary>
-        /// Compared against bytes fetched, so this is conservative by the unread bits of the
-        /// current byte.
+        /// Compared against bytes fetched, so this counts the unread bits of the current byte as
+        /// read, as the byte-aligned reads do when they skip them.
         /// </summary>
         private bool WouldReadPastEnd(int bits)
         {
