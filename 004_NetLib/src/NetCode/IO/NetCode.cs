@@ -140,10 +140,10 @@ public partial class Client {
     }
 
     /// <summary>
-    /// This attribute names the receive delegate type although the method matches the send-loopback
+    /// This attribute names the send-loopback delegate type, which matches the method
     /// signature.
     /// </summary>
-    [MonoPInvokeCallback (typeof(Native.netcode_client_config.receive_packet_override_))]
+    [MonoPInvokeCallback (typeof(Native.netcode_client_config.send_loopback_packet_callback_))]
     public static unsafe void NetCodeSendLoopbackPacket(IntPtr context, int client_index, byte* packet_data, int packet_bytes, ulong packet_sequence)
     {
         (GCHandle.FromIntPtr(context).Target as Client).listener.NetCodeSendLoopbackPacket(context, client_index, packet_data, packet_bytes, packet_sequence);
@@ -251,6 +251,7 @@ public partial class Server {
     public unsafe void Destroy() {
         CheckCreated();
         Native.netcode_server_destroy(server_);
+        server_ = null;
         gcHandle.Free();
         listener = null;
     }
