@@ -339,11 +339,15 @@ public class Client
             nextClient.CloseSession();
         }
 
-        if (netcodeClient != null)
+        lock(this)
         {
-            netcodeClient.Disconnect();
-            netcodeClient.Destroy();
-            netcodeClient = null;
+            if (netcodeClient != null)
+            {
+                netcodeClient.Disconnect();
+                netcodeClient.Destroy();
+                netcodeClient = null;
+            }
+            loopback = false;
         }
 
         if (endpoint != null)
@@ -992,7 +996,11 @@ public class Connection
 
 
             if (!stream.SerializeByteArray(messageSer.data, messageSer.bitLength))
+            {
+                if (stream.IsReading())
+                    packetData.numMessages = i + 1;
                 return false;
+            }
         }
 
         return true;
@@ -1040,7 +1048,11 @@ public class Connection
 
 
             if (!stream.SerializeByteArray(messageSer.data, messageSer.bitLength))
+            {
+                if (stream.IsReading())
+                    packetData.numMessages = i + 1;
                 return false;
+            }
         }
 
         return true;
@@ -1226,7 +1238,7 @@ public class UnreliableUnorderedChannel :  IChannel
 
             Message message = messageSendQueue.Pop();
 
-            int messageBits = message.bitLength;
+            int messageBits = message.bitLength + 32;
             // The message that does not fit is released and lost, and the loop stops. Messages
             // behind it stay queued for the next packet.
             if (bitsWritten + messageBits > availableBits)
