@@ -15,6 +15,7 @@ public class Client {
         
     unsafe Native.next_client* client_;
     GCHandle gcHandle;
+    static readonly unsafe Native.packet_received_callback_client packetReceivedCallback = NextPacketReceived;
             
     Listener listener;
             
@@ -23,7 +24,7 @@ public class Client {
         // The handle keeps this object reachable while native code holds its address as context;
         // it must be freed in Destroy or the object leaks.
         gcHandle = GCHandle.Alloc(this);
-        client_ = Native.next_client_create((IntPtr) gcHandle, NextPacketReceived);
+        client_ = Native.next_client_create((IntPtr) gcHandle, packetReceivedCallback);
     }
             
     public unsafe void Update() {

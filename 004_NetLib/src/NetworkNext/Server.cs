@@ -18,6 +18,7 @@ public class Server {
     /// </summary>
     unsafe Native.next_server* server_;
     GCHandle gcHandle;
+    static readonly unsafe Native.packet_received_callback_server packetReceivedCallback = NextPacketReceived;
             
     Listener listener;
 
@@ -27,7 +28,7 @@ public class Server {
     public unsafe Server(string serverAddress, string bindAddress, NetLib.ServerConfig serverConfig, Listener listener) {
         this.listener = listener;
         gcHandle = GCHandle.Alloc(this);
-        server_ = Native.next_server_create((IntPtr) gcHandle, serverAddress, bindAddress, GetDataCenter(serverConfig.availabilityZone), NextPacketReceived);
+        server_ = Native.next_server_create((IntPtr) gcHandle, serverAddress, bindAddress, GetDataCenter(serverConfig.availabilityZone), packetReceivedCallback);
         if (server_ == null) {
             gcHandle.Free();
             throw new NetLib.NetLibException(NetLib.NetLibException.ErrorCode.InternalError, "Could not create server on " + bindAddress);
