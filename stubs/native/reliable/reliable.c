@@ -27,7 +27,7 @@ struct reliable_config {
     float rtt_smoothing_factor, packet_loss_smoothing_factor, bandwidth_smoothing_factor;
     int packet_header_size;
     void (*transmit_packet_function)(void *context, int index, uint16_t sequence, uint8_t *data, int bytes);
-    int (*process_packet_function)(void *context, int index, uint64_t sequence, uint8_t *data, int bytes);
+    int (*process_packet_function)(void *context, int index, uint16_t sequence, uint8_t *data, int bytes);
     void *allocator_context, *allocate_function, *free_function;
 };
 

@@ -108,7 +108,7 @@ namespace Reliable.IO {
         }
         
         [MonoPInvokeCallback (typeof(Native.reliable_config.process_packet_function_))]
-        public static unsafe int ReliableProcessPacket(IntPtr context, int index, ulong sequence, byte* packet_data, int packet_bytes)
+        public static unsafe int ReliableProcessPacket(IntPtr context, int index, ushort sequence, byte* packet_data, int packet_bytes)
         {
             return (GCHandle.FromIntPtr(context).Target as Endpoint).listener.ReliableProcessPacket(context, index, sequence, packet_data, packet_bytes);
         }

@@ -87,7 +87,7 @@ namespace Reliable.IO
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             public unsafe delegate int process_packet_function_(
-                IntPtr context, int index, ulong sequence, byte* packet_data, int packet_bytes);
+                IntPtr context, int index, ushort sequence, byte* packet_data, int packet_bytes);
             /// <summary>
             /// Called with each reassembled packet; the return value tells the endpoint whether the
             /// packet was accepted for acking.
