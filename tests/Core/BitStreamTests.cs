@@ -69,6 +69,18 @@ namespace Tests.Core
             Assert.Equal(0xAB, b);
             bool flag = false;
             Assert.False(reader.SerializeBool(ref flag));
+
+            // Whole bytes read in bulk count as read, so the byte after an int is past the end.
+            var intOnly = new BitStreamReader(new byte[] { 1, 0, 0, 0 });
+            Assert.True(intOnly.SerializeInt(ref value));
+            Assert.Equal(1, value);
+            Assert.False(intOnly.SerializeByte(ref b, 8));
+
+            // The bits left in the last byte after whole bytes were read are still there to read.
+            var intThenBools = new BitStreamReader(new byte[] { 1, 0, 0, 0, 3 });
+            Assert.True(intThenBools.SerializeInt(ref value));
+            Assert.True(intThenBools.SerializeBool(ref flag) && flag);
+            Assert.True(intThenBools.SerializeBool(ref flag) && flag);
         }
     }
 }
