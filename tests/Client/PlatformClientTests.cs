@@ -36,6 +36,22 @@ namespace Tests.Client
         }
 
         [Fact]
+        public void AProfileAskedForAgainAfterItsFetchFailedEndsInTheErrorCallbackToo()
+        {
+            bool firstFailed = false, secondFailed = false;
+            var ids = new System.Collections.Generic.List<string> { "profile-fetch-fails" };
+
+            gameManager.profileCache.GetProfiles(ids, null, () => firstFailed = true);
+            StepUntil(() => firstFailed, 1);
+            // As PartyWidget asks for a member's profile, with a callback waiting for it.
+            gameManager.profileCache.GetProfiles(ids, profiles => { }, () => secondFailed = true);
+            StepUntil(() => secondFailed, 1);
+
+            Assert.True(firstFailed);
+            Assert.True(secondFailed);
+        }
+
+        [Fact]
         public void JoiningAnAddressWhereNoGameServerRunsFailsAfterTheConnectTimesOut()
         {
             gameManager.Reset();
