@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using GameLogic;
+using GameLogic.WebService.Model;
 using Xunit;
 
 namespace Tests.GameLogic
@@ -32,6 +35,28 @@ namespace Tests.GameLogic
             {
                 Environment.CurrentDirectory = saved;
             }
+        }
+
+        /// <summary>
+        /// Eight players, one of them a Blue party member who keeps his team: the shuffle fills
+        /// Red to four and Blue to three more, so the teams come out even.
+        /// </summary>
+        [Fact]
+        public void ShufflingTeamsAroundAPartyMemberOnBlueLeavesTheTeamsEven()
+        {
+            Game game = MatchTests.NewServerGame();
+            var runner = new global::GameLogic.Tests.TestSuite.ReservedPlayerTest();
+            for (int i = 0; i < 8; i++)
+            {
+                runner.StartActor(game, i < 4 ? Team.Color.Blue : Team.Color.Red);
+                runner.AddReservedPlayer(i == 0, PreferredRole.Either);
+            }
+            runner.End(game);
+
+            typeof(Game).GetMethod("ShuffleTeams", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
+
+            Assert.Equal(4, game.gameState.NumberOfPlayersOnTeam(Team.Color.Blue));
+            Assert.Equal(4, game.gameState.NumberOfPlayersOnTeam(Team.Color.Red));
         }
 
         static string ClientFolder([CallerFilePath] string path = "")
