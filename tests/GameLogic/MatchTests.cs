@@ -110,5 +110,22 @@ namespace Tests.GameLogic
             Assert.Equal(tracker.playerMatchStats.Select(p => (p.playerId, p.kills, p.deaths, p.berries, p.snail)),
                 read.playerMatchStats.Select(p => (p.playerId, p.kills, p.deaths, p.berries, p.snail)));
         }
+
+        /// <summary>
+        /// In a local match's lobby, a request to remove a local player that has no player (a
+        /// repeated request) is ignored.
+        /// </summary>
+        [Fact]
+        public void RemovingALocalPlayerThatIsNotThereIsIgnored()
+        {
+            Game game = NewServerGame();
+            game.SetMatchType(global::GameLogic.MatchType.Local);
+            game.gameState.gameMode = GameState.GameMode.CustomMatchLobby;
+            var command = new global::GameLogic.ServerCommands.CustomMatchLobbyControlRemoveLocalPlayer { inputID = 1 };
+
+            game.ProcessServerCommand(command.Pack(), new Actor { actorNr = 1 });
+
+            Assert.Equal(0, game.gameState.playerCount);
+        }
     }
 }
