@@ -1082,7 +1082,7 @@ public class GameManager : MonoBehaviour
             sceneName != GameManager.SceneNameLaunchLogic &&
             sceneName != GameManager.SceneNameConfidentiality)
         {
-            // KQXBUSINESS-9613 : Prefecth League assets on core main screen instead of only on social card.
+            // Prefetch League assets on core main screen instead of only on social card.
             // This function does some caching regardless of loaded assets, so it is safe to call this multiple times.
             LeagueSpriteUtility.LoadSprites();
             notificationManager.Initialize();
@@ -1152,7 +1152,7 @@ public class GameManager : MonoBehaviour
         {
             onComplete();
         }
-        // KQXBUSINESS-10449 main menu POD intro animates only once when the game is first opened.
+        // Main menu POD intro animates only once when the game is first opened.
         else if (sceneName == GameManager.SceneNameMainMenu && UIManager.Instance != null && !UIManager.Instance.hasError)
         {
             UIManager.Instance.IntroScene(UI_Overlay.OverlayTypes.Pod);
@@ -1342,7 +1342,7 @@ public class GameManager : MonoBehaviour
             }
             else if( arg == "--fail-pings" )
             {
-                // KQXBUSINESS-15523: irregular ping timeouts
+                // Irregular ping timeouts
                 // make pings fail for easier debugging
                 cvars.failPings = true;
             }

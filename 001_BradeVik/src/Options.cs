@@ -432,7 +432,7 @@ public class Options : MonoBehaviour
 
 	private void ToggleTabs(ControllerType type)
     {
-        // [DEV-3461] Make the triangle arrows face the same direction regardless of flip
+        // Make the triangle arrows face the same direction regardless of flip
         if (type == ControllerType.Joystick)
         {
             // The right arrow is mirrored so both triangles point outward.
