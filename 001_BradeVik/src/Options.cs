@@ -348,7 +348,7 @@ public class Options : MonoBehaviour
             {
                 // Cancel closes only when no dropdown is expanded, since it should collapse the
                 // list first.
-                if (inputManager.GetButtonDown(player, (int) RewiredConsts.Action.UICANCEL) && !resolutionDropdown.IsExpanded && !playerNameDropdown.IsExpanded)
+                if (inputManager.GetButtonDown(player, RewiredConsts.Action.UICANCEL) && !resolutionDropdown.IsExpanded && !playerNameDropdown.IsExpanded)
                 {
                     SaveAndClose();
                 }
@@ -356,12 +356,12 @@ public class Options : MonoBehaviour
                 int newTabIndex = -1;
                 // Tabs step one at a time; there is no separate Audio tab to skip
                 int delta = 1;
-                if (inputManager.GetButtonDown(player, (int) RewiredConsts.Action.UINAVIGATIONFORWARD))
+                if (inputManager.GetButtonDown(player, RewiredConsts.Action.UINAVIGATIONFORWARD))
                 {
                     newTabIndex = (int) activeTab + delta;
                 }
 
-                if (inputManager.GetButtonDown(player, (int) RewiredConsts.Action.UINAVIGATIONBACK))
+                if (inputManager.GetButtonDown(player, RewiredConsts.Action.UINAVIGATIONBACK))
                 {
                     newTabIndex = (int) activeTab - delta;
                 }

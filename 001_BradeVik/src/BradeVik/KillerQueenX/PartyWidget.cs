@@ -80,7 +80,7 @@ namespace BradeVik.KillerQueenX
             {
                 foreach (var player in inputManager.ActivePlayers())
                 {
-                    if (inputManager.GetButtonDown(player, (int)RewiredConsts.Action.UICANCEL))
+                    if (inputManager.GetButtonDown(player, RewiredConsts.Action.UICANCEL))
                     {
                         DeselectPartyMember();
                     }

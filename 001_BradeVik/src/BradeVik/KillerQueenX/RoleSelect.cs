@@ -212,23 +212,23 @@ namespace BradeVik.KillerQueenX
 
                     control.CheckTimeSinceLastInput(player.player.GetAnyButton());
 
-                    if (inputManager.GetNegativeButtonDown(player, (int)RewiredConsts.Action.UIHORIZONTAL))
+                    if (inputManager.GetNegativeButtonDown(player, RewiredConsts.Action.UIHORIZONTAL))
                     {
                         control.MoveLeft();
                         partyManager.UpdateRole(partyMember.inputId, control.preferredRole, control.confirmed);
                     }
-                    else if (inputManager.GetButtonDown(player, (int)RewiredConsts.Action.UIHORIZONTAL))
+                    else if (inputManager.GetButtonDown(player, RewiredConsts.Action.UIHORIZONTAL))
                     {
                         control.MoveRight();
                         partyManager.UpdateRole(partyMember.inputId, control.preferredRole, control.confirmed);
                     }
-                    else if (inputManager.GetButtonDown(player, (int)RewiredConsts.Action.UISUBMIT))
+                    else if (inputManager.GetButtonDown(player, RewiredConsts.Action.UISUBMIT))
                     {
                         control.ConfirmSelection(true);
                         partyManager.SetPreferredRole(control.preferredRole);
                         partyManager.UpdateRole(partyMember.inputId, control.preferredRole, true);
                     }
-                    else if (inputManager.GetButtonDown(player, (int)RewiredConsts.Action.UICANCEL))
+                    else if (inputManager.GetButtonDown(player, RewiredConsts.Action.UICANCEL))
                     {
                         // Unconfirming is blocked once every control has confirmed, so a launched
                         // search cannot be undone this way.
@@ -261,11 +261,11 @@ namespace BradeVik.KillerQueenX
                         rolePreference.cancelContainer.ToggleInputType(player.player.controllers.GetLastActiveController().type);
                 }
 
-                rolePreference.cancelContainer.ToggleHeld(inputManager.GetButton(player, (int)RewiredConsts.Action.UICANCEL));
+                rolePreference.cancelContainer.ToggleHeld(inputManager.GetButton(player, RewiredConsts.Action.UICANCEL));
 
                 // Holding Esc for 2 seconds cancels the quick match; the held state drives the
                 // prompt meanwhile.
-                if (inputManager.GetButtonHeld(player, (int)RewiredConsts.Action.UICANCEL, 2.0f))
+                if (inputManager.GetButtonHeld(player, RewiredConsts.Action.UICANCEL, 2.0f))
                 {
                     CancelQuickMatch();
                 }
