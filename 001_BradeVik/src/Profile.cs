@@ -288,11 +288,11 @@ public class Profile : UIView
 
         foreach (var playerMap in GameManager.GMInstance.inputManager.ActivePlayers())
         {
-            cancelContainer.ToggleHeld(inputManager.GetButton(playerMap, 8));
+            cancelContainer.ToggleHeld(inputManager.GetButton(playerMap, RewiredConsts.Action.UICANCEL));
             // Back only fires for the screen on top of the stack, and only while the base layer is
             // neither mid-transition nor in the "Reenable" state. A press during those animations
             // is ignored.
-            if (inputManager.GetButtonDown(playerMap, 8) && this.uiManager.IsTopScreen(this) && !animator.IsInTransition(0))
+            if (inputManager.GetButtonDown(playerMap, RewiredConsts.Action.UICANCEL) && this.uiManager.IsTopScreen(this) && !animator.IsInTransition(0))
             {
                 if (!animator.GetCurrentAnimatorStateInfo(0).IsName("Reenable"))
                 {
@@ -302,7 +302,7 @@ public class Profile : UIView
 
             if (activeTab == Tab.Leaderboards && currentLeaderboardType == LeaderboardTypes.League && leaderboardDataSelected)
             {
-                if (inputManager.GetNegativeButtonDown(playerMap, 5))
+                if (inputManager.GetNegativeButtonDown(playerMap, RewiredConsts.Action.UIHORIZONTAL))
                 {
                     UpdateLeaderboardRank(true);
                     // A negative press steps one league down and a positive press one league up.
@@ -310,7 +310,7 @@ public class Profile : UIView
                     // League.Type values before it is used to index rankToggles.
                     ToggleLeaderboardRanks(Mathf.Clamp(0, (int)currentLeagueType - 1, Enum.GetValues(typeof(League.Type)).Length));
                 }
-                else if (inputManager.GetButtonDown(playerMap, 5) && currentLeagueType != League.Type.Placement)
+                else if (inputManager.GetButtonDown(playerMap, RewiredConsts.Action.UIHORIZONTAL) && currentLeagueType != League.Type.Placement)
                 {
                     UpdateLeaderboardRank(true);
                     ToggleLeaderboardRanks(Mathf.Clamp(0, (int)currentLeagueType + 1, Enum.GetValues(typeof(League.Type)).Length));
@@ -321,11 +321,11 @@ public class Profile : UIView
             {
                 int newActiveTab = -1;
                 int offset = 1;
-                // Action 47 moves one tab right and action 48 moves one tab left. If both are
-                // pressed in the same frame, 48 wins because it is checked last.
-                if (inputManager.GetButtonDown(playerMap, 47))
+                // UINAVIGATIONFORWARD moves one tab right and UINAVIGATIONBACK one tab left. If both
+                // are pressed in the same frame, UINAVIGATIONBACK wins because it is checked last.
+                if (inputManager.GetButtonDown(playerMap, RewiredConsts.Action.UINAVIGATIONFORWARD))
                     newActiveTab = (int)this.activeTab + offset;
-                if (inputManager.GetButtonDown(playerMap, 48))
+                if (inputManager.GetButtonDown(playerMap, RewiredConsts.Action.UINAVIGATIONBACK))
                     newActiveTab = (int)this.activeTab - offset;
                 // Only the Overview (0) and Leaderboards (1) tabs can be reached by the bumpers.
                 // Pressing past either end leaves newActiveTab out of range, and nothing changes.

@@ -169,8 +169,8 @@ public class Spectate : UIView
             // Only input id 0 can cancel; button 8 shows the hold progress, and holding it for 2
             // seconds cancels.
             if (inputMap.inputId == 0) {
-                cancelContainer.ToggleHeld(inputManager.GetButton(inputMap, 8));
-                if (inputManager.GetButtonHeld(inputMap, 8, 2f) && !cancelInProgress) {
+                cancelContainer.ToggleHeld(inputManager.GetButton(inputMap, RewiredConsts.Action.UICANCEL));
+                if (inputManager.GetButtonHeld(inputMap, RewiredConsts.Action.UICANCEL, 2f) && !cancelInProgress) {
                     Cancel();
                 }
             }

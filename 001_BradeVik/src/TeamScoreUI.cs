@@ -615,6 +615,6 @@ public class TeamScoreUI : MonoBehaviour {
 
   void Update() {
     // Button 8 on input player 0 drives the hold-to-cancel progress each frame.
-    _cancelContainer.ToggleHeld(GameManager.GMInstance.inputManager.GetButton(mainInputPlayer, 8));
+    _cancelContainer.ToggleHeld(GameManager.GMInstance.inputManager.GetButton(mainInputPlayer, RewiredConsts.Action.UICANCEL));
   }
 }
