@@ -191,7 +191,7 @@ namespace GameLogic
         public static bool WasGrounded(Game game, Entity entity, float secondsAgo)
         {
             if (entity.isGrounded) return true;
-            return ((float)(game.gameState.GetActor(entity.actorNr).simTick - entity.lastGroundedSimTick) * 0.016666668f) <= secondsAgo;
+            return ((float)(game.gameState.GetActor(entity.actorNr).simTick - entity.lastGroundedSimTick) * Game.UpdateInterval) <= secondsAgo;
         }
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace GameLogic
         {
             var actor = game.gameState.GetActor(entity.actorNr);
             game.platform.Assert(actor.simTick >= entity.jumpSimTick, "Jump occured in the future");
-            return (float)(actor.simTick - entity.jumpSimTick) * 0.016666668f;
+            return (float)(actor.simTick - entity.jumpSimTick) * Game.UpdateInterval;
         }
         /// <summary>
         /// Returns 0 when duration is not positive, so a dash configured with no duration has no

@@ -229,7 +229,7 @@ namespace GameLogic
             metaDataBitStreamWriter.Flush();
             metaDataBitStreamWriter.Seek(0, 0);
 
-            float frameinterval = 1.0f / 60;
+            float frameinterval = Game.UpdateInterval;
             // Duration in seconds at 60 frames per second; for example 600 frames gives 10.
             recordingHeader.duration = (int)(recordingHeader.framesRecorded * frameinterval);
             recordingHeader.snapshotRecordInterval = snapshotRecordInterval;
@@ -363,12 +363,12 @@ namespace GameLogic
                 stateBitStreamReader.Seek(snapshot.dataOffset);
 
                 // need to tick once to build world and stuff
-                game.Tick(1.0f / 60);
+                game.Tick(Game.UpdateInterval);
 
                 // fromTick now specifies the point we want to start replaying at in the middle of a file
                 while (game.GetServerActor().simTick < fromTick)
                 {
-                    game.Tick(1.0f / 60);
+                    game.Tick(Game.UpdateInterval);
                 }
             }
             else

@@ -1195,7 +1195,7 @@ namespace GameLogic
 				gameLog.Debug(exception.GetType() + " occured while processing commands. Exception: " + exception);
 				LogException(exception, game);
 			}
-			game.Tick(1f / 60f);
+			game.Tick(Game.UpdateInterval);
 
 			gameHistory.AddHistory(game.gameState);
 

@@ -225,7 +225,7 @@ namespace BradeVik.KillerQueenX
             // fixed 1/60 s step per Tick.
             if (isMasterClient && gameManager.isLocalMatch)
             {
-                gameManager.localSim.Tick(0.016666668f);
+                gameManager.localSim.Tick(Game.UpdateInterval);
             }
     
             // Captured before receiving state, so a level break change delivered by this snapshot
@@ -591,7 +591,7 @@ namespace BradeVik.KillerQueenX
                         // frame gives ceil(3.0) = 3 ticks. With inputDelayFrames 5 the delay
                         // becomes 2. If the frame covers the whole delay or more, the delay stays
                         // at its full value.
-                        uint frameTicks = (uint)Math.Ceiling(Time.unscaledDeltaTime / 0.016666668f);
+                        uint frameTicks = (uint)Math.Ceiling(Time.unscaledDeltaTime / Game.UpdateInterval);
                         delayedSimTick = inputDelayFrames;
                         if (frameTicks < delayedSimTick)
                         {
