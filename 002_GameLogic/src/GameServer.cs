@@ -207,7 +207,7 @@ namespace GameLogic
 			bitStreamWriter.Flush();
 			// Channel 2 carries error codes, channel 1 the actor-number reply and client commands,
 			// and channel 0 game-state snapshots.
-			SendMessageWithType(actor, memoryBuffer, bitStreamWriter.GetBytesProcessed(), (byte)2);
+			SendMessageWithType(actor, memoryBuffer, bitStreamWriter.GetBytesProcessed(), NetLib.NetChannel.Error);
 		}
 
 		public void SendErrorCodeToAllActors(NetLib.NetChannelError errorCode)
@@ -526,7 +526,7 @@ namespace GameLogic
 
 				// Runs on both branches and sends whatever bytes the last serialization left in
 				// the shared buffer.
-				SendMessageWithType(actor, memoryBuffer, bitStreamWriter.GetBytesProcessed(), (byte)1);
+				SendMessageWithType(actor, memoryBuffer, bitStreamWriter.GetBytesProcessed(), NetLib.NetChannel.Reliable);
 			}
 			else
 			{
@@ -1123,7 +1123,7 @@ namespace GameLogic
 
 			var a = GetActor(actor.actorNr);
 			bitStreamWriter.Flush();
-			SendMessageWithType(a, memoryBuffer, bytesProcessed, (byte)0);
+			SendMessageWithType(a, memoryBuffer, bytesProcessed, NetLib.NetChannel.Unreliable);
 		}
 
 		private void SendClientCommands()
@@ -1139,12 +1139,12 @@ namespace GameLogic
 					// An actorNr of -1 broadcasts to every connected actor; otherwise the command
 					// goes only to that actor, if it is still present.
 					if (clientCommand.actorNr == -1)
-						SendMessageWithType(msg, msg.Length, (byte)1);
+						SendMessageWithType(msg, msg.Length, NetLib.NetChannel.Reliable);
 					else
 					{
 						var a = GetActor(clientCommand.actorNr);
 						if (a != null)
-							SendMessageWithType(a, msg, msg.Length, (byte)1);
+							SendMessageWithType(a, msg, msg.Length, NetLib.NetChannel.Reliable);
 					}
 				}
 			}
