@@ -47,11 +47,11 @@ namespace GameLogic.AI.PotentialFields
             FieldCell[,] map = _map;
             int xUpper = map.GetUpperBound(0);
             int yUpper = map.GetUpperBound(1);
-            for (int x1Index = map.GetLowerBound(0); x1Index <= xUpper; x1Index++)
+            for (int x = map.GetLowerBound(0); x <= xUpper; x++)
             {
-                for (int y1Index = map.GetLowerBound(1); y1Index <= yUpper; y1Index++)
+                for (int y = map.GetLowerBound(1); y <= yUpper; y++)
                 {
-                    FieldCell p = map[x1Index, y1Index];
+                    FieldCell p = map[x, y];
                     // When a cell centre coincides with the solid centre the vector is zero and
                     // its direction is left to Normalize.
                     Vector2 a = solid.center - p.size.center;
@@ -77,14 +77,13 @@ namespace GameLogic.AI.PotentialFields
         /// </summary>
         public void AddForce(FieldCell[,] map, ForceType dir, float c, float e, Vector2 loc)
         {
-            FieldCell[,] poketwo = map;
-            int xUpper = poketwo.GetUpperBound(0);
-            int yUpper = poketwo.GetUpperBound(1);
-            for (int x3Index = poketwo.GetLowerBound(0); x3Index <= xUpper; x3Index++)
+            int xUpper = map.GetUpperBound(0);
+            int yUpper = map.GetUpperBound(1);
+            for (int x = map.GetLowerBound(0); x <= xUpper; x++)
             {
-                for (int y3Index = poketwo.GetLowerBound(1); y3Index <= yUpper; y3Index++)
+                for (int y = map.GetLowerBound(1); y <= yUpper; y++)
                 {
-                    FieldCell p = poketwo[x3Index, y3Index];
+                    FieldCell p = map[x, y];
                     Vector2 a = loc - p.size.center;
                     float magnitude = a.magnitude;
                     a.Normalize();
