@@ -11,7 +11,6 @@ using Logger = BradeVik.KillerQueenX.Utility.Logger;
 using NetCode.IO;
 using NetLib;
 using UnityEngine;
-using Tab = NetLib.NetChannel;
 using Client = NetLib.Client;
 using Connection = GameLogic.WebService.Model.Connection;
 using Player = GameLogic.WebService.Model.Player;
@@ -341,8 +340,8 @@ namespace BradeVik.KillerQueenX
         {
             // Reliable (zero) selects the reliable channel. Length is given in bits, e.g.
             // 10 bytes become 80 bits.
-            byte reliable = (flags == SendCommandFlags.Reliable) ? (byte) Tab.Reliable : (byte) Tab.Unreliable;
-            networkContext.client.SendMessage(reliable, data, length * 8);
+            byte channel = (flags == SendCommandFlags.Reliable) ? NetChannel.Reliable : NetChannel.Unreliable;
+            networkContext.client.SendMessage(channel, data, length * 8);
         }
 
         private void SendBitStreamToServer(SendCommandFlags flags)
