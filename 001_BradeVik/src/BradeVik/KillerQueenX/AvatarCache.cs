@@ -106,14 +106,13 @@ namespace BradeVik.KillerQueenX
 
         int Hash(string url)
         {
-            int hashString = 23;
-            string toF = url;
-            for (var i = 0; i < toF.Length; i += 1)
+            int hash = 23;
+            for (var i = 0; i < url.Length; i += 1)
             {
-                char c = toF[i];
-                hashString = hashString * 31 + c;
+                char c = url[i];
+                hash = hash * 31 + c;
             }
-            return hashString;
+            return hash;
         }
 
         /// <summary>
