@@ -741,9 +741,9 @@ public class TeamSelectionGalleryGameMode : IMatchGameMode
         bool found = false;
         if (!tabSet[index].IsActive())
         {
-            var hb = tabSet[index];
-            hb.gameObject.SetActive(true);
-            hb.color = playerColor;
+            var tab = tabSet[index];
+            tab.gameObject.SetActive(true);
+            tab.color = playerColor;
             found = true;
         }
         return found;

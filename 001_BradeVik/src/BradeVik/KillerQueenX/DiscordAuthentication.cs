@@ -220,8 +220,8 @@ namespace BradeVik.KillerQueenX
             List<string> ids = new List<string>();
             for (int i = 0; i < discordUtility.relationshipManager.Count(); i++)
             {
-                Discord.Relationship myrel = discordUtility.relationshipManager.GetAt((System.UInt32)i);
-                ids.Add(myrel.User.Id.ToString());
+                Discord.Relationship relationship = discordUtility.relationshipManager.GetAt((System.UInt32)i);
+                ids.Add(relationship.User.Id.ToString());
             }
 
             FetchProfiles("discordIds", ids, true, true, (profile) =>

@@ -196,7 +196,7 @@ namespace BradeVik.KillerQueenX
                 // hexes; a hex stops taking members once one matches.
                 for (; partyCount < partyCountTotal && !found; partyCount++)
                 {
-                    var i1 = partyCount + 1;
+                    var defaultImageIndex = partyCount + 1;
                     PartyMember partyMember = party.partyMembers[partyCount];
 
                     bool mine = partyMember.playerId == us.playerId;
@@ -255,7 +255,7 @@ namespace BradeVik.KillerQueenX
                             found = true;
 
                             if (hexIcon.playerImage.sprite == null)
-                                avatarManager.GetAvatar(null, i1, 0, hexIcon.playerImage, false, hexIcon.CheckHasImage);
+                                avatarManager.GetAvatar(null, defaultImageIndex, 0, hexIcon.playerImage, false, hexIcon.CheckHasImage);
 
                             hexIcon.CheckHasImage();
                         }
@@ -269,7 +269,7 @@ namespace BradeVik.KillerQueenX
 
                             if (ours)
                             {
-                                avatarManager.GetAvatar(us, i1, partyMember.inputId, hexIcon.playerImage, false, hexIcon.CheckHasImage);
+                                avatarManager.GetAvatar(us, defaultImageIndex, partyMember.inputId, hexIcon.playerImage, false, hexIcon.CheckHasImage);
                             }
                             else
                             {
