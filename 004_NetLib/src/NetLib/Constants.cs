@@ -26,7 +26,7 @@ namespace NetLib
         public const int ConservativeChannelHeaderBits = 64;
         public const int ConservativePacketHeaderBits = 32;
 
-        public static byte[] NetCodeInsecurePrivateKey = new byte[32];
+        public static byte[] NetCodeInsecurePrivateKey = new byte[NetCode.IO.Native.NETCODE_KEY_BYTES];
 
         public static string NextCustomerPublicKey = "PUBLIC_KEY_PLACEHOLDER";
 

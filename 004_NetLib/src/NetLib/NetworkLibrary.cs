@@ -684,7 +684,7 @@ public class Connection
     private GameLogic.Utility.BitStreamWriter bitStreamWriter;
     private GameLogic.Utility.BitStreamReader bitStreamReader;
 
-    private const int kMaxChannels = 10;
+    private const int kMaxChannels = Constants.MAX_CHANNELS;
 
     public Connection(ServerConfig serverConfig, MessageFactory messageFactory, double time)
     {

@@ -20,11 +20,11 @@ public class Token {
 
         // Fixed 2048-byte buffer the native generator fills; the whole buffer, including unused
         // bytes, becomes the token.
-        var tokenData = new byte[2048];
+        var tokenData = new byte[Native.NETCODE_CONNECT_TOKEN_BYTES];
 
         int numServerAddresses = publicServerAddresses.Length;
 
-        byte[] userData = new byte[256];
+        byte[] userData = new byte[Native.NETCODE_USER_DATA_BYTES];
         // The first user-data byte flags accelerated routing, which the server reads when the
         // client connects; the other 255 bytes stay zero.
         userData[0] = (byte)(useNext ? 1 : 0);
