@@ -302,7 +302,7 @@ public class FindMatchUI : MonoBehaviour
 
             // Only input id 0 of the party leader can cancel. Button 8 must be held for 2 seconds,
             // and cancelInProgress stops the call from repeating every frame after that.
-            if (partyManager.isPartyLeader && (int)playerMap.inputId == 0) {
+            if (partyManager.isPartyLeader && playerMap.inputId == 0) {
                 cancelContainer.ToggleHeld(inputManager.GetButton(playerMap, RewiredConsts.Action.UICANCEL));
                 if (inputManager.GetButtonHeld(playerMap, RewiredConsts.Action.UICANCEL, 2f) && !cancelInProgress) {
                     CancelQuickMatch();

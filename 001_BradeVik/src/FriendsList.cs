@@ -1167,7 +1167,7 @@ public class FriendsList : UIView
                 // Any error other than FRIEND_REQUEST_PENDING, including an unknown one, is
                 // reported as already being friends.
                 var error_msg = "";
-                switch ((string)error.Errors.GetString("errorMessage"))
+                switch (error.Errors.GetString("errorMessage"))
                 {
                     case "FRIEND_REQUEST_PENDING":
                         error_msg = "Friend invite already sent to this player.";

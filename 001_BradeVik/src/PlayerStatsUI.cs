@@ -254,7 +254,7 @@ public class PlayerStatsUI : MonoBehaviour
             return;
         }
 
-        this.currentLeague = (League.Type)profile.currentLeague;
+        this.currentLeague = profile.currentLeague;
 
         // -1 means no league has been assigned yet. Only players in that state show placement
         // progress as games played out of games required.

@@ -612,7 +612,7 @@ namespace GameLogic
 
                 berryDeposit.isActivating = true;
                 berryDeposit.serverTimeToEndBerryDepositInteraction = game.gameState.serverTime + interactionTime;
-                berryDeposit.interactingEntityId = (uint) (runner != null ? runner.id : 0);
+                berryDeposit.interactingEntityId = runner != null ? runner.id : 0;
                 berryDeposit.berryDepositInteractionType = interactionType;
 
                 berryDeposit.interactionLayer = InteractionLayer.None;

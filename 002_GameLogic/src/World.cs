@@ -541,11 +541,11 @@ namespace GameLogic
                 cell2.x = System.Math.Max(rectCell2.x, projectedCell2.x);
                 cell2.y = System.Math.Max(rectCell2.y, projectedCell2.y);
 
-                cell1.x = (float) Mathf.Clamp(0f, cell1.x, cellCountH - 1);
-                cell1.y = (float) Mathf.Clamp(0f, cell1.y, cellCountV - 1);
+                cell1.x = Mathf.Clamp(0f, cell1.x, cellCountH - 1);
+                cell1.y = Mathf.Clamp(0f, cell1.y, cellCountV - 1);
 
-                cell2.x = (float) Mathf.Clamp(0f, cell2.x, cellCountH - 1);
-                cell2.y = (float) Mathf.Clamp(0f, cell2.y, cellCountV - 1);
+                cell2.x = Mathf.Clamp(0f, cell2.x, cellCountH - 1);
+                cell2.y = Mathf.Clamp(0f, cell2.y, cellCountV - 1);
 
                 for (var y = (int) cell1.y; y <= (int) cell2.y; y++)
                 {

@@ -101,7 +101,7 @@ namespace GameLogic.Utility
             matchInfo = new MatchInfo(game);
             id = game.gameState.id;
             // The limit is cast to int, so a fractional limit is truncated.
-            matchCountToWin = (int)MatchGameMode.MatchPointsLimit;
+            matchCountToWin = MatchGameMode.MatchPointsLimit;
             redWinCount = game.gameState.redTeam.matchPoints;
             blueWinCount = game.gameState.blueTeam.matchPoints;
             type = game.gameState.matchType.ToString();
