@@ -127,50 +127,50 @@ namespace GameLogic.Utility
 			Vector2 sumDim = dim + testDim;
 			Vector2 relP = testCenter - p;
 
-			var dq = memory.traceTestEdgeMemory[0];
-			dq.X = -0.5f * sumDim.x + relP.x;
-			dq.MinY = -0.5f * sumDim.y + relP.y;
-			dq.MaxY = 0.5f * sumDim.y + relP.y;
-			dq.Normal = new Vector2(-1, 0);
-			var dr = memory.traceTestEdgeMemory[1];
-			dr.X = 0.5f * sumDim.x + relP.x;
-			dr.MinY = -0.5f * sumDim.y + relP.y;
-			dr.MaxY = 0.5f * sumDim.y + relP.y;
-			dr.Normal = new Vector2(1, 0);
+			var leftEdge = memory.traceTestEdgeMemory[0];
+			leftEdge.X = -0.5f * sumDim.x + relP.x;
+			leftEdge.MinY = -0.5f * sumDim.y + relP.y;
+			leftEdge.MaxY = 0.5f * sumDim.y + relP.y;
+			leftEdge.Normal = new Vector2(-1, 0);
+			var rightEdge = memory.traceTestEdgeMemory[1];
+			rightEdge.X = 0.5f * sumDim.x + relP.x;
+			rightEdge.MinY = -0.5f * sumDim.y + relP.y;
+			rightEdge.MaxY = 0.5f * sumDim.y + relP.y;
+			rightEdge.Normal = new Vector2(1, 0);
 
 			float y = -0.5f * sumDim.y + relP.y;
 			float[] values = quadratic.CalcXValues(y);
-			var ds0 = memory.traceTestEdgeMemory[2];
-			ds0.X = values[0];
-			ds0.RelY = y;
+			var bottomEdge0 = memory.traceTestEdgeMemory[2];
+			bottomEdge0.X = values[0];
+			bottomEdge0.RelY = y;
 			// For the top and bottom edges MinY and MaxY hold the x range, because the crossing X
 			// is compared against them below.
-			ds0.MinY = -0.5f * sumDim.x + relP.x;
-			ds0.MaxY = 0.5f * sumDim.x + relP.x;
-			ds0.Normal = new Vector2(0, -1);
-			var ds1 = memory.traceTestEdgeMemory[3];
-			ds1.X = values[1];
-			ds1.RelY = y;
-			ds1.NormalX = -1;
-			ds1.NormalY = 0;
-			ds1.MinY = -0.5f * sumDim.x + relP.x;
-			ds1.MaxY = 0.5f * sumDim.x + relP.x;
-			ds1.Normal = new Vector2(0, -1);
+			bottomEdge0.MinY = -0.5f * sumDim.x + relP.x;
+			bottomEdge0.MaxY = 0.5f * sumDim.x + relP.x;
+			bottomEdge0.Normal = new Vector2(0, -1);
+			var bottomEdge1 = memory.traceTestEdgeMemory[3];
+			bottomEdge1.X = values[1];
+			bottomEdge1.RelY = y;
+			bottomEdge1.NormalX = -1;
+			bottomEdge1.NormalY = 0;
+			bottomEdge1.MinY = -0.5f * sumDim.x + relP.x;
+			bottomEdge1.MaxY = 0.5f * sumDim.x + relP.x;
+			bottomEdge1.Normal = new Vector2(0, -1);
 
 			y = 0.5f * sumDim.y + relP.y;
 			values = quadratic.CalcXValues(y);
-			var dt0 = memory.traceTestEdgeMemory[4];
-			dt0.X = values[0];
-			dt0.RelY = y;
-			dt0.MinY = -0.5f * sumDim.x + relP.x;
-			dt0.MaxY = 0.5f * sumDim.x + relP.x;
-			dt0.Normal = new Vector2(0, 1);
-			var dt1 = memory.traceTestEdgeMemory[5];
-			dt1.X = values[1];
-			dt1.RelY = y;
-			dt1.MinY = -0.5f * sumDim.x + relP.x;
-			dt1.MaxY = 0.5f * sumDim.x + relP.x;
-			dt1.Normal = new Vector2(0, 1);
+			var topEdge0 = memory.traceTestEdgeMemory[4];
+			topEdge0.X = values[0];
+			topEdge0.RelY = y;
+			topEdge0.MinY = -0.5f * sumDim.x + relP.x;
+			topEdge0.MaxY = 0.5f * sumDim.x + relP.x;
+			topEdge0.Normal = new Vector2(0, 1);
+			var topEdge1 = memory.traceTestEdgeMemory[5];
+			topEdge1.X = values[1];
+			topEdge1.RelY = y;
+			topEdge1.MinY = -0.5f * sumDim.x + relP.x;
+			topEdge1.MaxY = 0.5f * sumDim.x + relP.x;
+			topEdge1.Normal = new Vector2(0, 1);
 
 			// Zero stands for no hit yet, so a hit at exactly the origin never blocks a later,
 			// farther hit from replacing it.
@@ -196,7 +196,7 @@ namespace GameLogic.Utility
 
 			// Both roots at 0 is how CalcXValues signals no real crossing, so this edge pair is
 			// skipped.
-			if (ds0.X != 0 || ds1.X != 0)
+			if (bottomEdge0.X != 0 || bottomEdge1.X != 0)
 			{
 				for (int i = 2; i < 4; i++)
 				{
@@ -215,7 +215,7 @@ namespace GameLogic.Utility
 				}
 			}
 
-			if (dt0.X != 0 || dt1.X != 0)
+			if (topEdge0.X != 0 || topEdge1.X != 0)
 			{
 				for (int i = 4; i < 6; i++)
 				{
