@@ -41,7 +41,6 @@ public class HeldBerry : MonoBehaviour {
     {
         var target = GetTarget();
         var delta = target - position;
-        var targetVelocity = velocity;
 
         // A jump of more than 10 units, such as a teleport, snaps the berry back, keeping its last
         // offset from the target.
@@ -53,7 +52,7 @@ public class HeldBerry : MonoBehaviour {
 
         // Spring pulls toward the target and damping resists velocity. Acceleration is cleared
         // after each step.
-        acceleration += stiffness * delta - damping * targetVelocity;
+        acceleration += stiffness * delta - damping * velocity;
         velocity += acceleration * Time.deltaTime;
 
         // Speeds below 1e-4 are zeroed so the berry comes to rest.
