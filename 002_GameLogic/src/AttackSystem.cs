@@ -678,21 +678,21 @@ namespace GameLogic
                 data.entries = new List<Entry>(lookup.Keys.Count);
 
                 //Lookup entries
-                foreach(var entry1 in lookup)
+                foreach(var animatorEntry in lookup)
                 {
-                    Entry data1Entry = new Entry();
-                    data.entries.Add(data1Entry);
+                    Entry entry = new Entry();
+                    data.entries.Add(entry);
 
-                    data1Entry.playerAnimatorType = entry1.Key;
-                    data1Entry.states = new List<States>(lookup[entry1.Key].Keys.Count);
+                    entry.playerAnimatorType = animatorEntry.Key;
+                    entry.states = new List<States>(lookup[animatorEntry.Key].Keys.Count);
 
-                    foreach(var entry2 in entry1.Value)
+                    foreach(var stateEntry in animatorEntry.Value)
                     {
-                        States data2States = new States();
-                        data1Entry.states.Add(data2States);
+                        States stateData = new States();
+                        entry.states.Add(stateData);
 
-                        data2States.state = entry2.Key;
-                        data2States.attackGeometries = entry2.Value;
+                        stateData.state = stateEntry.Key;
+                        stateData.attackGeometries = stateEntry.Value;
                     }
                 }
 
