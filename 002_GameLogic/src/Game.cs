@@ -567,17 +567,17 @@ namespace GameLogic
             gameState.gates[gameState.gateCount] = model;
 
             gateEntity.animationData[1].Initialize(TransformGateAnimator.AnimatorTypeForUpgrade(model.upgrades[0]), Game.animationStates.idle);
-            AnimatorType animatorType2 = AnimatorType.TransformGateNoUpgrade;
+            AnimatorType secondUpgradeAnimatorType = AnimatorType.TransformGateNoUpgrade;
             // When both upgrades are the same type, the second animation layer shows no upgrade.
             if (model.upgrades[0].type != model.upgrades[1].type)
             {
-                animatorType2 = TransformGateAnimator.AnimatorTypeForUpgrade(model.upgrades[1]);
+                secondUpgradeAnimatorType = TransformGateAnimator.AnimatorTypeForUpgrade(model.upgrades[1]);
             }
             else
             {
-                animatorType2 = AnimatorType.TransformGateNoUpgrade;
+                secondUpgradeAnimatorType = AnimatorType.TransformGateNoUpgrade;
             }
-            gateEntity.animationData[2].Initialize(animatorType2, Game.animationStates.idle);
+            gateEntity.animationData[2].Initialize(secondUpgradeAnimatorType, Game.animationStates.idle);
 
             gameState.gateCount++;
 
