@@ -114,8 +114,7 @@ namespace GameLogic.AI
         }
 
         public bool ContainsLink(GraphNode node) {
-            int foo;
-            return this.ContainsLink(node, out foo);
+            return this.ContainsLink(node, out _);
         }
         public bool ContainsLink(GraphNode node, out int index) {
             bool foundLink = false;

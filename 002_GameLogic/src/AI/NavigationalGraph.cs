@@ -826,9 +826,9 @@ namespace GameLogic.AI
 
         private void LinkCloseNodes(FlyingGraphParams graphParams, List<GraphNode> nodes, Vector2 offset)
         {
-            foreach (GraphNode og in nodes)
+            foreach (GraphNode source in nodes)
             {
-                Vector2 location = og.location + offset;
+                Vector2 location = source.location + offset;
 
                 foreach (GraphNode node in nodes)
                 {
@@ -850,7 +850,7 @@ namespace GameLogic.AI
 
                         if (valid)
                         {
-                            og.AddLink(node, -offset);
+                            source.AddLink(node, -offset);
                         }
                     }
                 }

@@ -396,9 +396,9 @@ namespace GameLogic.AI
                     {
                         // The entries are reassigned after changing value, which would be needed
                         // if NumberEntity is a value type.
-                        NumberEntity temp1 = surroundingQueen[Team.Color.Red];
-                        temp1.value++;
-                        surroundingQueen[Team.Color.Red] = temp1;
+                        NumberEntity queen = surroundingQueen[Team.Color.Red];
+                        queen.value++;
+                        surroundingQueen[Team.Color.Red] = queen;
                     }
                     for (int ei = 0; ei < surroundingRunner[Team.Color.Red].Count; ei++)
                     {
@@ -414,9 +414,9 @@ namespace GameLogic.AI
                 {
                     if ((surroundingQueen[Team.Color.Blue].pos - warriorPos).magnitude < threshold)
                     {
-                        NumberEntity temp1 = surroundingQueen[Team.Color.Blue];
-                        temp1.value++;
-                        surroundingQueen[Team.Color.Blue] = temp1;
+                        NumberEntity queen = surroundingQueen[Team.Color.Blue];
+                        queen.value++;
+                        surroundingQueen[Team.Color.Blue] = queen;
                     }
                     for (int ei = 0; ei < surroundingRunner[Team.Color.Blue].Count; ei++)
                     {
