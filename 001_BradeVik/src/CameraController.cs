@@ -174,13 +174,10 @@ public class CameraController : MonoBehaviour
         endGameAnimation.hexStartPos = defaultCameraPos;
         endGameAnimation.hexEndPos = hexCenter;
 
-        {
-            float endRadius = hexRadius;
-            // The hex starts just large enough to enclose the current view, so the clip begins
-            // invisible.
-            endGameAnimation.hexStartRadius = HexUtility.FitToRect(cameraRect.ToGLRect());
-            endGameAnimation.hexEndRadius = endRadius;
-        }
+        // The hex starts just large enough to enclose the current view, so the clip begins
+        // invisible.
+        endGameAnimation.hexStartRadius = HexUtility.FitToRect(cameraRect.ToGLRect());
+        endGameAnimation.hexEndRadius = hexRadius;
 
         switch(gameState.matchState.endGameState.winCondition)
         {

@@ -533,9 +533,8 @@ public class PostMatchGameMode : IMatchGameMode
   private PlayerStatsUI AddPlayerTeamStats(GameState newGameState, PlayerMatchStats stats, GameLogic.Profile profile, Team winningTeam)
   {
     var ps = UnityEngine.Object.Instantiate(playerStatsPrefab).GetComponent<PlayerStatsUI>();
-    GameObject container = playerTeamContainer;
     ps.Init(newGameState, stats, profile, winningTeam);
-    ps.transform.SetParent(container.transform, false);
+    ps.transform.SetParent(playerTeamContainer.transform, false);
     if (stats.entityType == Entity.EntityType.Queen)
     {
       ps.transform.SetAsFirstSibling();

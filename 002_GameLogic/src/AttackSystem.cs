@@ -339,8 +339,7 @@ namespace GameLogic
                         chainOffset.y = (float)System.Math.Sin(attackVolume.rotationInRadians);
                         chainOffset = chainOffset.normalized * dist;
 
-                        Vector2 newLocalPosition = chainOffset;
-                        Simulation.ChangeLocalPosition(game, entity, attackVolume, newLocalPosition);
+                        Simulation.ChangeLocalPosition(game, entity, attackVolume, chainOffset);
 
                         CalculateMorningStarPosition(game, entity, attackVolume, entity.pos, 0.0f, 0.0f, game.simulationMemory, out localPos);
                         Simulation.ChangeLocalPosition(game, entity, attackVolume, localPos);
