@@ -2350,10 +2350,10 @@ namespace GameLogic
         {
             if (!gameConfiguration.gameParams.beta && gameConfiguration.debugParams.morphHotkeyEnabled)
             {
-                // Debug morph hotkey on button 64. Each press cycles runner, then each warrior
-                // attack type in turn, then queen, then back to runner.
+                // Debug morph hotkey on the tertiary action button. Each press cycles runner, then
+                // each warrior attack type in turn, then queen, then back to runner.
                 if (entity.serverTimeToTransform <= 0 && 
-                    InputCommand.ButtonPressed(64, currentInputCommand, lastInputCommand))
+                    InputCommand.ButtonPressed(InputCommand.Flags.TertiaryAction, currentInputCommand, lastInputCommand))
                 {
 
                     if (entity.isRidingSnail)

@@ -46,14 +46,14 @@ namespace GameLogic
 
                 if (Game.gameConfiguration.bumpersChooseUpgrade)
                 {
-                    // 2048 and 4096 are button bit masks, tested only on the press edge between
-                    // the last input and the current one.
-                    if (InputCommand.ButtonPressed(2048, currentInputCommand, lastInputCommand))
+                    // The bumpers' button bits are tested only on the press edge between the last
+                    // input and the current one.
+                    if (InputCommand.ButtonPressed(InputCommand.Flags.QuinaryAction, currentInputCommand, lastInputCommand))
                     {
                         index = LeftSelectionIndex;
                         success = ValidSelection(gate, gateEntity, index);
                     }
-                    else if (InputCommand.ButtonPressed(4096, currentInputCommand, lastInputCommand))
+                    else if (InputCommand.ButtonPressed(InputCommand.Flags.SenaryAction, currentInputCommand, lastInputCommand))
                     {
                         index = RightSelectionIndex;
                         success = ValidSelection(gate, gateEntity, index);
