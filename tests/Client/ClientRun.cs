@@ -16,7 +16,7 @@ namespace Tests.Client
         {
             if (GameManager.GMInstance == null)
             {
-                Application.dataPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "001_BradeVik", "Assets"));
+                Application.dataPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "BradeVik", "Assets"));
                 ClientStart.Program.Open();
                 Steps(60);
             }

@@ -23,7 +23,7 @@ namespace Tests.Client
         {
             if (GameManager.GMInstance == null)
             {
-                Application.dataPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "001_BradeVik", "Assets"));
+                Application.dataPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "BradeVik", "Assets"));
                 ClientStart.Program.Open();
             }
             return GameManager.GMInstance;

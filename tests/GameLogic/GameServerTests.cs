@@ -17,7 +17,7 @@ namespace Tests.GameLogic
     using Client = global::NetLib.Client;
 
     /// <summary>
-    /// The game server, set up as 002_GameServer's start does, hosts a match on the first free UDP
+    /// The game server, set up as GameServerStart's start does, hosts a match on the first free UDP
     /// port of 5600-5610 on 127.0.0.1; a NetLib client joins it as the game's client does. Games
     /// share static configuration, so these run in the collection that runs alone.
     /// </summary>
@@ -34,9 +34,9 @@ namespace Tests.GameLogic
         {
             foreach (string start in new[] { AppContext.BaseDirectory, source })
                 for (string dir = start; dir != null; dir = Path.GetDirectoryName(dir))
-                    if (Directory.Exists(Path.Combine(dir, "001_BradeVik", "Assets")))
-                        return Path.Combine(dir, "001_BradeVik", "Assets");
-            throw new DirectoryNotFoundException("001_BradeVik/Assets");
+                    if (Directory.Exists(Path.Combine(dir, "BradeVik", "Assets")))
+                        return Path.Combine(dir, "BradeVik", "Assets");
+            throw new DirectoryNotFoundException("BradeVik/Assets");
         }
 
         public GameServerTests()

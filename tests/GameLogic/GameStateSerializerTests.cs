@@ -16,9 +16,9 @@ namespace Tests.GameLogic
         static Game NewGame(bool isClient)
         {
             string dir = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "001_BradeVik", "Assets")))
+            while (!Directory.Exists(Path.Combine(dir, "BradeVik", "Assets")))
                 dir = Path.GetDirectoryName(dir);
-            var platform = new DotNetGamePlatform { dataDir = Path.Combine(dir, "001_BradeVik", "Assets") };
+            var platform = new DotNetGamePlatform { dataDir = Path.Combine(dir, "BradeVik", "Assets") };
             return new Game(new Logger("test"), platform, new PassthroughStringSanitizer(), isClient);
         }
 

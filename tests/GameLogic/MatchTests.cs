@@ -20,7 +20,7 @@ namespace Tests.GameLogic
     {
         static string Assets([CallerFilePath] string path = "")
         {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", "001_BradeVik", "Assets"));
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", "BradeVik", "Assets"));
         }
 
         internal static Game NewServerGame()

@@ -19,7 +19,7 @@ namespace Tests.GameLogic
 
         static Game NewGameOnPod([CallerFilePath] string path = "")
         {
-            string assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", "001_BradeVik", "Assets"));
+            string assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", "BradeVik", "Assets"));
             var platform = new DotNetGamePlatform { dataDir = assets };
             var game = new Game(new Logger("test"), platform, new PassthroughStringSanitizer());
             game.LoadLevel(Level.GetLevelByShortHand("pod"));

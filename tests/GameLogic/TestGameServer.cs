@@ -10,7 +10,7 @@ using NetLib;
 namespace Tests.GameLogic
 {
     /// <summary>
-    /// A game server set up as 002_GameServer's start sets it up, running on a thread on the first
+    /// A game server set up as GameServerStart's start sets it up, running on a thread on the first
     /// free UDP port of 5600-5610 on 127.0.0.1. The server's tests and the client's network play
     /// tests share it. Given the web service's address, it joins the hosting service's stand-in and
     /// reports to the web service, as the start does.

@@ -19,7 +19,7 @@ namespace Tests.GameLogic
     {
         /// <summary>
         /// The project's own suite reads its data from "Assets", the client project's folder, so it
-        /// runs from 001_BradeVik (found from this file's path). A failed check ends the process,
+        /// runs from BradeVik (found from this file's path). A failed check ends the process,
         /// which fails this test.
         /// </summary>
         [Fact]
@@ -61,7 +61,7 @@ namespace Tests.GameLogic
 
         static string ClientFolder([CallerFilePath] string path = "")
         {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", "001_BradeVik"));
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", "BradeVik"));
         }
     }
 }

@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         static string data, persistent;
 
-        // The client's Assets folder. By default the first "Assets" (or "001_BradeVik/Assets") found in the
+        // The client's Assets folder. By default the first "Assets" (or "BradeVik/Assets") found in the
         // current directory or above it, or above the program's own directory; the host may set it.
         public static string dataPath
         {
@@ -24,7 +24,7 @@ namespace UnityEngine
         static string FindAssets(string start)
         {
             for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                foreach (string candidate in new[] { Path.Combine(dir.FullName, "Assets"), Path.Combine(dir.FullName, "001_BradeVik", "Assets") })
+                foreach (string candidate in new[] { Path.Combine(dir.FullName, "Assets"), Path.Combine(dir.FullName, "BradeVik", "Assets") })
                     if (Directory.Exists(Path.Combine(candidate, "Resources"))) return candidate;
             return null;
         }

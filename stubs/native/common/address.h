@@ -1,5 +1,5 @@
 /* Stand-in for the address type that the native netcode and relay libraries share:
- * 004_NetLib passes these as opaque pointers from one library to the other
+ * NetLib passes these as opaque pointers from one library to the other
  * (next's receive callback -> netcode_server_process_packet, netcode_server_client_address
  * -> next_server_send_packet), so both stubs compile this one layout. */
 #ifndef KQ_ADDRESS_H

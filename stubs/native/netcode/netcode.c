@@ -1,4 +1,4 @@
-/* Stand-in for the native netcode library ("netcode-io") that 004_NetLib/src/NetCode/IO/Native.cs
+/* Stand-in for the native netcode library ("netcode-io") that NetLib/src/NetCode/IO/Native.cs
  * declares, written from its C# callers. It keeps client and server connection states
  * (request -> challenge -> response -> keep-alive -> connected), time-outs, keep-alives and
  * disconnect packets, loopback clients, and per-client packet queues. Connect tokens are made by

@@ -1,4 +1,4 @@
-/* Stand-in for the commercial relay library ("next") that 004_NetLib/src/NetworkNext/Native.cs
+/* Stand-in for the commercial relay library ("next") that NetLib/src/NetworkNext/Native.cs
  * declares, written from its C# callers. There is no relay and no backend here: a server binds a
  * plain UDP socket, a client session is a UDP socket sending to the server's address, both send
  * with sendto and, on update, drain a non-blocking recvfrom into the packet-received callback on

@@ -1,5 +1,5 @@
 /* Stand-in for the native reliability library ("reliable-io") that
- * 004_NetLib/src/Reliable/IO/Native.cs declares, written from its C# callers
+ * NetLib/src/Reliable/IO/Native.cs declares, written from its C# callers
  * (Reliable/IO/Endpoint.cs, NetLib Server and Client). An endpoint numbers the packets it sends
  * with 16-bit sequences that wrap, puts the newest received sequence and a 32-bit mask of the ones
  * before it into every packet header, and reports which of its own packets the peer acknowledged
