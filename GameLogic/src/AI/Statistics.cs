@@ -49,8 +49,8 @@ namespace GameLogic.AI
         public Dictionary<Team.Color, int> queenLives;
         public Dictionary<Team.Color, NumberEntity> surroundingQueen;
         /// <summary>
-        /// This starts as an empty entry, and CalculateStatistics calls Clear on it before anything assigns it.
-        /// It is only assigned when the entity for actor 1 exists.
+        /// This starts as an empty entry, and CalculateStatistics calls Clear on it before anything
+        /// assigns it. It is only assigned when the entity for actor 1 exists.
         /// </summary>
         public NumberEntity followEntity;
 

@@ -58,8 +58,8 @@ namespace BradeVik.KillerQueenX
         }
 
         /// <summary>
-        /// The first session id seen on a connection is stored; any later different one means the account signed in
-        /// elsewhere, so this client disconnects.
+        /// The first session id seen on a connection is stored; any later different one means the
+        /// account signed in elsewhere, so this client disconnects.
         /// </summary>
         private void GameSparksScriptListener(GameSparks.Api.Messages.ScriptMessage message)
         {

@@ -1465,8 +1465,9 @@ namespace BradeVik.KillerQueenX {
         private void Reset() {
             var party = GetActiveParty();
             // Reset drops the remote party, so a status check still pending on it is carried to
-            // the local party with a tiny positive timeout rather than zero; the next Update then sees time past it and
-            // reports the party as not ready instead of leaving the listener waiting.
+            // the local party with a tiny positive timeout rather than zero; the next Update then
+            // sees time past it and reports the party as not ready instead of leaving the listener
+            // waiting.
             if (party != null && party.checkStatusTimeout > 0 && localParty != null) {
                 localParty.checkStatusTimeout = 0.1f;
             }
