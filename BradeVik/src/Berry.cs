@@ -92,7 +92,7 @@ public class Berry : MonoBehaviour
 
     void Update()
     {
-        trailEffect.active = entityState.entityStateForVisuals.isThrownBerry;
+        trailEffect.active = entity != null && entity.isThrownBerry;
 
         if (entity != null)
         {
@@ -110,8 +110,6 @@ public class Berry : MonoBehaviour
 			        }
 		        }
 
-		        // didGlance is never set, so this sound plays on every frame the glance state
-		        // lasts.
 		        if (!didGlance)
 		        {
 			        if (entity.glanceType == GameLogic.Entity.GlanceType.Berry)
@@ -123,9 +121,10 @@ public class Berry : MonoBehaviour
 		        }
 	        }
 
-	        // Recording the state at the end of the frame makes the dasher bump sound play once,
-	        // on the frame the state first appears.
+	        // Recording the state at the end of the frame makes the dasher bump and berry glance
+	        // sounds play once, on the frame the state first appears.
 	        didBump = (GameLogic.Entity.GlanceType.Bump == entity.glanceType);
+	        didGlance = (GameLogic.Entity.GlanceType.Berry == entity.glanceType);
 
 	        firstUpdateComplete = true;
         }
