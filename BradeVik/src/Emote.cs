@@ -103,9 +103,7 @@ public class Emote : MonoBehaviour
       // Restarts on layer 0 from normalized time 0, so a repeated emote plays again from the
       // start.
       animator.Play (animationState, 0, 0f);
-      SoundManager.PlaySFX (audioEvent, 0, MatchManager.EntityRelation.None, null);
-      // Pans by world x divided by 15; x = 7.5 gives 0.5. The sound is also played unpanned just
-      // above.
+      // Pans by world x divided by 15; x = 7.5 gives 0.5.
       SoundManager.PlaySFX (audioEvent, entity.pos.ToUnityV2().x/15, MatchManager.EntityRelation.None, null);
     }
 }
