@@ -181,6 +181,7 @@ public class FriendsList_Submenu : MonoBehaviour
 
     public void UpdateOnlineButtons()
     {
+        onlineOptions.SetActive(true);
         switch (currentProfile.status)
         {
             case GameLogic.Profile.Status.Online:
