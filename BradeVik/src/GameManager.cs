@@ -1661,7 +1661,7 @@ public class GameManager : MonoBehaviour
             }
         }
 
-        ((TestClient)GMInstance.platformClient).SetAccount(account);
+        (GMInstance.platformClient as TestClient)?.SetAccount(account);
 
         tracker.mapPool = mockData.mapPool.ToList();
         tracker.gameWinners = mockData.gameWinners;
