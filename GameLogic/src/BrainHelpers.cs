@@ -267,9 +267,9 @@ namespace GameLogic
 
             if (dashParams.directional)
             {
-                // Only positive analog X or Y selects the analog path. A purely negative stick
-                // falls through to the digital left and right checks.
-                if ((currentInputCommand.leftAnalogX > 0) || (currentInputCommand.leftAnalogY > 0))
+                // Any stick deflection selects the analog path; a centred stick falls through to
+                // the digital left and right checks.
+                if ((currentInputCommand.leftAnalogX != 0) || (currentInputCommand.leftAnalogY != 0))
                 {
                     dashX = currentInputCommand.leftAnalogX;
                     dashY = currentInputCommand.leftAnalogY;
@@ -1020,7 +1020,7 @@ namespace GameLogic
         /// <summary>
         /// Makes A briefly ten times as heavy as B so that, in the collision response, A is barely
         /// moved and B takes the push. Only B gets the impulse and glance state. A's mass is
-        /// restored afterwards. B is dereferenced for its mass before the null check below.
+        /// restored afterwards. entityB may be null; A's mass then stays as it is.
         /// </summary>
         public static void InitiatePush(Game game, Entity entityA, Entity entityB, Vector2 edgeNormal, Entity.GlanceType glanceType, float dT)
         {
@@ -1030,7 +1030,8 @@ namespace GameLogic
 
             // ASYMMETRIC BEHAVIOR: ACTIVE VS. PASSIVE PARTY
             float prevMass = entityA.mass;
-            entityA.mass = entityB.mass * 10f;
+            if (entityB != null)
+                entityA.mass = entityB.mass * 10f;
 
             // BaseImpulse must be applied prior to HandleCollisionResponse because velocity is blended
             if (entityB != null && entityB.isPlayerEntity)
