@@ -32,6 +32,9 @@ public class PathfinderNode
 	{
 		this.graphNode = graphNode;
 		this.endNode = endNode;
+		// g accumulates: the caller's running cost plus this node's own cost, so a path through
+		// nodes of cost 1, 2 and 3 from a start of 0 reaches 6.
+		this.g = currentCost + graphNode.cost;
 		// Straight-line distance from this node to the goal, in the same units as Vector2
 		// positions, e.g. from (0,0) to (3,4) h is 5.
 		this.h = (endNode.pos - graphNode.pos).magnitude;
@@ -39,9 +42,6 @@ public class PathfinderNode
 		{
 			this.h /= this.f;
 		}
-		// g accumulates: the caller's running cost plus this node's own cost, so a path through
-		// nodes of cost 1, 2 and 3 from a start of 0 reaches 6.
-		this.g = currentCost + graphNode.cost;
 	}
 
 	/// <summary>
