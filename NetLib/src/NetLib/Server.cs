@@ -107,8 +107,8 @@ namespace NetLib {
         }
 
         public unsafe void ProcessLoopbackPacket(byte* packetData, int packetBytes, ulong packetSequence) {
-            // Locks with ReceivePackets because loopback packets may be injected from another
-            // thread.
+            // Locks with Service's update, send and receive because loopback packets may be
+            // injected from another thread.
             lock (this) {
                 netcodeServer.ProcessLoopbackPacket(packetData, packetBytes, packetSequence);
             }
@@ -124,9 +124,11 @@ namespace NetLib {
             if (!loopback)
                 nextServer.Update();
 
-            netcodeServer.Update(time);
-            
-            SendPackets();
+            lock (this) {
+                netcodeServer.Update(time);
+                
+                SendPackets();
+            }
             ReceivePackets();
             
             for (int i = 0; i < serverConfig.maxClientCount; ++i)
